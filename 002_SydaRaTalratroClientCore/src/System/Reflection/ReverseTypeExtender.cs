@@ -1,0 +1,53 @@
+namespace System.Reflection
+{
+    /// <summary>
+    /// Method forms of Type properties, so code calling them as methods, as in type.IsClass(),
+    /// compiles against this Type.
+    /// </summary>
+    public static class ReverseTypeExtender
+    {
+        /// <summary>
+        /// Each method returns the matching Type property unchanged.
+        /// </summary>
+        public static bool IsClass(this Type type)
+        {
+            return type.IsClass;
+        }
+        public static bool IsAbstract(this Type type)
+        {
+            return type.IsAbstract;
+        }
+        public static bool IsInterface(this Type type)
+        {
+            return type.IsInterface;
+        }
+        public static bool IsPrimitive(this Type type)
+        {
+            return type.IsPrimitive;
+        }
+        public static bool IsValueType(this Type type)
+        {
+            return type.IsValueType;
+        }
+        public static bool IsGenericType(this Type type)
+        {
+            return type.IsGenericType;
+        }
+        public static bool IsGenericParameter(this Type type)
+        {
+            return type.IsGenericParameter;
+        }
+        public static bool IsGenericTypeDefinition(this Type type)
+        {
+            return type.IsGenericTypeDefinition;
+        }
+        public static Type BaseType(this Type type)
+        {
+            return type.BaseType;
+        }
+        public static Assembly Assembly(this Type type)
+        {
+            return type.Assembly;
+        }
+    }
+}
