@@ -13,7 +13,7 @@ using SydaRa.Talratro.Client.Android.Configuration;
 using SydaRa.Talratro.Client.Core;
 using SydaRa.Talratro.Client.Core.Crosscutting.Analytics.Interfaces;
 using SydaRa.Talratro.Client.Core.Configuration.Interfaces;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Math = System.Math;
 using Android.Text.Method;
 

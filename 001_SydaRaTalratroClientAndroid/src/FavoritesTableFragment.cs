@@ -12,7 +12,7 @@ using SydaRa.Talratro.Client.Core.Business.Model;
 using SydaRa.Talratro.Client.Core.ServiceAccess.Dictionary;
 using SydaRa.Talratro.Client.Core.ServiceAccess.Interfaces;
 using HtmlAgilityPack;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using SydaRa.Talratro.Client.Core.DataAccess.Interfaces;
 using SydaRa.Talratro.Client.Core.Crosscutting.Analytics.Interfaces;
 
@@ -661,7 +661,7 @@ namespace SydaRa.Talratro.Client.Android
                 // Without reachability the message asks for internet and adds when flight data was
                 // last modified, if known; otherwise the network is up but the airport gave no
                 // results.
-                if (!networkManager.NetworkState.HasFlag(NetworkStateTypes.Reachable))
+                if (!networkManager.NetworkState.HasFlag(NetworkStateTypes.Available))
                 {
                     text.Append(Resources.GetString(Resource.String.internet_required));
                     if (flightRepository.LastModifiedDate != null)

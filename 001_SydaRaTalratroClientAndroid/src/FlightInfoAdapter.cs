@@ -2,7 +2,6 @@ using Android.Views;
 using SydaRa.Talratro.Client.Android;
 using SydaRa.Talratro.Client.Core.Business.Model;
 using SydaRa.Talratro.Client.Core.Business.Model.Dictionary;
-using SydaRa.Talratro.Client.Core.Extensions;
 using System.Collections.Generic;
 using Android.Widget;
 using Android.Content;

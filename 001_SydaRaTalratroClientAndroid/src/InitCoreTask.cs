@@ -18,7 +18,7 @@ using SydaRa.Talratro.Client.Core.PushNotification.Interfaces;
 using SydaRa.Talratro.Client.Core.ServiceAccess;
 using SydaRa.Talratro.Client.Core.ServiceAccess.Interfaces;
 using Java.IO;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using PushSharp.Client;
 using TinyIoC;
 using File = Java.IO.File;

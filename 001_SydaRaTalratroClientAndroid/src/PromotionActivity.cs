@@ -11,7 +11,7 @@ using Android.Widget;
 using Android.Content;
 using Android.Util;
 using Android.Webkit;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using SydaRa.Talratro.Client.Core.Crosscutting.Analytics.Interfaces;
 using Java.IO;
 using Android.Net;

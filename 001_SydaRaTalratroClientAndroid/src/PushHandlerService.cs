@@ -10,7 +10,7 @@ using Android.Support.V4.App;
 using Android.Util;
 using JavaSystem = Java.Lang.JavaSystem;
 using SydaRa.Talratro.Client.Core.PushNotification.Interfaces;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using PushSharp.Client;
 
 

@@ -12,8 +12,8 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Java.Lang;
-using Microsoft.Practices.ServiceLocation;
-using CoreDictionary = SydaRa.Talratro.Client.Core.Business.Dictionary;
+using CommonServiceLocator;
+using CoreDictionary = SydaRa.Talratro.Client.Core.Business.Model.Dictionary;
 using Resources = Android.Content.Res.Resources;
 using System.Collections.Generic;
 

@@ -1,17 +1,17 @@
 using Android.App;
 using Android.Content;
+using Android.Content.PM;
 using Android.OS;
 using SydaRa.Talratro.Client.Core;
-using SydaRa.Talratro.Client.Core.Entities.Logs;
-using SydaRa.Talratro.Client.Core.ExceptionHandling;
 using SydaRa.Talratro.Client.Core.PushNotification.Interfaces;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace SydaRa.Talratro.Client.Android
 {
     /// <summary>
     /// Initial screen. Shows logo while application and core are initializing
     /// </summary>
+    [Activity(Label = "@string/app_name", MainLauncher = true, Icon = "@drawable/Icon", ScreenOrientation = ScreenOrientation.Portrait, Theme = "@style/Theme.Splash")]
     public class SplashScreenActivity : Activity
     {
         protected override void OnCreate(Bundle bundle)

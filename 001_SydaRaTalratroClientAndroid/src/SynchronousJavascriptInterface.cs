@@ -1,7 +1,6 @@
 using System;
 
 using Android.Webkit;
-using Org.Apache.Http;
 using Java.Util.Concurrent;
 using Android.Util;
 using Java.Interop;

@@ -11,12 +11,11 @@ using Android.Text;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using SydaRa.Talratro.Client.Android.Resources;
 using SydaRa.Talratro.Client.Core.Business.Model;
 using SydaRa.Talratro.Client.Core.DataAccess.Interfaces;
 using SydaRa.Talratro.Client.Core.Crosscutting.Analytics.Interfaces;
 
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using SydaRa.Talratro.Client.Core.ServiceAccess.Interfaces;
 using SydaRa.Talratro.Client.Core.ServiceAccess.Dictionary;
 
@@ -932,8 +931,8 @@ namespace SydaRa.Talratro.Client.Android
         private void UpdateNetworkState()
         {
             // The warning shows when there is no connection or the data service can't be reached.
-            Activity.RunOnUiThread(() => WarningVisibility(!networkManager.NetworkState.HasFlag(NetworkStateTypes.HasConnection) 
-                || !networkManager.NetworkState.HasFlag(NetworkStateTypes.ReachableData)));
+            Activity.RunOnUiThread(() => WarningVisibility(!networkManager.NetworkState.HasFlag(NetworkStateTypes.Available) 
+                || !networkManager.NetworkState.HasFlag(NetworkStateTypes.BackendAvailible)));
         }
 
         private void UpdateNetworkStateHandler(object sender, EventArgs e)
@@ -947,7 +946,7 @@ namespace SydaRa.Talratro.Client.Android
             if (visible)
             {
                 var newText = new StringBuilder();
-                if (!networkManager.NetworkState.HasFlag(NetworkStateTypes.HasConnection))
+                if (!networkManager.NetworkState.HasFlag(NetworkStateTypes.Available))
                 {
                     newText.Append(Resources.GetString(Resource.String.OfflineWarning));
                     if (lastUpdateDate.HasValue)

@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 using SydaRa.Talratro.Client.Core.Business.Model;
 using SydaRa.Talratro.Client.Core.Configuration.Interfaces;
 using SydaRa.Talratro.Client.Core.DataAccess.Interfaces;
-using Shell;
+using static SydaRa.Talratro.Client.Core.Shell;
 
 namespace SydaRa.Talratro.Client.Core.DataAccess
 {

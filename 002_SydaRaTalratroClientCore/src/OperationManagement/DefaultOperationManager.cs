@@ -6,7 +6,7 @@ namespace SydaRa.Talratro.Client.Core.OperationManagement
     using System.Threading;
     using System.Threading.Tasks;
 
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     using ServiceAccess.Interfaces;
 

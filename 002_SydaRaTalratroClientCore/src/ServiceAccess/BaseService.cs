@@ -7,7 +7,6 @@ using System.Threading;
 using SydaRa.Talratro.Client.Core.Configuration.Interfaces;
 using SydaRa.Talratro.Client.Core.ServiceAccess.Exceptions;
 using SydaRa.Talratro.Client.Core.ServiceAccess.Interfaces;
-using SydaRa.Talratro.Client.Core.Services;
 using Newtonsoft.Json.Linq;
 
 namespace SydaRa.Talratro.Client.Core.ServiceAccess

@@ -7,7 +7,6 @@ using Android.Views;
 using Android.Widget;
 using SydaRa.Talratro.Client.Android;
 using SydaRa.Talratro.Client.Core.Business.Model;
-using Java.Text;
 using Android.Content;
 
 namespace SydaRa.Talratro.Client

@@ -1,0 +1,346 @@
+// Stand-in for Android's Context and SharedPreferences (the Android host is not available here).
+// Preferences are kept as one "key=type:value" file per name under $HOME/.device/shared_prefs/.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Android.OS;
+
+namespace Android.Content
+{
+    public enum FileCreationMode
+    {
+        Private = 0,
+        Append = 32768,
+    }
+
+    public interface ISharedPreferences
+    {
+        int GetInt(string key, int defValue);
+
+        string GetString(string key, string defValue);
+
+        bool GetBoolean(string key, bool defValue);
+
+        long GetLong(string key, long defValue);
+
+        bool Contains(string key);
+
+        ISharedPreferencesEditor Edit();
+    }
+
+    public interface ISharedPreferencesEditor
+    {
+        ISharedPreferencesEditor PutInt(string key, int value);
+
+        ISharedPreferencesEditor PutString(string key, string value);
+
+        ISharedPreferencesEditor PutBoolean(string key, bool value);
+
+        ISharedPreferencesEditor PutLong(string key, long value);
+
+        ISharedPreferencesEditor Remove(string key);
+
+        ISharedPreferencesEditor Clear();
+
+        bool Commit();
+
+        void Apply();
+    }
+
+    public class Context : Java.Lang.Object
+    {
+        public const string LayoutInflaterService = "layout_inflater";
+        public const string NotificationService = "notification";
+        public const string ConnectivityService = "connectivity";
+        public const string InputMethodService = "input_method";
+        public const string TelephonyService = "phone";
+        public const string WindowService = "window";
+
+        private Android.Content.Res.Resources resources;
+
+        public virtual string PackageName { get { return DeviceHost.PackageName; } }
+
+        public virtual Context ApplicationContext { get { return DeviceHost.Application; } }
+
+        public virtual Android.Content.Res.Resources Resources
+        {
+            get { return this.resources ?? (this.resources = new Android.Content.Res.Resources(this)); }
+        }
+
+        public virtual Android.Content.Res.AssetManager Assets { get { return Android.Content.Res.AssetManager.Instance; } }
+
+        public virtual Android.Content.PM.PackageManager PackageManager { get { return Android.Content.PM.PackageManager.Instance; } }
+
+        public virtual Java.IO.File FilesDir
+        {
+            get
+            {
+                var dir = Path.Combine(DeviceHost.DataDirectory, "files");
+                Directory.CreateDirectory(dir);
+                return new Java.IO.File(dir);
+            }
+        }
+
+        public virtual Java.IO.File CacheDir
+        {
+            get
+            {
+                var dir = Path.Combine(DeviceHost.DataDirectory, "cache");
+                Directory.CreateDirectory(dir);
+                return new Java.IO.File(dir);
+            }
+        }
+
+        public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode)
+        {
+            return SharedPreferences.Get(name);
+        }
+
+        public virtual object GetSystemService(string name)
+        {
+            switch (name)
+            {
+                case LayoutInflaterService:
+                    return Android.Views.LayoutInflater.From(this);
+                case NotificationService:
+                    return Android.App.NotificationManager.Instance;
+                case ConnectivityService:
+                    return Android.Net.ConnectivityManager.Instance;
+                case InputMethodService:
+                    return Android.Views.InputMethods.InputMethodManager.Instance;
+                case WindowService:
+                    return Android.Views.WindowManagerImpl.Instance;
+                default:
+                    return null;
+            }
+        }
+
+        public string GetString(int resId)
+        {
+            return this.Resources.GetString(resId);
+        }
+
+        public string GetString(int resId, params object[] formatArgs)
+        {
+            return string.Format(this.Resources.GetString(resId), formatArgs);
+        }
+
+        public virtual Java.IO.File GetFileStreamPath(string name)
+        {
+            return new Java.IO.File(this.FilesDir, name);
+        }
+
+        public virtual Stream OpenFileOutput(string name, FileCreationMode mode)
+        {
+            var path = this.GetFileStreamPath(name).AbsolutePath;
+            return new FileStream(path, mode == FileCreationMode.Append ? FileMode.Append : FileMode.Create, FileAccess.Write);
+        }
+
+        public virtual Stream OpenFileInput(string name)
+        {
+            var path = this.GetFileStreamPath(name).AbsolutePath;
+            if (!File.Exists(path))
+            {
+                throw new Java.IO.FileNotFoundException(path);
+            }
+
+            return File.OpenRead(path);
+        }
+
+        public virtual bool DeleteFile(string name)
+        {
+            var path = this.GetFileStreamPath(name).AbsolutePath;
+            if (!File.Exists(path))
+            {
+                return false;
+            }
+
+            File.Delete(path);
+            return true;
+        }
+
+        public virtual void StartActivity(Intent intent)
+        {
+            DeviceHost.StartActivity(this, intent);
+        }
+
+        public void StartActivity(Type type)
+        {
+            this.StartActivity(new Intent(this, type));
+        }
+
+        public virtual ComponentName StartService(Intent intent)
+        {
+            DeviceHost.StartService(this, intent);
+            return intent.Component;
+        }
+
+        public virtual void SendBroadcast(Intent intent)
+        {
+            DeviceHost.Print("broadcast: " + intent);
+        }
+    }
+
+    public class ContextWrapper : Context
+    {
+        private readonly Context baseContext;
+
+        public ContextWrapper()
+        {
+        }
+
+        public ContextWrapper(Context baseContext)
+        {
+            this.baseContext = baseContext;
+        }
+
+        public Context BaseContext { get { return this.baseContext ?? this; } }
+    }
+
+    internal sealed class SharedPreferences : ISharedPreferences
+    {
+        private static readonly Dictionary<string, SharedPreferences> All = new Dictionary<string, SharedPreferences>();
+        private readonly Dictionary<string, string> values = new Dictionary<string, string>();
+        private readonly string path;
+
+        private SharedPreferences(string name)
+        {
+            var dir = Path.Combine(DeviceHost.DataDirectory, "shared_prefs");
+            Directory.CreateDirectory(dir);
+            this.path = Path.Combine(dir, name + ".prefs");
+            if (File.Exists(this.path))
+            {
+                foreach (var line in File.ReadAllLines(this.path))
+                {
+                    var eq = line.IndexOf('=');
+                    if (eq > 0)
+                    {
+                        this.values[Unescape(line.Substring(0, eq))] = Unescape(line.Substring(eq + 1));
+                    }
+                }
+            }
+        }
+
+        public static SharedPreferences Get(string name)
+        {
+            lock (All)
+            {
+                if (!All.TryGetValue(name, out var prefs))
+                {
+                    All[name] = prefs = new SharedPreferences(name);
+                }
+
+                return prefs;
+            }
+        }
+
+        public int GetInt(string key, int defValue) { return this.TryGet(key, "i:", out var v) ? int.Parse(v) : defValue; }
+
+        public long GetLong(string key, long defValue) { return this.TryGet(key, "l:", out var v) ? long.Parse(v) : defValue; }
+
+        public bool GetBoolean(string key, bool defValue) { return this.TryGet(key, "b:", out var v) ? v == "true" : defValue; }
+
+        public string GetString(string key, string defValue) { return this.TryGet(key, "s:", out var v) ? v : defValue; }
+
+        public bool Contains(string key) { lock (this.values) { return this.values.ContainsKey(key); } }
+
+        public ISharedPreferencesEditor Edit() { return new Editor(this); }
+
+        private bool TryGet(string key, string type, out string value)
+        {
+            lock (this.values)
+            {
+                if (this.values.TryGetValue(key, out var stored))
+                {
+                    if (!stored.StartsWith(type, StringComparison.Ordinal))
+                    {
+                        throw new InvalidCastException("preference " + key + " is not of type " + type);
+                    }
+
+                    value = stored.Substring(2);
+                    return true;
+                }
+
+                value = null;
+                return false;
+            }
+        }
+
+        private static string Escape(string s) { return s.Replace("\\", "\\\\").Replace("\n", "\\n").Replace("\r", "\\r").Replace("=", "\\e"); }
+
+        private static string Unescape(string s)
+        {
+            var sb = new System.Text.StringBuilder();
+            for (var i = 0; i < s.Length; i++)
+            {
+                if (s[i] == '\\' && i + 1 < s.Length)
+                {
+                    var c = s[++i];
+                    sb.Append(c == 'n' ? '\n' : c == 'r' ? '\r' : c == 'e' ? '=' : c);
+                }
+                else
+                {
+                    sb.Append(s[i]);
+                }
+            }
+
+            return sb.ToString();
+        }
+
+        private sealed class Editor : ISharedPreferencesEditor
+        {
+            private readonly SharedPreferences owner;
+            private readonly Dictionary<string, string> changes = new Dictionary<string, string>();
+            private bool clear;
+
+            public Editor(SharedPreferences owner) { this.owner = owner; }
+
+            public ISharedPreferencesEditor PutInt(string key, int value) { this.changes[key] = "i:" + value; return this; }
+
+            public ISharedPreferencesEditor PutLong(string key, long value) { this.changes[key] = "l:" + value; return this; }
+
+            public ISharedPreferencesEditor PutBoolean(string key, bool value) { this.changes[key] = value ? "b:true" : "b:false"; return this; }
+
+            public ISharedPreferencesEditor PutString(string key, string value) { this.changes[key] = value == null ? null : "s:" + value; return this; }
+
+            public ISharedPreferencesEditor Remove(string key) { this.changes[key] = null; return this; }
+
+            public ISharedPreferencesEditor Clear() { this.clear = true; return this; }
+
+            public void Apply() { this.Commit(); }
+
+            public bool Commit()
+            {
+                lock (this.owner.values)
+                {
+                    if (this.clear)
+                    {
+                        this.owner.values.Clear();
+                    }
+
+                    foreach (var change in this.changes)
+                    {
+                        if (change.Value == null)
+                        {
+                            this.owner.values.Remove(change.Key);
+                        }
+                        else
+                        {
+                            this.owner.values[change.Key] = change.Value;
+                        }
+                    }
+
+                    var lines = new List<string>();
+                    foreach (var entry in this.owner.values)
+                    {
+                        lines.Add(Escape(entry.Key) + "=" + Escape(entry.Value));
+                    }
+
+                    File.WriteAllLines(this.owner.path, lines);
+                }
+
+                return true;
+            }
+        }
+    }
+}
