@@ -36,19 +36,14 @@ namespace SydaRa.Talratro.Client.Android
         }
 
         /// <summary>
-        /// Hides the container opened last; returns false when none was open.
+        /// Forgets the row opened last; returns false when none was open. Callers clear the wrapped
+        /// adapter's selection and notify, and that bind closes the row together with its chevron.
         /// </summary>
         public bool collapseLastOpen()
         {
-            if (!IsAnyItemExpanded())
-            {
-                lastOpen = null;
-                return false;
-            }
-
-            lastOpen.Visibility = ViewStates.Gone;
+            var wasOpen = IsAnyItemExpanded();
             lastOpen = null;
-            return true;
+            return wasOpen;
         }
 
         private void EnableFor(View parent)

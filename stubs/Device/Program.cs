@@ -2,16 +2,17 @@
 // and versionName from AndroidManifest.xml beside it, loads its resources, starts the [Activity(MainLauncher = true)]
 // activity and then answers commands read from stdin (one per line; each answer ends with "ok" or "error: ..."):
 //   dump                  visible view tree of the top activity, then dialogs, toasts (since the last dump), notifications
-//   tap ID [N]            N-th (0-based) visible view with that id name; a list (AdapterView): item click at position N;
-//                         a WebView: its N-th link. Dialog buttons: `tap dialog:positive|negative|neutral`, items:
-//                         `tap dialog:item N`; notifications: `tap notification:N` (sends its PendingIntent).
+//   tap ID [N]            N-th (0-based) visible view with that id name (the tap goes to it or its nearest clickable
+//                         ancestor, a list row becomes an item click); a list (AdapterView): item click at position N;
+//                         a WebView: its N-th link. Dialog buttons: `tap dialog:positive|negative`;
+//                         notifications: `tap notification:N` (sends its PendingIntent).
 //   type ID TEXT          focus the view and set its text
 //   back                  back key (cancels a dialog, else the activity's OnKeyDown/OnBackPressed)
 //   wait MS               let MS milliseconds pass
 //   push KEY=VALUE;...    a GCM message to the app's push service
 //   quit                  (also end of input)
 // While a dialog is shown, taps and typing go to the top dialog (as on a phone). Commands run on the UI thread; the
-// answer comes once the UI queue is idle (no posts due within 1 s, no AsyncTask or push service call running).
+// answer comes once the UI queue is idle (no posts due within 1 s, no AsyncTask, push service call or pool work running).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -120,11 +121,6 @@ namespace Device
             if (!string.IsNullOrEmpty(versionName))
             {
                 DeviceHost.VersionName = versionName;
-            }
-
-            if (int.TryParse(manifest.GetAttribute("versionCode", AndroidNs), out var code))
-            {
-                DeviceHost.VersionCode = code;
             }
         }
 
@@ -243,8 +239,7 @@ namespace Device
 
             for (var i = 0; i < notifications.Count; i++)
             {
-                var n = notifications[i].Value;
-                DeviceHost.Print("notification id=notification:" + i + " title=\"" + n.ContentTitle + "\" text=\"" + n.ContentText + "\"");
+                DeviceHost.Print("notification id=notification:" + i + " " + notifications[i].Value);
             }
         }
 
@@ -305,7 +300,7 @@ namespace Device
             if (id.StartsWith("dialog:", StringComparison.Ordinal))
             {
                 var dialog = DeviceHost.Dialogs.LastOrDefault();
-                if (dialog == null || !dialog.TapButton(id.Substring("dialog:".Length), index))
+                if (dialog == null || !dialog.TapButton(id.Substring("dialog:".Length)))
                 {
                     throw new CommandException("no dialog button " + id);
                 }
@@ -315,28 +310,11 @@ namespace Device
 
             if (id.StartsWith("notification:", StringComparison.Ordinal))
             {
-                var number = ParseIndex(id.Substring("notification:".Length));
-                KeyValuePair<int, Notification> entry;
-                lock (DeviceHost.Notifications)
+                if (!DeviceHost.TapNotification(ParseIndex(id.Substring("notification:".Length))))
                 {
-                    if (number >= DeviceHost.Notifications.Count)
-                    {
-                        throw new CommandException("no " + id);
-                    }
-
-                    entry = DeviceHost.Notifications[number];
-                    if (entry.Value.Flags.HasFlag(NotificationFlags.AutoCancel))
-                    {
-                        DeviceHost.Notifications.RemoveAt(number);
-                    }
+                    throw new CommandException("no " + id);
                 }
 
-                if (entry.Value.ContentIntent == null)
-                {
-                    throw new CommandException(id + " has no intent");
-                }
-
-                entry.Value.ContentIntent.Send();
                 return;
             }
 
@@ -348,13 +326,21 @@ namespace Device
 
             if (views[0] is AdapterView list)
             {
-                list.PerformItemClick(index);
+                if (!list.PerformItemClick(index))
+                {
+                    throw new CommandException("no row " + index + " in " + id);
+                }
+
                 return;
             }
 
             if (views[0] is Android.Webkit.WebView web)
             {
-                web.ClickLink(index);
+                if (!web.ClickLink(index))
+                {
+                    throw new CommandException("no link " + index + " in " + id);
+                }
+
                 return;
             }
 
@@ -363,7 +349,10 @@ namespace Device
                 throw new CommandException("only " + views.Count + " visible views " + id);
             }
 
-            views[index].PerformClick();
+            if (!views[index].DeviceTap())
+            {
+                throw new CommandException("nothing took the tap on " + id);
+            }
         }
 
         private static void TypeText(string id, string text)

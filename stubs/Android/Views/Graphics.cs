@@ -30,32 +30,13 @@ namespace Android.Graphics
 
         public static Color Red { get { return new Color(255, 0, 0); } }
 
-        public static Color Green { get { return new Color(0, 255, 0); } }
-
         public static Color Blue { get { return new Color(0, 0, 255); } }
 
-        public static Color Gray { get { return new Color(136, 136, 136); } }
-
-        public static Color Yellow { get { return new Color(255, 255, 0); } }
-
         public static Color Transparent { get { return new Color(0); } }
-
-        public byte A { get { return (byte)(this.argb >> 24); } }
-
-        public byte R { get { return (byte)(this.argb >> 16); } }
-
-        public byte G { get { return (byte)(this.argb >> 8); } }
-
-        public byte B { get { return (byte)this.argb; } }
 
         public static Color Rgb(int r, int g, int b)
         {
             return new Color(r, g, b);
-        }
-
-        public static Color Argb(int a, int r, int g, int b)
-        {
-            return new Color(r, g, b, a);
         }
 
         public static Color ParseColor(string text)
@@ -68,11 +49,6 @@ namespace Android.Graphics
 
             var value = Convert.ToUInt32(hex, 16);
             return new Color(hex.Length == 6 ? (int)(value | 0xff000000) : (int)value);
-        }
-
-        public int ToArgb()
-        {
-            return this.argb;
         }
 
         public static implicit operator int(Color color)
@@ -88,52 +64,11 @@ namespace Android.Graphics
 
     public class Paint : Java.Lang.Object
     {
-        public Paint()
-        {
-        }
-
-        public Paint(PaintFlags flags)
-        {
-            this.Flags = flags;
-        }
-
         public Color Color { get; set; }
-
-        public PaintFlags Flags { get; set; }
-
-        public bool AntiAlias { get; set; }
-
-        public float StrokeWidth { get; set; }
-
-        public float TextSize { get; set; }
-
-        public void SetStyle(Style style)
-        {
-            this.style = style;
-        }
-
-        private Style style;
-
-        public enum Style
-        {
-            Fill,
-            Stroke,
-            FillAndStroke,
-        }
-    }
-
-    [Flags]
-    public enum PaintFlags
-    {
-        AntiAlias = 1,
     }
 
     public class RectF : Java.Lang.Object
     {
-        public RectF()
-        {
-        }
-
         public RectF(float left, float top, float right, float bottom)
         {
             this.Left = left;
@@ -149,65 +84,17 @@ namespace Android.Graphics
         public float Right { get; set; }
 
         public float Bottom { get; set; }
-
-        public float Width() { return this.Right - this.Left; }
-
-        public float Height() { return this.Bottom - this.Top; }
-    }
-
-    public class Rect : Java.Lang.Object
-    {
-        public Rect()
-        {
-        }
-
-        public Rect(int left, int top, int right, int bottom)
-        {
-            this.Left = left;
-            this.Top = top;
-            this.Right = right;
-            this.Bottom = bottom;
-        }
-
-        public int Left { get; set; }
-
-        public int Top { get; set; }
-
-        public int Right { get; set; }
-
-        public int Bottom { get; set; }
-
-        public int Width() { return this.Right - this.Left; }
-
-        public int Height() { return this.Bottom - this.Top; }
     }
 
     /// <summary>The device draws nothing on screen; a canvas only counts what was drawn on it.</summary>
     public class Canvas : Java.Lang.Object
     {
-        public Canvas()
-        {
-        }
-
-        public Canvas(Bitmap bitmap)
-        {
-        }
-
         public int DrawCount { get; private set; }
 
-        public void DrawOval(RectF oval, Paint paint) { this.DrawCount++; }
-
-        public void DrawRect(RectF rect, Paint paint) { this.DrawCount++; }
-
-        public void DrawCircle(float cx, float cy, float radius, Paint paint) { this.DrawCount++; }
-
-        public void DrawLine(float startX, float startY, float stopX, float stopY, Paint paint) { this.DrawCount++; }
-
-        public void DrawText(string text, float x, float y, Paint paint) { this.DrawCount++; }
-
-        public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) { this.DrawCount++; }
-
-        public void DrawColor(Color color) { this.DrawCount++; }
+        public void DrawOval(RectF oval, Paint paint)
+        {
+            this.DrawCount++;
+        }
     }
 
     public sealed class Bitmap : Java.Lang.Object
@@ -219,9 +106,9 @@ namespace Android.Graphics
             this.Name = name;
         }
 
-        public int Width { get; private set; }
+        public int Width { get; }
 
-        public int Height { get; private set; }
+        public int Height { get; }
 
         public bool IsRecycled { get; private set; }
 
@@ -231,22 +118,6 @@ namespace Android.Graphics
         public void Recycle()
         {
             this.IsRecycled = true;
-        }
-
-        public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
-        {
-            return new Bitmap(dstWidth, dstHeight, src.Name);
-        }
-
-        public static Bitmap CreateBitmap(int width, int height, Config config)
-        {
-            return new Bitmap(width, height, null);
-        }
-
-        public sealed class Config
-        {
-            public static readonly Config Argb8888 = new Config();
-            public static readonly Config Rgb565 = new Config();
         }
     }
 
@@ -275,69 +146,26 @@ namespace Android.Graphics
             return Decode(stream, null, null);
         }
 
-        public static Bitmap DecodeStream(Stream stream, Rect outPadding, Options opts)
-        {
-            return Decode(stream, null, opts);
-        }
-
-        public static Bitmap DecodeResource(Android.Content.Res.Resources res, int id)
-        {
-            return DecodeResource(res, id, null);
-        }
-
-        public static Bitmap DecodeResource(Android.Content.Res.Resources res, int id, Options opts)
-        {
-            var path = ResourceTable.DrawablePath(ResourceTable.NameOf("Drawable", id));
-            return path == null ? null : DecodeFile(path, opts);
-        }
-
         private static Bitmap Decode(Stream stream, string name, Options opts)
         {
             var header = new byte[64 * 1024];
-            var length = 0;
-            int read;
+            int length = 0, read;
             while (length < header.Length && (read = stream.Read(header, length, header.Length - length)) > 0)
             {
                 length += read;
             }
 
-            if (!ImageSize.TryRead(header, length, out var width, out var height))
+            if (!TryReadSize(header, length, out var width, out var height))
             {
                 return null;
             }
 
             var sample = opts != null && opts.InSampleSize > 1 ? opts.InSampleSize : 1;
-            if (opts != null)
-            {
-                opts.OutWidth = width / sample;
-                opts.OutHeight = height / sample;
-                if (opts.InJustDecodeBounds)
-                {
-                    return null;
-                }
-            }
-
             return new Bitmap(width / sample, height / sample, name);
         }
 
-        public class Options : Java.Lang.Object
-        {
-            public int InSampleSize { get; set; }
-
-            public bool InJustDecodeBounds { get; set; }
-
-            public bool InPurgeable { get; set; }
-
-            public int OutWidth { get; set; }
-
-            public int OutHeight { get; set; }
-        }
-    }
-
-    /// <summary>Reads the pixel size from the header of a PNG, GIF, BMP or JPEG image.</summary>
-    internal static class ImageSize
-    {
-        public static bool TryRead(byte[] b, int n, out int width, out int height)
+        /// <summary>Reads the pixel size from the header of a PNG, GIF, BMP or JPEG image.</summary>
+        private static bool TryReadSize(byte[] b, int n, out int width, out int height)
         {
             width = height = 0;
             if (n >= 24 && b[0] == 0x89 && b[1] == 'P' && b[2] == 'N' && b[3] == 'G')
@@ -357,11 +185,11 @@ namespace Android.Graphics
             }
             else if (n >= 4 && b[0] == 0xFF && b[1] == 0xD8)
             {
+                // JPEG: walk the segments up to the first start-of-frame marker, which holds the size.
                 var i = 2;
                 while (i + 9 < n && b[i] == 0xFF)
                 {
                     var marker = b[i + 1];
-                    var size = b[i + 2] << 8 | b[i + 3];
                     if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
                     {
                         height = b[i + 5] << 8 | b[i + 6];
@@ -369,19 +197,22 @@ namespace Android.Graphics
                         break;
                     }
 
-                    i += 2 + size;
+                    i += 2 + (b[i + 2] << 8 | b[i + 3]);
                 }
             }
 
             return width > 0 && height > 0;
+        }
+
+        public class Options : Java.Lang.Object
+        {
+            public int InSampleSize { get; set; }
         }
     }
 }
 
 namespace Android.Graphics.Drawables
 {
-    using Android.Graphics;
-
     public abstract class Drawable : Java.Lang.Object
     {
         /// <summary>Resource or file name shown by the device's dump.</summary>
@@ -390,13 +221,6 @@ namespace Android.Graphics.Drawables
         public virtual int IntrinsicWidth { get { return -1; } }
 
         public virtual int IntrinsicHeight { get { return -1; } }
-
-        public Rect Bounds { get; private set; } = new Rect();
-
-        public void SetBounds(int left, int top, int right, int bottom)
-        {
-            this.Bounds = new Rect(left, top, right, bottom);
-        }
 
         public static Drawable CreateFromPath(string pathName)
         {
@@ -409,23 +233,19 @@ namespace Android.Graphics.Drawables
         {
             var path = ResourceTable.DrawablePath(name);
             var bitmap = path == null ? null : BitmapFactory.DecodeFile(path);
-            if (bitmap != null)
+            if (bitmap == null)
             {
-                // A resource picture is scaled from its folder's density to the screen's (drawable/ counts as mdpi).
-                var folder = System.IO.Path.GetFileName(System.IO.Path.GetDirectoryName(path));
-                var dpi = folder.Contains("xxhdpi") ? 480f : folder.Contains("xhdpi") ? 320f : folder.Contains("hdpi") ? 240f : folder.Contains("ldpi") ? 120f : 160f;
-                return new BitmapDrawable(bitmap) { Name = name, Scale = Android.Content.Res.Resources.System.DisplayMetrics.Density * 160f / dpi };
+                return new XmlDrawable { Name = name };
             }
 
-            return new XmlDrawable(name);
+            // A resource picture is scaled from its folder's density to the screen's (drawable/ counts as mdpi).
+            var folder = Path.GetFileName(Path.GetDirectoryName(path));
+            var dpi = folder.Contains("xxhdpi") ? 480f : folder.Contains("xhdpi") ? 320f : folder.Contains("hdpi") ? 240f : folder.Contains("ldpi") ? 120f : 160f;
+            return new BitmapDrawable(bitmap) { Name = name, Scale = Android.Content.Res.Resources.System.DisplayMetrics.Density * 160f / dpi };
         }
 
         private sealed class XmlDrawable : Drawable
         {
-            public XmlDrawable(string name)
-            {
-                this.Name = name;
-            }
         }
     }
 
@@ -435,10 +255,6 @@ namespace Android.Graphics.Drawables
         {
             this.Bitmap = bitmap;
             this.Name = bitmap?.Name;
-        }
-
-        public BitmapDrawable(Android.Content.Res.Resources res, Bitmap bitmap) : this(bitmap)
-        {
         }
 
         public Bitmap Bitmap { get; }
@@ -452,16 +268,12 @@ namespace Android.Graphics.Drawables
 
     public class ColorDrawable : Drawable
     {
-        public ColorDrawable()
-        {
-        }
-
         public ColorDrawable(Color color)
         {
             this.Color = color;
             this.Name = color.ToString();
         }
 
-        public Color Color { get; set; }
+        public Color Color { get; }
     }
 }

@@ -1,13 +1,11 @@
 // Stand-in for Android.Text (+ .Style, .Method) of Mono.Android: spannable text with its spans, Html.FromHtml for
-// simple markup (links become URLSpans), text watchers and the link movement method.
+// simple markup (links become URLSpans) and the link movement method.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
 using Android.Text.Style;
 using Android.Views;
-using Java.Lang;
 
 namespace Android.Text
 {
@@ -19,116 +17,47 @@ namespace Android.Text
         ExclusiveInclusive = 34,
     }
 
-    public interface ISpanned : ICharSequence
+    public interface ISpanned : Java.Lang.ICharSequence
     {
-        int GetSpanStart(Java.Lang.Object tag);
-
-        int GetSpanEnd(Java.Lang.Object tag);
     }
 
-    public interface ISpannable : ISpanned
+    public class SpannableString : Java.Lang.Object, ISpanned
     {
-        void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags);
-
-        void RemoveSpan(Java.Lang.Object what);
-    }
-
-    public interface IEditable : ISpannable
-    {
-        void Clear();
-
-        IEditable Append(string text);
-    }
-
-    public class SpannableString : Java.Lang.Object, ISpannable
-    {
-        private readonly List<Span> spans = new List<Span>();
+        private readonly string value;
+        private readonly List<Java.Lang.Object> spans = new List<Java.Lang.Object>();
 
         public SpannableString(string source)
         {
-            this.Value = source ?? string.Empty;
+            this.value = source ?? string.Empty;
         }
 
-        public SpannableString(ICharSequence source) : this(source?.ToString())
-        {
-            if (source is SpannableString other)
-            {
-                this.spans.AddRange(other.spans);
-            }
-        }
-
-        protected string Value { get; set; }
-
-        internal IEnumerable<Span> Spans { get { return this.spans; } }
+        /// <summary>The span objects, in the order they were set.</summary>
+        internal IEnumerable<Java.Lang.Object> Spans { get { return this.spans; } }
 
         public int Length()
         {
-            return this.Value.Length;
+            return this.value.Length;
         }
 
         public char CharAt(int index)
         {
-            return this.Value[index];
+            return this.value[index];
         }
 
         public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags)
         {
-            if (start < 0 || end > this.Value.Length || start > end)
+            if (start < 0 || end > this.value.Length || start > end)
             {
-                throw new IndexOutOfRangeException("setSpan (" + start + " ... " + end + ") ends beyond length " + this.Value.Length);
+                throw new IndexOutOfRangeException("setSpan (" + start + " ... " + end + ") ends beyond length " + this.value.Length);
             }
 
-            this.RemoveSpan(what);
-            this.spans.Add(new Span { What = what, Start = start, End = end });
-        }
-
-        public void RemoveSpan(Java.Lang.Object what)
-        {
-            this.spans.RemoveAll(s => s.What == what);
-        }
-
-        public int GetSpanStart(Java.Lang.Object tag)
-        {
-            return this.spans.FirstOrDefault(s => s.What == tag)?.Start ?? -1;
-        }
-
-        public int GetSpanEnd(Java.Lang.Object tag)
-        {
-            return this.spans.FirstOrDefault(s => s.What == tag)?.End ?? -1;
+            this.spans.Remove(what);
+            this.spans.Add(what);
         }
 
         public override string ToString()
         {
-            return this.Value;
-        }
-
-        internal sealed class Span
-        {
-            public Java.Lang.Object What;
-            public int Start;
-            public int End;
-        }
-    }
-
-    public class SpannableStringBuilder : SpannableString, IEditable
-    {
-        public SpannableStringBuilder() : base(string.Empty)
-        {
-        }
-
-        public SpannableStringBuilder(string text) : base(text)
-        {
-        }
-
-        public void Clear()
-        {
-            this.Value = string.Empty;
-        }
-
-        public IEditable Append(string text)
-        {
-            this.Value += text;
-            return this;
+            return this.value;
         }
     }
 
@@ -143,40 +72,25 @@ namespace Android.Text
             var hrefStart = 0;
             foreach (Match m in Regex.Matches(source ?? string.Empty, "<(/?)([a-zA-Z0-9]+)([^>]*)>|[^<]+|<"))
             {
+                var tag = m.Groups[2].Value.ToLowerInvariant();
                 if (!m.Groups[2].Success)
                 {
                     text.Append(WebUtility.HtmlDecode(Regex.Replace(m.Value, "\\s+", " ")));
-                    continue;
                 }
-
-                var closing = m.Groups[1].Value == "/";
-                switch (m.Groups[2].Value.ToLowerInvariant())
+                else if (tag == "br" || ((tag == "p" || tag == "div") && text.Length > 0 && text[text.Length - 1] != '\n'))
                 {
-                    case "br":
-                        text.Append('\n');
-                        break;
-                    case "p":
-                    case "div":
-                        if (text.Length > 0 && text[text.Length - 1] != '\n')
-                        {
-                            text.Append('\n');
-                        }
-
-                        break;
-                    case "a":
-                        if (!closing)
-                        {
-                            var h = Regex.Match(m.Groups[3].Value, "href\\s*=\\s*(?:'([^']*)'|\"([^\"]*)\"|([^\\s>]+))");
-                            href = h.Success ? WebUtility.HtmlDecode(h.Groups[1].Value + h.Groups[2].Value + h.Groups[3].Value) : null;
-                            hrefStart = text.Length;
-                        }
-                        else if (href != null)
-                        {
-                            links.Add(Tuple.Create(href, hrefStart, text.Length));
-                            href = null;
-                        }
-
-                        break;
+                    text.Append('\n');
+                }
+                else if (tag == "a" && m.Groups[1].Value != "/")
+                {
+                    var h = Regex.Match(m.Groups[3].Value, "href\\s*=\\s*(?:'([^']*)'|\"([^\"]*)\"|([^\\s>]+))");
+                    href = h.Success ? WebUtility.HtmlDecode(h.Groups[1].Value + h.Groups[2].Value + h.Groups[3].Value) : null;
+                    hrefStart = text.Length;
+                }
+                else if (tag == "a" && href != null)
+                {
+                    links.Add(Tuple.Create(href, hrefStart, text.Length));
+                    href = null;
                 }
             }
 
@@ -188,28 +102,6 @@ namespace Android.Text
 
             return result;
         }
-    }
-
-    public static class TextUtils
-    {
-        public static bool IsEmpty(string str)
-        {
-            return string.IsNullOrEmpty(str);
-        }
-
-        public static bool IsEmpty(ICharSequence str)
-        {
-            return str == null || str.Length() == 0;
-        }
-    }
-
-    public interface ITextWatcher
-    {
-        void AfterTextChanged(IEditable s);
-
-        void BeforeTextChanged(ICharSequence s, int start, int count, int after);
-
-        void OnTextChanged(ICharSequence s, int start, int before, int count);
     }
 
     public class TextChangedEventArgs : EventArgs
@@ -230,39 +122,15 @@ namespace Android.Text
 
         public int AfterCount { get; }
     }
-
-    public class AfterTextChangedEventArgs : EventArgs
-    {
-        public AfterTextChangedEventArgs(IEditable editable)
-        {
-            this.Editable = editable;
-        }
-
-        public IEditable Editable { get; }
-    }
 }
 
 namespace Android.Text.Style
 {
-    public abstract class CharacterStyle : Java.Lang.Object
+    public class UnderlineSpan : Java.Lang.Object
     {
     }
 
-    public class UnderlineSpan : CharacterStyle
-    {
-    }
-
-    public class ForegroundColorSpan : CharacterStyle
-    {
-        public ForegroundColorSpan(Android.Graphics.Color color)
-        {
-            this.ForegroundColor = color;
-        }
-
-        public int ForegroundColor { get; }
-    }
-
-    public abstract class ClickableSpan : CharacterStyle
+    public abstract class ClickableSpan : Java.Lang.Object
     {
         public abstract void OnClick(View widget);
     }
@@ -300,11 +168,6 @@ namespace Android.Text.Method
 
     /// <summary>Makes the ClickableSpans of a TextView's text react to taps.</summary>
     public class LinkMovementMethod : Java.Lang.Object, IMovementMethod
-    {
-        public static LinkMovementMethod Instance { get; } = new LinkMovementMethod();
-    }
-
-    public class ScrollingMovementMethod : Java.Lang.Object, IMovementMethod
     {
     }
 }

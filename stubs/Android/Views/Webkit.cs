@@ -23,15 +23,12 @@ namespace Android.Webkit
 
         public bool UseWideViewPort { get; set; }
 
-        public bool AllowFileAccess { get; set; } = true;
+        public bool AllowFileAccess { get; set; }
 
         public bool AllowFileAccessFromFileURLs { get; set; }
 
         public bool AllowUniversalAccessFromFileURLs { get; set; }
 
-        public bool BuiltInZoomControls { get; set; }
-
-        public bool DomStorageEnabled { get; set; }
     }
 
     public class WebViewClient : Java.Lang.Object
@@ -48,17 +45,6 @@ namespace Android.Webkit
         public virtual void OnPageFinished(WebView view, string url)
         {
         }
-
-        public virtual void OnReceivedError(WebView view, ClientError errorCode, string description, string failingUrl)
-        {
-        }
-    }
-
-    public enum ClientError
-    {
-        Unknown = -1,
-        FileNotFound = -14,
-        File = -13,
     }
 
     public class WebView : View
@@ -113,18 +99,6 @@ namespace Android.Webkit
             if (this.CanGoBack())
             {
                 this.history.RemoveAt(this.history.Count - 1);
-                this.Load(this.Url);
-            }
-        }
-
-        public void StopLoading()
-        {
-        }
-
-        public void Reload()
-        {
-            if (this.Url != null)
-            {
                 this.Load(this.Url);
             }
         }
@@ -190,11 +164,6 @@ namespace Android.Webkit
             DeviceHost.Post(() =>
             {
                 client.OnPageStarted(this, url, null);
-                if (html == null && url.StartsWith("file:", StringComparison.Ordinal))
-                {
-                    client.OnReceivedError(this, ClientError.FileNotFound, "net::ERR_FILE_NOT_FOUND", url);
-                }
-
                 client.OnPageFinished(this, url);
             });
         }

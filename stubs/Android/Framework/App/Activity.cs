@@ -17,24 +17,12 @@ namespace Android.App
 
         public bool IsFinishing { get; private set; }
 
-        public bool IsDestroyed { get { return this.state == State.Destroyed; } }
-
-        public string Title { get; set; }
-
         /// <summary>The root of the activity's window (what the device dumps).</summary>
         public View ContentView { get { return this.contentView; } }
 
-        private Window window;
-
         public virtual IWindowManager WindowManager { get { return WindowManagerImpl.Instance; } }
 
-        public virtual Window Window { get { return this.window ?? (this.window = new Window(this)); } }
-
         public virtual LayoutInflater LayoutInflater { get { return LayoutInflater.From(this); } }
-
-        public virtual View CurrentFocus { get { return null; } }
-
-        public Activity Parent { get { return null; } }
 
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
@@ -65,10 +53,6 @@ namespace Android.App
         }
 
         protected virtual void OnNewIntent(Intent intent)
-        {
-        }
-
-        protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
         }
 
@@ -113,11 +97,6 @@ namespace Android.App
             DeviceHost.RunOnUiThread(action);
         }
 
-        public void RunOnUiThread(Java.Lang.IRunnable action)
-        {
-            DeviceHost.RunOnUiThread(action.Run);
-        }
-
         public virtual void Finish()
         {
             this.IsFinishing = true;
@@ -128,20 +107,10 @@ namespace Android.App
         {
         }
 
-        public void StartActivityForResult(Intent intent, int requestCode)
-        {
-            this.StartActivity(intent);
-        }
-
-        public void SetResult(Result resultCode)
-        {
-        }
-
         internal void PerformCreate()
         {
             this.OnCreate(null);
             this.state = State.Created;
-            this.AfterCreate();
         }
 
         internal void PerformStart()
@@ -200,10 +169,6 @@ namespace Android.App
             }
         }
 
-        internal virtual void AfterCreate()
-        {
-        }
-
         internal virtual void AfterStart()
         {
         }
@@ -230,13 +195,6 @@ namespace Android.App
         }
     }
 
-    public enum Result
-    {
-        Canceled = 0,
-        Ok = -1,
-        FirstUser = 1,
-    }
-
     public class Application : ContextWrapper
     {
         public virtual void OnCreate()
@@ -249,32 +207,5 @@ namespace Android.App
         public virtual void OnCreate()
         {
         }
-
-        public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
-        {
-            return StartCommandResult.NotSticky;
-        }
-
-        public virtual void OnDestroy()
-        {
-        }
-
-        public void StopSelf()
-        {
-        }
-    }
-
-    public enum StartCommandResult
-    {
-        NotSticky = 2,
-        Sticky = 1,
-        RedeliverIntent = 3,
-    }
-
-    public enum StartCommandFlags
-    {
-        None = 0,
-        Redelivery = 1,
-        Retry = 2,
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for the Xamarin manifest attributes (Activity, Service, BroadcastReceiver, IntentFilter, permissions).
-// The device reads MainLauncher to find the first activity; the rest is kept for the callers only.
+// Stand-in for the Xamarin manifest attributes (Activity, Service, BroadcastReceiver, IntentFilter). The device reads
+// MainLauncher to find the first activity and LaunchMode when starting one.
 using System;
 using Android.Content.PM;
 
@@ -16,66 +16,14 @@ namespace Android.App
 
         public string Theme { get; set; }
 
-        public string Name { get; set; }
-
-        public bool NoHistory { get; set; }
-
         public ScreenOrientation ScreenOrientation { get; set; }
 
         public LaunchMode LaunchMode { get; set; }
-
-        public ConfigChanges ConfigurationChanges { get; set; }
-
-        public Android.Views.SoftInput WindowSoftInputMode { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ServiceAttribute : Attribute
     {
-        public string Name { get; set; }
-
-        public bool Exported { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ApplicationAttribute : Attribute
-    {
-        public string Label { get; set; }
-
-        public string Icon { get; set; }
-
-        public string Theme { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class UsesPermissionAttribute : Attribute
-    {
-        public UsesPermissionAttribute()
-        {
-        }
-
-        public UsesPermissionAttribute(string name)
-        {
-            this.Name = name;
-        }
-
-        public string Name { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class PermissionAttribute : Attribute
-    {
-        public string Name { get; set; }
-
-        public Protection ProtectionLevel { get; set; }
-    }
-
-    public enum Protection
-    {
-        Normal = 0,
-        Dangerous = 1,
-        Signature = 2,
-        SignatureOrSystem = 3,
     }
 }
 
@@ -84,13 +32,7 @@ namespace Android.Content
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class BroadcastReceiverAttribute : Attribute
     {
-        public string Name { get; set; }
-
         public string Permission { get; set; }
-
-        public bool Exported { get; set; }
-
-        public bool Enabled { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -104,12 +46,6 @@ namespace Android.Content
         public string[] Actions { get; private set; }
 
         public string[] Categories { get; set; }
-
-        public string DataScheme { get; set; }
-
-        public string DataHost { get; set; }
-
-        public int Priority { get; set; }
     }
 }
 
@@ -120,10 +56,6 @@ namespace Android.Content.PM
         Unspecified = -1,
         Landscape = 0,
         Portrait = 1,
-        User = 2,
-        Behind = 3,
-        Sensor = 4,
-        Nosensor = 5,
     }
 
     public enum LaunchMode
@@ -134,57 +66,29 @@ namespace Android.Content.PM
         SingleInstance = 3,
     }
 
-    [Flags]
-    public enum ConfigChanges
-    {
-        Orientation = 0x80,
-        KeyboardHidden = 0x20,
-        Keyboard = 0x10,
-        ScreenSize = 0x400,
-        Locale = 0x4,
-    }
-
-    [Flags]
     public enum PackageInfoFlags
     {
-        Activities = 1,
-        MetaData = 128,
+        None = 0,
     }
 
     public class PackageInfo : Java.Lang.Object
     {
-        public string PackageName { get; set; }
-
         public string VersionName { get; set; }
-
-        public int VersionCode { get; set; }
     }
 
     public class PackageManager : Java.Lang.Object
     {
         internal static readonly PackageManager Instance = new PackageManager();
 
+        /// <summary>The app's own package: versionName from its AndroidManifest.xml.</summary>
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
         {
             if (packageName != Android.OS.DeviceHost.PackageName)
             {
-                throw new NameNotFoundException(packageName);
+                throw new Java.Lang.Exception("package not found: " + packageName);
             }
 
-            return new PackageInfo
-            {
-                PackageName = packageName,
-                VersionName = Android.OS.DeviceHost.VersionName,
-                VersionCode = Android.OS.DeviceHost.VersionCode,
-            };
-        }
-
-        public class NameNotFoundException : Java.Lang.Exception
-        {
-            public NameNotFoundException(string name)
-                : base(name)
-            {
-            }
+            return new PackageInfo { VersionName = Android.OS.DeviceHost.VersionName };
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for Android.App Notification, NotificationManager and PendingIntent: the device lists posted notifications
 // in a dump (`notification:N`) and a tap sends the PendingIntent.
 using System;
+using System.Collections.Generic;
 using Android.Content;
 using Android.OS;
 
@@ -10,10 +11,7 @@ namespace Android.App
     public enum NotificationFlags
     {
         ShowLights = 1,
-        OngoingEvent = 2,
-        OnlyAlertOnce = 8,
         AutoCancel = 16,
-        NoClear = 32,
     }
 
     [Flags]
@@ -22,49 +20,33 @@ namespace Android.App
         Sound = 1,
         Vibrate = 2,
         Lights = 4,
-        All = -1,
     }
 
     [Flags]
     public enum PendingIntentFlags
     {
-        OneShot = 1073741824,
-        NoCreate = 536870912,
-        CancelCurrent = 268435456,
         UpdateCurrent = 134217728,
     }
 
     public class Notification : Java.Lang.Object
     {
-        public Notification()
+        internal Notification()
         {
         }
 
         public Notification(int icon, string tickerText)
         {
-            this.Icon = icon;
-            this.TickerText = tickerText;
         }
-
-        public int Icon { get; set; }
-
-        public string TickerText { get; set; }
 
         public NotificationFlags Flags { get; set; }
 
         public NotificationDefaults Defaults { get; set; }
 
-        public long When { get; set; }
+        internal PendingIntent ContentIntent { get; set; }
 
-        public PendingIntent ContentIntent { get; set; }
+        internal string ContentTitle { get; set; }
 
-        public string ContentTitle { get; set; }
-
-        public string ContentText { get; set; }
-
-        public Android.Net.Uri Sound { get; set; }
-
-        public long[] Vibrate { get; set; }
+        internal string ContentText { get; set; }
 
         public void SetLatestEventInfo(Context context, string contentTitle, string contentText, PendingIntent contentIntent)
         {
@@ -72,31 +54,32 @@ namespace Android.App
             this.ContentText = contentText;
             this.ContentIntent = contentIntent;
         }
+
+        public override string ToString()
+        {
+            return "title=\"" + this.ContentTitle + "\" text=\"" + this.ContentText + "\"";
+        }
     }
 
     public class PendingIntent : Java.Lang.Object
     {
-        private PendingIntent(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        private readonly Context context;
+        private readonly Intent intent;
+
+        private PendingIntent(Context context, Intent intent)
         {
-            this.Context = context;
-            this.RequestCode = requestCode;
-            this.Intent = new Intent(intent);
+            this.context = context;
+            this.intent = new Intent(intent);
         }
-
-        public Context Context { get; private set; }
-
-        public int RequestCode { get; private set; }
-
-        internal Intent Intent { get; private set; }
 
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
         {
-            return new PendingIntent(context, requestCode, intent, flags);
+            return new PendingIntent(context, intent);
         }
 
         public void Send()
         {
-            DeviceHost.StartActivity(this.Context, this.Intent);
+            DeviceHost.StartActivity(this.context, this.intent);
         }
     }
 
@@ -109,7 +92,7 @@ namespace Android.App
             lock (DeviceHost.Notifications)
             {
                 var index = DeviceHost.Notifications.FindIndex(n => n.Key == id);
-                var entry = new System.Collections.Generic.KeyValuePair<int, Notification>(id, notification);
+                var entry = new KeyValuePair<int, Notification>(id, notification);
                 if (index >= 0)
                 {
                     DeviceHost.Notifications[index] = entry;
@@ -120,23 +103,7 @@ namespace Android.App
                 }
             }
 
-            DeviceHost.Print("notification: title=\"" + notification.ContentTitle + "\" text=\"" + notification.ContentText + "\"");
-        }
-
-        public void Cancel(int id)
-        {
-            lock (DeviceHost.Notifications)
-            {
-                DeviceHost.Notifications.RemoveAll(n => n.Key == id);
-            }
-        }
-
-        public void CancelAll()
-        {
-            lock (DeviceHost.Notifications)
-            {
-                DeviceHost.Notifications.Clear();
-            }
+            DeviceHost.Print("notification: " + notification);
         }
     }
 }

@@ -17,21 +17,10 @@ namespace Android.Content.Res
             var path = Path.Combine(Root, fileName);
             if (!File.Exists(path))
             {
-                throw new Java.IO.FileNotFoundException(fileName);
+                throw new FileNotFoundException("asset not found: " + fileName, fileName);
             }
 
             return File.OpenRead(path);
-        }
-
-        public string[] List(string path)
-        {
-            var dir = Path.Combine(Root, path);
-            if (!Directory.Exists(dir))
-            {
-                return new string[0];
-            }
-
-            return System.Array.ConvertAll(Directory.GetFileSystemEntries(dir), Path.GetFileName);
         }
     }
 }

@@ -19,12 +19,6 @@ namespace Android.Content
 
         string GetString(string key, string defValue);
 
-        bool GetBoolean(string key, bool defValue);
-
-        long GetLong(string key, long defValue);
-
-        bool Contains(string key);
-
         ISharedPreferencesEditor Edit();
     }
 
@@ -34,27 +28,16 @@ namespace Android.Content
 
         ISharedPreferencesEditor PutString(string key, string value);
 
-        ISharedPreferencesEditor PutBoolean(string key, bool value);
-
-        ISharedPreferencesEditor PutLong(string key, long value);
-
         ISharedPreferencesEditor Remove(string key);
 
-        ISharedPreferencesEditor Clear();
-
         bool Commit();
-
-        void Apply();
     }
 
     public class Context : Java.Lang.Object
     {
         public const string LayoutInflaterService = "layout_inflater";
         public const string NotificationService = "notification";
-        public const string ConnectivityService = "connectivity";
         public const string InputMethodService = "input_method";
-        public const string TelephonyService = "phone";
-        public const string WindowService = "window";
 
         private Android.Content.Res.Resources resources;
 
@@ -81,16 +64,6 @@ namespace Android.Content
             }
         }
 
-        public virtual Java.IO.File CacheDir
-        {
-            get
-            {
-                var dir = Path.Combine(DeviceHost.DataDirectory, "cache");
-                Directory.CreateDirectory(dir);
-                return new Java.IO.File(dir);
-            }
-        }
-
         public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode)
         {
             return SharedPreferences.Get(name);
@@ -104,12 +77,8 @@ namespace Android.Content
                     return Android.Views.LayoutInflater.From(this);
                 case NotificationService:
                     return Android.App.NotificationManager.Instance;
-                case ConnectivityService:
-                    return Android.Net.ConnectivityManager.Instance;
                 case InputMethodService:
                     return Android.Views.InputMethods.InputMethodManager.Instance;
-                case WindowService:
-                    return Android.Views.WindowManagerImpl.Instance;
                 default:
                     return null;
             }
@@ -118,11 +87,6 @@ namespace Android.Content
         public string GetString(int resId)
         {
             return this.Resources.GetString(resId);
-        }
-
-        public string GetString(int resId, params object[] formatArgs)
-        {
-            return string.Format(this.Resources.GetString(resId), formatArgs);
         }
 
         public virtual Java.IO.File GetFileStreamPath(string name)
@@ -136,65 +100,14 @@ namespace Android.Content
             return new FileStream(path, mode == FileCreationMode.Append ? FileMode.Append : FileMode.Create, FileAccess.Write);
         }
 
-        public virtual Stream OpenFileInput(string name)
-        {
-            var path = this.GetFileStreamPath(name).AbsolutePath;
-            if (!File.Exists(path))
-            {
-                throw new Java.IO.FileNotFoundException(path);
-            }
-
-            return File.OpenRead(path);
-        }
-
-        public virtual bool DeleteFile(string name)
-        {
-            var path = this.GetFileStreamPath(name).AbsolutePath;
-            if (!File.Exists(path))
-            {
-                return false;
-            }
-
-            File.Delete(path);
-            return true;
-        }
-
         public virtual void StartActivity(Intent intent)
         {
             DeviceHost.StartActivity(this, intent);
-        }
-
-        public void StartActivity(Type type)
-        {
-            this.StartActivity(new Intent(this, type));
-        }
-
-        public virtual ComponentName StartService(Intent intent)
-        {
-            DeviceHost.StartService(this, intent);
-            return intent.Component;
-        }
-
-        public virtual void SendBroadcast(Intent intent)
-        {
-            DeviceHost.Print("broadcast: " + intent);
         }
     }
 
     public class ContextWrapper : Context
     {
-        private readonly Context baseContext;
-
-        public ContextWrapper()
-        {
-        }
-
-        public ContextWrapper(Context baseContext)
-        {
-            this.baseContext = baseContext;
-        }
-
-        public Context BaseContext { get { return this.baseContext ?? this; } }
     }
 
     internal sealed class SharedPreferences : ISharedPreferences
@@ -236,13 +149,7 @@ namespace Android.Content
 
         public int GetInt(string key, int defValue) { return this.TryGet(key, "i:", out var v) ? int.Parse(v) : defValue; }
 
-        public long GetLong(string key, long defValue) { return this.TryGet(key, "l:", out var v) ? long.Parse(v) : defValue; }
-
-        public bool GetBoolean(string key, bool defValue) { return this.TryGet(key, "b:", out var v) ? v == "true" : defValue; }
-
         public string GetString(string key, string defValue) { return this.TryGet(key, "s:", out var v) ? v : defValue; }
-
-        public bool Contains(string key) { lock (this.values) { return this.values.ContainsKey(key); } }
 
         public ISharedPreferencesEditor Edit() { return new Editor(this); }
 
@@ -291,33 +198,19 @@ namespace Android.Content
         {
             private readonly SharedPreferences owner;
             private readonly Dictionary<string, string> changes = new Dictionary<string, string>();
-            private bool clear;
 
             public Editor(SharedPreferences owner) { this.owner = owner; }
 
             public ISharedPreferencesEditor PutInt(string key, int value) { this.changes[key] = "i:" + value; return this; }
 
-            public ISharedPreferencesEditor PutLong(string key, long value) { this.changes[key] = "l:" + value; return this; }
-
-            public ISharedPreferencesEditor PutBoolean(string key, bool value) { this.changes[key] = value ? "b:true" : "b:false"; return this; }
-
             public ISharedPreferencesEditor PutString(string key, string value) { this.changes[key] = value == null ? null : "s:" + value; return this; }
 
             public ISharedPreferencesEditor Remove(string key) { this.changes[key] = null; return this; }
-
-            public ISharedPreferencesEditor Clear() { this.clear = true; return this; }
-
-            public void Apply() { this.Commit(); }
 
             public bool Commit()
             {
                 lock (this.owner.values)
                 {
-                    if (this.clear)
-                    {
-                        this.owner.values.Clear();
-                    }
-
                     foreach (var change in this.changes)
                     {
                         if (change.Value == null)

@@ -114,8 +114,6 @@ namespace Android.Gms.Analytics.HitBuilders
         public EventBuilder SetAction(string action) { return this.Set("action", action); }
 
         public EventBuilder SetLabel(string label) { return this.Set("label", label); }
-
-        public EventBuilder SetValue(long value) { return this.Set("value", value.ToString()); }
     }
 
     public class ExceptionBuilder : HitBuilder<ExceptionBuilder>

@@ -1,12 +1,10 @@
-// Stand-in for Java.Lang of Mono.Android (Object, Runnable, JavaSystem, ...): plain managed classes.
+// Stand-in for Java.Lang of Mono.Android (Object, String, Runnable, JavaSystem, exceptions): plain managed classes.
 using System;
 
 namespace Java.Lang
 {
     public class Object : IDisposable
     {
-        public IntPtr Handle { get { return IntPtr.Zero; } }
-
         public void Dispose()
         {
             this.Dispose(true);
@@ -16,14 +14,6 @@ namespace Java.Lang
         protected virtual void Dispose(bool disposing)
         {
         }
-
-        public static implicit operator Object(string value) { return value == null ? null : new String(value); }
-
-        public static implicit operator Object(int value) { return new Integer(value); }
-
-        public static implicit operator Object(long value) { return new Long(value); }
-
-        public static implicit operator Object(bool value) { return new Boolean(value); }
     }
 
     public interface ICharSequence : IDisposable
@@ -50,51 +40,9 @@ namespace Java.Lang
         public override int GetHashCode() { return this.value.GetHashCode(); }
     }
 
-    public sealed class Integer : Object
-    {
-        public Integer(int value) { this.Value = value; }
-
-        public int Value { get; }
-
-        public int IntValue() { return this.Value; }
-
-        public override string ToString() { return this.Value.ToString(); }
-    }
-
-    public sealed class Long : Object
-    {
-        public Long(long value) { this.Value = value; }
-
-        public long Value { get; }
-
-        public long LongValue() { return this.Value; }
-
-        public override string ToString() { return this.Value.ToString(); }
-    }
-
-    public sealed class Boolean : Object
-    {
-        public Boolean(bool value) { this.Value = value; }
-
-        public bool Value { get; }
-
-        public bool BooleanValue() { return this.Value; }
-
-        public override string ToString() { return this.Value ? "true" : "false"; }
-    }
-
     public interface IRunnable : IDisposable
     {
         void Run();
-    }
-
-    public class Runnable : Object, IRunnable
-    {
-        private readonly Action action;
-
-        public Runnable(Action action) { this.action = action; }
-
-        public virtual void Run() { this.action?.Invoke(); }
     }
 
     public static class JavaSystem
@@ -102,20 +50,9 @@ namespace Java.Lang
         private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
         public static long CurrentTimeMillis() { return (long)(DateTime.UtcNow - Epoch).TotalMilliseconds; }
-
-        public static void Gc() { GC.Collect(); }
     }
 
-    public class Throwable : System.Exception
-    {
-        public Throwable() { }
-
-        public Throwable(string message) : base(message) { }
-
-        public Throwable(string message, System.Exception inner) : base(message, inner) { }
-    }
-
-    public class Exception : Throwable
+    public class Exception : System.Exception
     {
         public Exception() { }
 
@@ -127,5 +64,9 @@ namespace Java.Lang
         public RuntimeException() { }
 
         public RuntimeException(string message) : base(message) { }
+    }
+
+    public class InterruptedException : Exception
+    {
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Android.Net (Uri, ConnectivityManager, NetworkInfo). The device reports a connected network of type wifi.
+// Stand-in for Android.Net.Uri: the text of a URI with its scheme and path.
 namespace Android.Net
 {
     public class Uri : Java.Lang.Object
@@ -32,11 +32,6 @@ namespace Android.Net
             }
         }
 
-        public string SchemeSpecificPart
-        {
-            get { return this.Scheme == null ? this.text : this.text.Substring(this.Scheme.Length + 1); }
-        }
-
         public static Uri Parse(string uriString)
         {
             return new Uri(uriString);
@@ -44,58 +39,12 @@ namespace Android.Net
 
         public static Uri FromFile(Java.IO.File file)
         {
-            var path = file.AbsolutePath.Replace("%", "%25").Replace(" ", "%20").Replace("#", "%23");
-            return new Uri("file://" + path);
+            return new Uri("file://" + file.AbsolutePath.Replace("%", "%25").Replace(" ", "%20").Replace("#", "%23"));
         }
 
         public override string ToString()
         {
             return this.text;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is Uri other && other.text == this.text;
-        }
-
-        public override int GetHashCode()
-        {
-            return this.text.GetHashCode();
-        }
-    }
-
-    public enum ConnectivityType
-    {
-        Mobile = 0,
-        Wifi = 1,
-    }
-
-    public class NetworkInfo : Java.Lang.Object
-    {
-        public bool IsConnected { get { return true; } }
-
-        public bool IsConnectedOrConnecting { get { return true; } }
-
-        public bool IsAvailable { get { return true; } }
-
-        public ConnectivityType Type { get { return ConnectivityType.Wifi; } }
-
-        public string TypeName { get { return "WIFI"; } }
-    }
-
-    public class ConnectivityManager : Java.Lang.Object
-    {
-        public const string ConnectivityAction = "android.net.conn.CONNECTIVITY_CHANGE";
-
-        internal static readonly ConnectivityManager Instance = new ConnectivityManager();
-
-        private readonly NetworkInfo network = new NetworkInfo();
-
-        public NetworkInfo ActiveNetworkInfo { get { return this.network; } }
-
-        public NetworkInfo GetNetworkInfo(ConnectivityType type)
-        {
-            return this.network;
         }
     }
 }

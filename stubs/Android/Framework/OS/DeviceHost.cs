@@ -28,8 +28,6 @@ namespace Android.OS
 
         public static string VersionName { get; set; } = "1.0";
 
-        public static int VersionCode { get; set; } = 1;
-
         public static System.Reflection.Assembly AppAssembly { get; set; }
 
         public static Context Application { get; set; } = new Context();
@@ -63,23 +61,10 @@ namespace Android.OS
 
         public static void Post(Action a, long delayMillis = 0)
         {
-            Post(a, delayMillis, null);
-        }
-
-        public static void Post(Action a, long delayMillis, object token)
-        {
             lock (Gate)
             {
-                Queue.Add(new QueueItem { Action = a, Due = unchecked(Environment.TickCount + (int)Math.Min(int.MaxValue / 2, Math.Max(0, delayMillis))), Seq = sequence++, Token = token });
+                Queue.Add(new QueueItem { Action = a, Due = unchecked(Environment.TickCount + (int)Math.Min(int.MaxValue / 2, Math.Max(0, delayMillis))), Seq = sequence++ });
                 Monitor.PulseAll(Gate);
-            }
-        }
-
-        public static void RemoveCallbacks(object token)
-        {
-            lock (Gate)
-            {
-                Queue.RemoveAll(i => i.Token != null && (i.Token == token || i.Token.Equals(token)));
             }
         }
 
@@ -276,7 +261,7 @@ namespace Android.OS
 
         public static void StartActivity(Context from, Intent intent)
         {
-            var type = intent.Component?.Type;
+            var type = intent.ComponentType;
             if (type == null)
             {
                 Print("intent for another app: " + intent.Describe());
@@ -288,44 +273,43 @@ namespace Android.OS
 
         private static void Launch(Context from, Intent intent, Type type)
         {
-            var attribute = (ActivityAttribute)Attribute.GetCustomAttribute(type, typeof(ActivityAttribute));
-            var mode = attribute?.LaunchMode ?? Android.Content.PM.LaunchMode.Multiple;
+            var mode = ((ActivityAttribute)Attribute.GetCustomAttribute(type, typeof(ActivityAttribute)))?.LaunchMode;
+            var top = TopActivity;
+            List<Activity> above = null;
             Activity existing;
             lock (Gate)
             {
-                existing = Activities.LastOrDefault(a => a.GetType() == type && !a.IsFinishing);
+                existing = Activities.LastOrDefault(a => a.GetType() == type);
+                if (existing != null && (mode >= Android.Content.PM.LaunchMode.SingleTask || (mode == Android.Content.PM.LaunchMode.SingleTop && existing == top)))
+                {
+                    above = Activities.Skip(Activities.IndexOf(existing) + 1).ToList();
+                    Activities.RemoveAll(above.Contains);
+                    Dialogs.RemoveAll(d => above.Contains(d.Context));
+                }
             }
 
-            var top = TopActivity;
-            var singleTop = mode == Android.Content.PM.LaunchMode.SingleTop || intent.Flags.HasFlag(ActivityFlags.SingleTop);
-            var clearTop = mode == Android.Content.PM.LaunchMode.SingleTask || mode == Android.Content.PM.LaunchMode.SingleInstance
-                || intent.Flags.HasFlag(ActivityFlags.ClearTop);
-            if (existing != null && (clearTop || (singleTop && existing == top)))
+            if (above != null)
             {
-                lock (Gate)
+                // The existing instance comes to the front and gets the intent; the ones above it are finished.
+                Print("new intent for activity: " + type.Name);
+                top.PerformPause();
+                existing.PerformNewIntent(intent);
+                existing.PerformStart();
+                existing.PerformResume();
+                above.Reverse();
+                foreach (var finished in above)
                 {
-                    foreach (var above in Activities.Skip(Activities.IndexOf(existing) + 1).ToList())
-                    {
-                        above.Finish();
-                    }
+                    Print("finish activity: " + finished.GetType().Name);
+                    finished.PerformDestroy();
                 }
 
-                Post(() =>
-                {
-                    Print("new intent for activity: " + type.Name);
-                    existing.PerformPause();
-                    existing.PerformNewIntent(intent);
-                    existing.PerformStart();
-                    existing.PerformResume();
-                });
                 return;
             }
 
-            var previous = TopActivity;
             var activity = (Activity)Activator.CreateInstance(type);
             activity.Intent = intent;
             Print("start activity: " + type.Name);
-            previous?.PerformPause();
+            top?.PerformPause();
             lock (Gate)
             {
                 Activities.Add(activity);
@@ -334,7 +318,7 @@ namespace Android.OS
             activity.PerformCreate();
             activity.PerformStart();
             activity.PerformResume();
-            previous?.PerformStop();
+            top?.PerformStop();
         }
 
         internal static void Finish(Activity activity)
@@ -373,7 +357,7 @@ namespace Android.OS
             });
         }
 
-        /// <summary>Back key: cancels the top dialog, else calls the top activity's OnBackPressed.</summary>
+        /// <summary>Back key: cancels the top dialog, else goes to the top activity's OnKeyDown (by default OnBackPressed).</summary>
         public static void Back()
         {
             Dialog dialog;
@@ -388,7 +372,29 @@ namespace Android.OS
                 return;
             }
 
-            TopActivity?.OnBackPressed();
+            TopActivity?.OnKeyDown(Android.Views.Keycode.Back, new Android.Views.KeyEvent(Android.Views.KeyEventActions.Down, Android.Views.Keycode.Back));
+        }
+
+        /// <summary>Taps the N-th notification: sends its PendingIntent (an auto-cancel one goes away); false when none.</summary>
+        public static bool TapNotification(int index)
+        {
+            Notification notification;
+            lock (Notifications)
+            {
+                if (index >= Notifications.Count)
+                {
+                    return false;
+                }
+
+                notification = Notifications[index].Value;
+                if (notification.Flags.HasFlag(NotificationFlags.AutoCancel))
+                {
+                    Notifications.RemoveAt(index);
+                }
+            }
+
+            notification.ContentIntent?.Send();
+            return true;
         }
 
         // ---- services ----
@@ -410,24 +416,11 @@ namespace Android.OS
             }
         }
 
-        public static void StartService(Context from, Intent intent)
-        {
-            var type = intent.Component?.Type;
-            if (type == null)
-            {
-                Print("service intent for another app: " + intent.Describe());
-                return;
-            }
-
-            Post(() => GetService(type).OnStartCommand(intent, Android.App.StartCommandFlags.None, 0));
-        }
-
         private sealed class QueueItem
         {
             public Action Action;
             public int Due;
             public long Seq;
-            public object Token;
         }
     }
 }

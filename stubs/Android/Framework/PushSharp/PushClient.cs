@@ -45,24 +45,13 @@ namespace PushSharp.Client
             DeviceHost.Print("gcm: registered for senders " + string.Join(",", senderIds ?? new string[0]) + " id=" + id);
             GcmDevice.RunService(service => service.OnRegisteredInternal(id));
         }
-
-        public static void UnRegister(Context context)
-        {
-            var id = GetRegistrationId(context);
-            context.GetSharedPreferences(Prefs, FileCreationMode.Private).Edit().Remove(RegistrationKey).Commit();
-            DeviceHost.Print("gcm: unregistered");
-            GcmDevice.RunService(service => service.OnUnRegisteredInternal(id));
-        }
     }
 
     public abstract class PushHandlerServiceBase : Service
     {
         protected PushHandlerServiceBase(params string[] senderIds)
         {
-            this.SenderIds = senderIds;
         }
-
-        public string[] SenderIds { get; private set; }
 
         protected abstract void OnRegistered(Context context, string registrationId);
 
@@ -79,16 +68,15 @@ namespace PushSharp.Client
 
         internal void OnRegisteredInternal(string id) { this.OnRegistered(this.ApplicationContext, id); }
 
-        internal void OnUnRegisteredInternal(string id) { this.OnUnRegistered(this.ApplicationContext, id); }
-
         internal void OnMessageInternal(Intent intent) { this.OnMessage(this.ApplicationContext, intent); }
     }
 
     public abstract class PushHandlerBroadcastReceiverBase<TService> : BroadcastReceiver where TService : PushHandlerServiceBase
     {
+        /// <summary>A GCM intent for the app: handed to the push service (on a worker thread).</summary>
         public override void OnReceive(Context context, Intent intent)
         {
-            context.StartService(new Intent(context, typeof(TService)));
+            GcmDevice.RunService(service => service.OnMessageInternal(intent));
         }
     }
 
@@ -97,37 +85,39 @@ namespace PushSharp.Client
     {
         public const string ActionReceive = "com.google.android.c2dm.intent.RECEIVE";
 
-        public static Type ServiceType
+        /// <summary>The app's receiver type (a PushHandlerBroadcastReceiverBase&lt;T&gt;), null when it has none.</summary>
+        private static Type ReceiverType
         {
             get
             {
-                var app = DeviceHost.AppAssembly;
-                if (app == null)
-                {
-                    return null;
-                }
-
-                foreach (var type in app.GetTypes())
-                {
-                    for (var t = type.BaseType; t != null; t = t.BaseType)
-                    {
-                        if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(PushHandlerBroadcastReceiverBase<>))
-                        {
-                            return t.GetGenericArguments()[0];
-                        }
-                    }
-                }
-
-                return null;
+                return DeviceHost.AppAssembly?.GetTypes().FirstOrDefault(t => ServiceOf(t) != null);
             }
+        }
+
+        internal static Type ServiceType
+        {
+            get { return ReceiverType == null ? null : ServiceOf(ReceiverType); }
+        }
+
+        private static Type ServiceOf(Type type)
+        {
+            for (var t = type.BaseType; t != null; t = t.BaseType)
+            {
+                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(PushHandlerBroadcastReceiverBase<>))
+                {
+                    return t.GetGenericArguments()[0];
+                }
+            }
+
+            return null;
         }
 
         /// <summary>The device's `push` command: a GCM message with these data fields.</summary>
         public static void Deliver(IEnumerable<KeyValuePair<string, string>> data)
         {
-            if (!PushClient.IsRegistered(DeviceHost.Application))
+            if (ReceiverType == null || !PushClient.IsRegistered(DeviceHost.Application))
             {
-                DeviceHost.Print("gcm: message dropped, the app is not registered");
+                DeviceHost.Print("gcm: message dropped, the app has no receiver or is not registered");
                 return;
             }
 
@@ -138,7 +128,7 @@ namespace PushSharp.Client
             }
 
             DeviceHost.Print("gcm: message " + intent.Extras);
-            RunService(service => service.OnMessageInternal(intent));
+            ((BroadcastReceiver)Activator.CreateInstance(ReceiverType)).OnReceive(DeviceHost.Application, intent);
         }
 
         internal static void RunService(Action<PushHandlerServiceBase> call)

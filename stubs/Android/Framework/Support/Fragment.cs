@@ -16,58 +16,22 @@ namespace Android.Support.V4.App
 
         internal State state;
         internal int containerId;
+        internal string tag;
 
         public FragmentActivity Activity { get; internal set; }
 
-        public Context Context { get { return this.Activity; } }
-
         public View View { get; private set; }
 
-        public FragmentManager FragmentManager { get; internal set; }
-
-        public Bundle Arguments { get; set; }
-
-        public string Tag { get; internal set; }
-
-        public int Id { get { return this.containerId; } }
-
-        public bool IsAdded { get { return this.Activity != null && this.FragmentManager != null && this.FragmentManager.Added.Contains(this); } }
-
         public bool IsHidden { get; internal set; }
-
-        public bool IsVisible { get { return this.IsAdded && !this.IsHidden && this.View != null && this.View.Visibility == ViewStates.Visible; } }
-
-        public bool IsResumed { get { return this.state == State.Resumed; } }
-
-        public bool IsDetached { get; internal set; }
-
-        public bool IsRemoving { get; internal set; }
-
-        public bool RetainInstance { get; set; }
-
-        public bool UserVisibleHint { get; set; } = true;
 
         public Resources Resources
         {
             get { return (this.Activity ?? DeviceHost.Application).Resources; }
         }
 
-        public string GetString(int resId)
-        {
-            return this.Resources.GetString(resId);
-        }
-
         public void StartActivity(Intent intent)
         {
             (this.Activity ?? DeviceHost.Application).StartActivity(intent);
-        }
-
-        public void SetHasOptionsMenu(bool hasMenu)
-        {
-        }
-
-        public virtual void OnAttach(Android.App.Activity activity)
-        {
         }
 
         public virtual void OnCreate(Bundle savedInstanceState)
@@ -77,14 +41,6 @@ namespace Android.Support.V4.App
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             return null;
-        }
-
-        public virtual void OnViewCreated(View view, Bundle savedInstanceState)
-        {
-        }
-
-        public virtual void OnActivityCreated(Bundle savedInstanceState)
-        {
         }
 
         public virtual void OnStart()
@@ -111,28 +67,23 @@ namespace Android.Support.V4.App
         {
         }
 
-        public virtual void OnDetach()
-        {
-        }
-
         public virtual void OnHiddenChanged(bool hidden)
         {
         }
 
-        /// <summary>Moves the fragment up to the given state (creating and attaching its view on the way).</summary>
-        internal void MoveUp(State target)
+        /// <summary>Moves the fragment up or down to the given state, creating its view into the container on the way up.</summary>
+        internal void MoveTo(State target)
         {
             if (this.state < State.Created && target >= State.Created)
             {
-                this.OnAttach(this.Activity);
                 this.OnCreate(null);
                 this.state = State.Created;
             }
 
             if (this.state < State.ActivityCreated && target >= State.ActivityCreated)
             {
-                var container = this.containerId != 0 ? this.Activity.FindViewById<ViewGroup>(this.containerId) : null;
-                if (this.containerId != 0 && container == null)
+                var container = this.Activity.FindViewById<ViewGroup>(this.containerId);
+                if (container == null)
                 {
                     throw new InvalidOperationException("No view found for id " + Android.Runtime.ResourceTable.NameOf(this.containerId) + " for fragment " + this.GetType().Name);
                 }
@@ -140,20 +91,13 @@ namespace Android.Support.V4.App
                 this.View = this.OnCreateView(LayoutInflater.From(this.Activity), container, null);
                 if (this.View != null)
                 {
-                    if (container != null)
-                    {
-                        container.AddView(this.View);
-                    }
-
+                    container.AddView(this.View);
                     if (this.IsHidden)
                     {
                         this.View.Visibility = ViewStates.Gone;
                     }
-
-                    this.OnViewCreated(this.View, null);
                 }
 
-                this.OnActivityCreated(null);
                 this.state = State.ActivityCreated;
             }
 
@@ -168,11 +112,7 @@ namespace Android.Support.V4.App
                 this.OnResume();
                 this.state = State.Resumed;
             }
-        }
 
-        /// <summary>Moves the fragment down to the given state (Initial = destroyed and detached).</summary>
-        internal void MoveDown(State target, bool keepInstance = false)
-        {
             if (this.state == State.Resumed && target < State.Resumed)
             {
                 this.OnPause();
@@ -188,19 +128,14 @@ namespace Android.Support.V4.App
             if (this.state == State.ActivityCreated && target < State.ActivityCreated)
             {
                 this.OnDestroyView();
-                if (this.View != null && this.View.Parent is ViewGroup parent)
-                {
-                    parent.RemoveView(this.View);
-                }
-
+                (this.View?.Parent as ViewGroup)?.RemoveView(this.View);
                 this.View = null;
                 this.state = State.Created;
             }
 
-            if (this.state == State.Created && target < State.Created && !keepInstance)
+            if (this.state == State.Created && target < State.Created)
             {
                 this.OnDestroy();
-                this.OnDetach();
                 this.state = State.Initial;
             }
         }
@@ -218,21 +153,6 @@ namespace Android.Support.V4.App
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            this.SupportFragmentManager.MoveTo(Fragment.State.Created);
-        }
-
-        public override void OnBackPressed()
-        {
-            if (this.SupportFragmentManager.PopBackStackImmediate())
-            {
-                return;
-            }
-
-            base.OnBackPressed();
-        }
-
-        internal override void AfterCreate()
-        {
             this.SupportFragmentManager.MoveTo(Fragment.State.Created);
         }
 
@@ -265,126 +185,66 @@ namespace Android.Support.V4.App
 
     public class FragmentManager : Java.Lang.Object
     {
-        internal readonly List<Fragment> Added = new List<Fragment>();
-        private readonly List<FragmentTransaction> pending = new List<FragmentTransaction>();
-        private readonly Stack<FragmentTransaction> backStack = new Stack<FragmentTransaction>();
+        private readonly List<Fragment> added = new List<Fragment>();
+        private readonly List<Action> pending = new List<Action>();
         private readonly FragmentActivity activity;
         private Fragment.State current = Fragment.State.Initial;
-
-        internal Fragment.State Current { get { return this.current; } }
 
         internal FragmentManager(FragmentActivity activity)
         {
             this.activity = activity;
         }
 
-        public int BackStackEntryCount { get { return this.backStack.Count; } }
-
-        public IList<Fragment> Fragments { get { return this.Added.ToList(); } }
-
         public FragmentTransaction BeginTransaction()
         {
             return new FragmentTransaction(this);
         }
 
-        public Fragment FindFragmentById(int id)
-        {
-            return this.Added.LastOrDefault(f => f.containerId == id);
-        }
-
         public Fragment FindFragmentByTag(string tag)
         {
-            return this.Added.LastOrDefault(f => f.Tag == tag);
+            return this.added.LastOrDefault(f => f.tag == tag);
         }
 
         public bool ExecutePendingTransactions()
         {
-            var any = false;
+            var any = this.pending.Count > 0;
             while (this.pending.Count > 0)
             {
                 var transaction = this.pending[0];
                 this.pending.RemoveAt(0);
-                transaction.Run(false);
-                any = true;
+                transaction();
             }
 
             return any;
         }
 
-        public void PopBackStack()
-        {
-            DeviceHost.Post(() => this.PopBackStackImmediate());
-        }
-
-        public bool PopBackStackImmediate()
-        {
-            this.ExecutePendingTransactions();
-            if (this.backStack.Count == 0)
-            {
-                return false;
-            }
-
-            this.backStack.Pop().Run(true);
-            return true;
-        }
-
-        internal void Enqueue(FragmentTransaction transaction)
+        internal void Enqueue(Action transaction)
         {
             this.pending.Add(transaction);
             DeviceHost.Post(() => this.ExecutePendingTransactions());
         }
 
-        internal void PushBackStack(FragmentTransaction transaction)
-        {
-            this.backStack.Push(transaction);
-        }
-
         internal void MoveTo(Fragment.State state)
         {
             this.current = state;
-            foreach (var fragment in this.Added.ToList())
+            foreach (var fragment in this.added.ToList())
             {
-                var target = fragment.IsDetached && state > Fragment.State.Created ? Fragment.State.Created : state;
-                if (fragment.state < target)
-                {
-                    fragment.MoveUp(target);
-                }
-                else
-                {
-                    fragment.MoveDown(target);
-                }
+                fragment.MoveTo(state);
             }
         }
 
-        internal void AddFragment(Fragment fragment)
+        internal void Add(Fragment fragment, int containerId, string tag)
         {
-            if (this.Added.Contains(fragment))
+            if (this.added.Contains(fragment))
             {
                 throw new InvalidOperationException("Fragment already added: " + fragment.GetType().Name);
             }
 
             fragment.Activity = this.activity;
-            fragment.FragmentManager = this;
-            fragment.IsRemoving = false;
-            fragment.IsDetached = false;
-            this.Added.Add(fragment);
-            fragment.MoveUp(this.current);
-        }
-
-        internal void RemoveFragment(Fragment fragment, bool keepInstance)
-        {
-            if (!this.Added.Remove(fragment))
-            {
-                return;
-            }
-
-            fragment.IsRemoving = true;
-            fragment.MoveDown(Fragment.State.Initial, keepInstance);
-            if (!keepInstance)
-            {
-                fragment.Activity = null;
-                fragment.FragmentManager = null;
-            }
+            fragment.containerId = containerId;
+            fragment.tag = tag;
+            this.added.Add(fragment);
+            fragment.MoveTo(this.current);
         }
 
         internal void SetHidden(Fragment fragment, bool hidden)
@@ -407,9 +267,7 @@ namespace Android.Support.V4.App
     public class FragmentTransaction : Java.Lang.Object
     {
         private readonly FragmentManager manager;
-        private readonly List<Op> ops = new List<Op>();
-        private readonly List<Op> done = new List<Op>();
-        private bool addToBackStack;
+        private readonly List<Action> ops = new List<Action>();
         private bool committed;
 
         internal FragmentTransaction(FragmentManager manager)
@@ -417,66 +275,25 @@ namespace Android.Support.V4.App
             this.manager = manager;
         }
 
-        private enum Kind { Add, Remove, Show, Hide, Attach, Detach }
-
-        public FragmentTransaction Add(int containerViewId, Fragment fragment)
-        {
-            return this.Add(containerViewId, fragment, null);
-        }
-
-        public FragmentTransaction Add(Fragment fragment, string tag)
-        {
-            return this.Add(0, fragment, tag);
-        }
-
         public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag)
         {
-            this.ops.Add(new Op { Kind = Kind.Add, Fragment = fragment, Container = containerViewId, Tag = tag });
+            this.ops.Add(() => this.manager.Add(fragment, containerViewId, tag));
             return this;
         }
 
-        public FragmentTransaction Replace(int containerViewId, Fragment fragment)
+        public FragmentTransaction Show(Fragment fragment)
         {
-            return this.Replace(containerViewId, fragment, null);
-        }
-
-        public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag)
-        {
-            this.ops.Add(new Op { Kind = Kind.Remove, Container = containerViewId, Replace = true });
-            return this.Add(containerViewId, fragment, tag);
-        }
-
-        public FragmentTransaction Remove(Fragment fragment) { return this.AddOp(Kind.Remove, fragment); }
-
-        public FragmentTransaction Show(Fragment fragment) { return this.AddOp(Kind.Show, fragment); }
-
-        public FragmentTransaction Hide(Fragment fragment) { return this.AddOp(Kind.Hide, fragment); }
-
-        public FragmentTransaction Attach(Fragment fragment) { return this.AddOp(Kind.Attach, fragment); }
-
-        public FragmentTransaction Detach(Fragment fragment) { return this.AddOp(Kind.Detach, fragment); }
-
-        public FragmentTransaction AddToBackStack(string name)
-        {
-            this.addToBackStack = true;
+            this.ops.Add(() => this.manager.SetHidden(fragment, false));
             return this;
         }
 
-        public FragmentTransaction SetCustomAnimations(int enter, int exit)
+        public FragmentTransaction Hide(Fragment fragment)
         {
+            this.ops.Add(() => this.manager.SetHidden(fragment, true));
             return this;
         }
 
-        public FragmentTransaction SetCustomAnimations(int enter, int exit, int popEnter, int popExit)
-        {
-            return this;
-        }
-
-        public FragmentTransaction SetTransition(int transit)
-        {
-            return this;
-        }
-
+        /// <summary>Queues the transaction; it runs on the UI thread (or at ExecutePendingTransactions / the activity's start).</summary>
         public int Commit()
         {
             if (this.committed)
@@ -485,97 +302,8 @@ namespace Android.Support.V4.App
             }
 
             this.committed = true;
-            this.manager.Enqueue(this);
+            this.manager.Enqueue(() => this.ops.ForEach(op => op()));
             return 0;
-        }
-
-        public int CommitAllowingStateLoss()
-        {
-            return this.Commit();
-        }
-
-        private FragmentTransaction AddOp(Kind kind, Fragment fragment)
-        {
-            this.ops.Add(new Op { Kind = kind, Fragment = fragment });
-            return this;
-        }
-
-        /// <summary>Runs the operations, or (for a back-stack pop) undoes the ones that ran.</summary>
-        internal void Run(bool reverse)
-        {
-            var keep = this.addToBackStack;
-            if (!reverse)
-            {
-                foreach (var op in this.ops)
-                {
-                    if (op.Replace)
-                    {
-                        foreach (var old in this.manager.Added.Where(f => f.containerId == op.Container).ToList())
-                        {
-                            this.done.Add(new Op { Kind = Kind.Remove, Fragment = old, Container = old.containerId, Tag = old.Tag });
-                            this.manager.RemoveFragment(old, keep);
-                        }
-                    }
-                    else
-                    {
-                        this.Apply(op.Kind, op.Fragment, op.Container, op.Tag, keep);
-                        this.done.Add(op);
-                    }
-                }
-
-                if (keep)
-                {
-                    this.manager.PushBackStack(this);
-                }
-
-                return;
-            }
-
-            for (var i = this.done.Count - 1; i >= 0; i--)
-            {
-                var op = this.done[i];
-                var undo = op.Kind == Kind.Add ? Kind.Remove : op.Kind == Kind.Remove ? Kind.Add : op.Kind == Kind.Show ? Kind.Hide
-                    : op.Kind == Kind.Hide ? Kind.Show : op.Kind == Kind.Attach ? Kind.Detach : Kind.Attach;
-                this.Apply(undo, op.Fragment, op.Container != 0 ? op.Container : op.Fragment.containerId, op.Tag ?? op.Fragment.Tag, false);
-            }
-        }
-
-        private void Apply(Kind kind, Fragment fragment, int container, string tag, bool keep)
-        {
-            switch (kind)
-            {
-                case Kind.Add:
-                    fragment.containerId = container;
-                    fragment.Tag = tag;
-                    this.manager.AddFragment(fragment);
-                    break;
-                case Kind.Remove:
-                    this.manager.RemoveFragment(fragment, keep);
-                    break;
-                case Kind.Show:
-                    this.manager.SetHidden(fragment, false);
-                    break;
-                case Kind.Hide:
-                    this.manager.SetHidden(fragment, true);
-                    break;
-                case Kind.Detach:
-                    fragment.IsDetached = true;
-                    fragment.MoveDown(Fragment.State.Created);
-                    break;
-                case Kind.Attach:
-                    fragment.IsDetached = false;
-                    fragment.MoveUp(this.manager.Current);
-                    break;
-            }
-        }
-
-        private sealed class Op
-        {
-            public Kind Kind;
-            public Fragment Fragment;
-            public int Container;
-            public string Tag;
-            public bool Replace;
         }
     }
 }

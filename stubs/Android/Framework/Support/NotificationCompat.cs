@@ -1,4 +1,5 @@
-// Stand-in for the support library's NotificationCompat.Builder: fills an Android.App.Notification.
+// Stand-in for the support library's NotificationCompat.Builder: fills an Android.App.Notification (the device shows
+// its title, text and content intent; sound, lights and vibration are not played).
 using Android.App;
 using Android.Content;
 
@@ -16,11 +17,11 @@ namespace Android.Support.V4.App
 
             public Builder SetContentIntent(PendingIntent intent) { this.notification.ContentIntent = intent; return this; }
 
-            public Builder SetSmallIcon(int icon) { this.notification.Icon = icon; return this; }
+            public Builder SetSmallIcon(int icon) { return this; }
 
-            public Builder SetTicker(string tickerText) { this.notification.TickerText = tickerText; return this; }
+            public Builder SetTicker(string tickerText) { return this; }
 
-            public Builder SetWhen(long when) { this.notification.When = when; return this; }
+            public Builder SetWhen(long when) { return this; }
 
             public Builder SetAutoCancel(bool autoCancel)
             {
@@ -34,11 +35,9 @@ namespace Android.Support.V4.App
 
             public Builder SetLights(int argb, int onMs, int offMs) { this.notification.Flags |= NotificationFlags.ShowLights; return this; }
 
-            public Builder SetSound(Android.Net.Uri sound) { this.notification.Sound = sound; return this; }
+            public Builder SetSound(Android.Net.Uri sound) { this.notification.Defaults |= NotificationDefaults.Sound; return this; }
 
-            public Builder SetVibrate(long[] pattern) { this.notification.Vibrate = pattern; return this; }
-
-            public Builder SetDefaults(int defaults) { this.notification.Defaults = (NotificationDefaults)defaults; return this; }
+            public Builder SetVibrate(long[] pattern) { this.notification.Defaults |= NotificationDefaults.Vibrate; return this; }
 
             public Notification Build() { return this.notification; }
         }

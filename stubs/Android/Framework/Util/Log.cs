@@ -33,7 +33,5 @@ namespace Android.Util
         public static int Warn(string tag, string format, params object[] args) { return Write("W", tag, format, args); }
 
         public static int Error(string tag, string format, params object[] args) { return Write("E", tag, format, args); }
-
-        public static int Wtf(string tag, string format, params object[] args) { return Write("F", tag, format, args); }
     }
 }

@@ -2,7 +2,6 @@
 // display, Window, and Android.Views.InputMethods.InputMethodManager of Mono.Android.
 using System;
 using Android.Content;
-using Android.OS;
 using Android.Util;
 
 namespace Android.Views
@@ -13,39 +12,26 @@ namespace Android.Views
         Up = 1,
         Move = 2,
         Cancel = 3,
-        Outside = 4,
     }
 
     public sealed class MotionEvent : Java.Lang.Object
     {
-        private MotionEvent(long downTime, long eventTime, MotionEventActions action, float x, float y)
+        private MotionEvent(MotionEventActions action, float x, float y)
         {
-            this.DownTime = downTime;
-            this.EventTime = eventTime;
             this.Action = action;
-            this.X = this.RawX = x;
-            this.Y = this.RawY = y;
+            this.X = x;
+            this.Y = y;
         }
 
         public MotionEventActions Action { get; }
-
-        public MotionEventActions ActionMasked { get { return this.Action; } }
-
-        public long DownTime { get; }
-
-        public long EventTime { get; }
 
         public float X { get; }
 
         public float Y { get; }
 
-        public float RawX { get; }
-
-        public float RawY { get; }
-
         public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState)
         {
-            return new MotionEvent(downTime, eventTime, action, x, y);
+            return new MotionEvent(action, x, y);
         }
 
         public float GetX()
@@ -57,22 +43,12 @@ namespace Android.Views
         {
             return this.Y;
         }
-
-        public void Recycle()
-        {
-        }
     }
 
     public enum Keycode
     {
-        Unknown = 0,
-        Home = 3,
         Back = 4,
-        Call = 5,
-        Enter = 66,
-        Del = 67,
         Menu = 82,
-        Search = 84,
     }
 
     public enum KeyEventActions
@@ -92,11 +68,9 @@ namespace Android.Views
         public KeyEventActions Action { get; }
 
         public Keycode KeyCode { get; }
-
-        public int RepeatCount { get { return 0; } }
     }
 
-    /// <summary>Turns touch events into gestures: a tap when the finger does not move, scrolls while it does.</summary>
+    /// <summary>Turns touch events into gestures: scrolls while the finger moves, a tap when it did not.</summary>
     public class GestureDetector : Java.Lang.Object
     {
         private readonly IOnGestureListener listener;
@@ -109,21 +83,11 @@ namespace Android.Views
             this.listener = listener;
         }
 
-        public GestureDetector(Context context, IOnGestureListener listener) : this(listener)
-        {
-        }
-
         public interface IOnGestureListener
         {
             bool OnDown(MotionEvent e);
 
-            bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY);
-
-            void OnLongPress(MotionEvent e);
-
             bool OnScroll(MotionEvent e1, MotionEvent e2, float distanceX, float distanceY);
-
-            void OnShowPress(MotionEvent e);
 
             bool OnSingleTapUp(MotionEvent e);
         }
@@ -163,22 +127,9 @@ namespace Android.Views
                 return false;
             }
 
-            public virtual bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY)
-            {
-                return false;
-            }
-
-            public virtual void OnLongPress(MotionEvent e)
-            {
-            }
-
             public virtual bool OnScroll(MotionEvent e1, MotionEvent e2, float distanceX, float distanceY)
             {
                 return false;
-            }
-
-            public virtual void OnShowPress(MotionEvent e)
-            {
             }
 
             public virtual bool OnSingleTapUp(MotionEvent e)
@@ -203,21 +154,10 @@ namespace Android.Views
 
     public sealed class Display : Java.Lang.Object
     {
-        public int Width { get { return Android.Content.Res.Resources.System.DisplayMetrics.WidthPixels; } }
-
-        public int Height { get { return Android.Content.Res.Resources.System.DisplayMetrics.HeightPixels; } }
-
         public void GetMetrics(DisplayMetrics outMetrics)
         {
             outMetrics.SetTo(Android.Content.Res.Resources.System.DisplayMetrics);
         }
-    }
-
-    [Flags]
-    public enum WindowManagerFlags
-    {
-        KeepScreenOn = 128,
-        Fullscreen = 1024,
     }
 
     [Flags]
@@ -230,11 +170,6 @@ namespace Android.Views
         AdjustPan = 32,
     }
 
-    public enum WindowFeatures
-    {
-        NoTitle = 1,
-    }
-
     public class Window : Java.Lang.Object
     {
         public Window(Context context)
@@ -244,33 +179,11 @@ namespace Android.Views
 
         public Context Context { get; }
 
-        public WindowManagerFlags Flags { get; private set; }
-
         public SoftInput SoftInputMode { get; private set; }
-
-        public void AddFlags(WindowManagerFlags flags)
-        {
-            this.Flags |= flags;
-        }
-
-        public void ClearFlags(WindowManagerFlags flags)
-        {
-            this.Flags &= ~flags;
-        }
-
-        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask)
-        {
-            this.Flags = (this.Flags & ~mask) | (flags & mask);
-        }
 
         public void SetSoftInputMode(SoftInput mode)
         {
             this.SoftInputMode = mode;
-        }
-
-        public bool RequestFeature(WindowFeatures feature)
-        {
-            return true;
         }
     }
 }
@@ -293,37 +206,18 @@ namespace Android.Views.InputMethods
         NotAlways = 2,
     }
 
-    [Flags]
-    public enum ShowFlags
-    {
-        None = 0,
-        Implicit = 1,
-        Forced = 2,
-    }
-
-    /// <summary>The soft keyboard: the device has none to show, it only remembers whether the app asked for it.</summary>
+    /// <summary>The soft keyboard: the device has none to show, it only remembers whether the app asked to hide it.</summary>
     public sealed class InputMethodManager : Java.Lang.Object
     {
         public static readonly InputMethodManager Instance = new InputMethodManager();
 
-        public bool KeyboardShown { get; private set; }
+        public bool KeyboardShown { get; private set; } = true;
 
         public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags)
         {
             var wasShown = this.KeyboardShown;
             this.KeyboardShown = false;
             return wasShown;
-        }
-
-        public bool ShowSoftInput(View view, ShowFlags flags)
-        {
-            this.KeyboardShown = true;
-            return true;
-        }
-
-        public void ToggleSoftInput(ShowFlags showFlags, HideSoftInputFlags hideFlags)
-        {
-            this.KeyboardShown = !this.KeyboardShown;
         }
     }
 }

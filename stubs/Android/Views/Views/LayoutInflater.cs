@@ -254,23 +254,6 @@ namespace Android.Views
             return attr?.Value;
         }
 
-        public int GetAttributeResourceValue(string namespaceUri, string name, int defaultValue)
-        {
-            var value = ResourceTable.Resolve(this.GetAttributeValue(namespaceUri, name));
-            return value == 0 ? defaultValue : value;
-        }
-
-        public bool GetAttributeBooleanValue(string namespaceUri, string name, bool defaultValue)
-        {
-            var value = this.GetAttributeValue(namespaceUri, name);
-            return value == null ? defaultValue : value == "true";
-        }
-
-        public int GetAttributeIntValue(string namespaceUri, string name, int defaultValue)
-        {
-            return int.TryParse(this.GetAttributeValue(namespaceUri, name), out var value) ? value : defaultValue;
-        }
-
         /// <summary>Value of android:name, or null.</summary>
         public string Get(string name)
         {

@@ -1,4 +1,4 @@
-// Stand-in for Android.Views.View of Mono.Android: ids, tags, visibility, click/focus/touch events, posts through the
+// Stand-in for Android.Views.View of Mono.Android: ids, tags, visibility, click and focus events, posts through the
 // device's UI thread, a small measure/layout pass (for Width/Height/Top and GlobalLayout) and a dump line for the device.
 using System;
 using System.Collections.Generic;
@@ -38,11 +38,7 @@ namespace Android.Views
 
     public interface IViewParent
     {
-        IViewParent Parent { get; }
-
         void RequestDisallowInterceptTouchEvent(bool disallowIntercept);
-
-        void RequestLayout();
     }
 
     public class View : Java.Lang.Object
@@ -56,7 +52,6 @@ namespace Android.Views
         private ViewStates visibility;
         private ViewGroup.LayoutParams layoutParameters;
         private ViewTreeObserver observer;
-        private Dictionary<int, Java.Lang.Object> keyedTags;
         private bool selected;
 
         public View(Context context)
@@ -74,21 +69,7 @@ namespace Android.Views
 
         public event EventHandler Click;
 
-        public event EventHandler<LongClickEventArgs> LongClick;
-
         public event EventHandler<FocusChangeEventArgs> FocusChange;
-
-        public event EventHandler<TouchEventArgs> Touch;
-
-        public interface IOnClickListener
-        {
-            void OnClick(View v);
-        }
-
-        public interface IOnTouchListener
-        {
-            bool OnTouch(View v, MotionEvent e);
-        }
 
         public Context Context { get; }
 
@@ -115,22 +96,6 @@ namespace Android.Views
             }
         }
 
-        public bool IsShown
-        {
-            get
-            {
-                for (var v = this; v != null; v = v.Parent as View)
-                {
-                    if (v.Visibility != ViewStates.Visible)
-                    {
-                        return false;
-                    }
-                }
-
-                return true;
-            }
-        }
-
         public IViewParent Parent { get; internal set; }
 
         public View RootView
@@ -151,8 +116,6 @@ namespace Android.Views
 
         public bool Clickable { get; set; }
 
-        public bool LongClickable { get; set; }
-
         public virtual bool Focusable { get; set; }
 
         public bool FocusableInTouchMode { get; set; }
@@ -162,10 +125,6 @@ namespace Android.Views
             get { return this.selected; }
             set { this.selected = value; }
         }
-
-        public bool Pressed { get; set; }
-
-        public bool Activated { get; set; }
 
         public bool IsFocused { get { return focused == this; } }
 
@@ -245,19 +204,7 @@ namespace Android.Views
 
         public bool HorizontalScrollBarEnabled { get; set; } = true;
 
-        public bool VerticalFadingEdgeEnabled { get; set; }
-
-        public bool HorizontalFadingEdgeEnabled { get; set; }
-
         public ScrollbarStyles ScrollBarStyle { get; set; }
-
-        public float Alpha { get; set; } = 1f;
-
-        public float TranslationX { get; set; }
-
-        public float TranslationY { get; set; }
-
-        public Animation Animation { get; private set; }
 
         public ViewTreeObserver ViewTreeObserver
         {
@@ -267,38 +214,6 @@ namespace Android.Views
         protected virtual float LeftFadingEdgeStrength { get { return 0f; } }
 
         protected virtual float RightFadingEdgeStrength { get { return 0f; } }
-
-        protected virtual float TopFadingEdgeStrength { get { return 0f; } }
-
-        protected virtual float BottomFadingEdgeStrength { get { return 0f; } }
-
-        public Java.Lang.Object GetTag(int key)
-        {
-            return this.keyedTags != null && this.keyedTags.TryGetValue(key, out var tag) ? tag : null;
-        }
-
-        public void SetTag(int key, Java.Lang.Object tag)
-        {
-            (this.keyedTags ?? (this.keyedTags = new Dictionary<int, Java.Lang.Object>()))[key] = tag;
-        }
-
-        public void SetOnClickListener(IOnClickListener listener)
-        {
-            this.Click = null;
-            if (listener != null)
-            {
-                this.Click += (sender, e) => listener.OnClick(this);
-            }
-        }
-
-        public void SetOnTouchListener(IOnTouchListener listener)
-        {
-            this.Touch = null;
-            if (listener != null)
-            {
-                this.Touch += (sender, e) => e.Handled = listener.OnTouch(this, e.Event);
-            }
-        }
 
         public virtual bool PerformClick()
         {
@@ -349,35 +264,6 @@ namespace Android.Views
             get { return this.Clickable || this.Click != null; }
         }
 
-        public virtual bool PerformLongClick()
-        {
-            var handler = this.LongClick;
-            if (handler == null)
-            {
-                return false;
-            }
-
-            var args = new LongClickEventArgs(true);
-            handler(this, args);
-            return args.Handled;
-        }
-
-        public virtual bool DispatchTouchEvent(MotionEvent e)
-        {
-            var handler = this.Touch;
-            if (handler != null && this.Enabled)
-            {
-                var args = new TouchEventArgs(true, e);
-                handler(this, args);
-                if (args.Handled)
-                {
-                    return true;
-                }
-            }
-
-            return this.OnTouchEvent(e);
-        }
-
         public virtual bool OnTouchEvent(MotionEvent e)
         {
             if (e.Action == MotionEventActions.Up && this.Enabled && this.Click != null)
@@ -421,24 +307,14 @@ namespace Android.Views
 
         public bool Post(Action action)
         {
-            DeviceHost.Post(action, 0, this);
+            DeviceHost.Post(action);
             return true;
-        }
-
-        public bool Post(Java.Lang.IRunnable action)
-        {
-            return this.Post(action.Run);
         }
 
         public bool PostDelayed(Action action, long delayMillis)
         {
-            DeviceHost.Post(action, delayMillis, this);
+            DeviceHost.Post(action, delayMillis);
             return true;
-        }
-
-        public bool PostDelayed(Java.Lang.IRunnable action, long delayMillis)
-        {
-            return this.PostDelayed(action.Run, delayMillis);
         }
 
         public View FindViewById(int id)
@@ -456,32 +332,10 @@ namespace Android.Views
             return this.Id == id ? this : null;
         }
 
-        public View FindViewWithTag(Java.Lang.Object tag)
-        {
-            return this.FindViewWithTagTraversal(tag);
-        }
-
-        internal virtual View FindViewWithTagTraversal(Java.Lang.Object tag)
-        {
-            return tag != null && tag.Equals(this.Tag) ? this : null;
-        }
-
         public void SetBackgroundResource(int resid)
         {
             this.Background = resid == 0 ? null : this.Resources.GetDrawable(resid);
             this.BackgroundSetByCode = this.Background?.Name;
-        }
-
-        public void SetBackgroundColor(Color color)
-        {
-            this.Background = new ColorDrawable(color);
-            this.BackgroundSetByCode = color.ToString();
-        }
-
-        public void SetBackgroundDrawable(Drawable drawable)
-        {
-            this.Background = drawable;
-            this.BackgroundSetByCode = drawable?.Name;
         }
 
         public void SetPadding(int left, int top, int right, int bottom)
@@ -493,16 +347,6 @@ namespace Android.Views
             this.RequestLayout();
         }
 
-        public void SetMinimumHeight(int minHeight)
-        {
-            this.MinimumHeight = minHeight;
-        }
-
-        public void SetMinimumWidth(int minWidth)
-        {
-            this.MinimumWidth = minWidth;
-        }
-
         public void ScrollTo(int x, int y)
         {
             if (x != this.ScrollX || y != this.ScrollY)
@@ -512,11 +356,6 @@ namespace Android.Views
                 this.ScrollY = y;
                 this.OnScrollChanged(x, y, oldX, oldY);
             }
-        }
-
-        public void ScrollBy(int x, int y)
-        {
-            this.ScrollTo(this.ScrollX + x, this.ScrollY + y);
         }
 
         protected virtual void OnScrollChanged(int l, int t, int oldl, int oldt)
@@ -536,32 +375,12 @@ namespace Android.Views
             location[1] = y;
         }
 
-        public void GetLocationInWindow(int[] location)
-        {
-            this.GetLocationOnScreen(location);
-        }
-
         public void StartAnimation(Animation animation)
         {
-            this.Animation = animation;
             animation.Run(this);
         }
 
-        public void ClearAnimation()
-        {
-            this.Animation?.Cancel();
-            this.Animation = null;
-        }
-
         public void Invalidate()
-        {
-        }
-
-        public void PostInvalidate()
-        {
-        }
-
-        public void ForceLayout()
         {
         }
 
@@ -594,8 +413,11 @@ namespace Android.Views
         private void LayoutAsRoot()
         {
             var metrics = this.Resources.DisplayMetrics;
-            this.Measure(MeasureSpec.MakeMeasureSpec(metrics.WidthPixels, MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec(0, MeasureSpecMode.Unspecified));
-            this.Layout(0, 0, this.MeasuredWidth, Math.Max(this.MeasuredHeight, metrics.HeightPixels));
+            var wrap = this.LayoutParameters?.Height == ViewGroup.LayoutParams.WrapContent;
+            this.Measure(
+                MeasureSpec.MakeMeasureSpec(metrics.WidthPixels, MeasureSpecMode.Exactly),
+                MeasureSpec.MakeMeasureSpec(wrap ? 0 : metrics.HeightPixels, wrap ? MeasureSpecMode.Unspecified : MeasureSpecMode.Exactly));
+            this.Layout(0, 0, this.MeasuredWidth, this.MeasuredHeight);
             var observers = new List<ViewTreeObserver>();
             this.CollectObservers(observers);
             foreach (var o in observers)
@@ -630,11 +452,6 @@ namespace Android.Views
             this.MeasuredHeight = measuredHeight;
         }
 
-        public static int GetDefaultSize(int size, int measureSpec)
-        {
-            return MeasureSpec.GetMode(measureSpec) == MeasureSpecMode.Unspecified ? size : MeasureSpec.GetSize(measureSpec);
-        }
-
         internal static int Resolve(int desired, int spec)
         {
             switch (MeasureSpec.GetMode(spec))
@@ -666,31 +483,16 @@ namespace Android.Views
 
         public void Layout(int l, int t, int r, int b)
         {
-            int oldW = this.Width, oldH = this.Height;
             var changed = l != this.Left || t != this.Top || r != this.Right || b != this.Bottom;
             this.Left = l;
             this.Top = t;
             this.Right = r;
             this.Bottom = b;
-            if (changed && (oldW != this.Width || oldH != this.Height))
-            {
-                this.OnSizeChanged(this.Width, this.Height, oldW, oldH);
-            }
-
             this.OnLayout(changed, l, t, r, b);
         }
 
         protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom)
         {
-        }
-
-        protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh)
-        {
-        }
-
-        public void Draw(Canvas canvas)
-        {
-            this.OnDraw(canvas);
         }
 
         protected virtual void OnDraw(Canvas canvas)
@@ -766,7 +568,7 @@ namespace Android.Views
             var tag = a.Get("tag");
             if (tag != null)
             {
-                this.Tag = ResourceTable.Text(tag);
+                this.Tag = new Java.Lang.String(ResourceTable.Text(tag));
             }
         }
 
@@ -851,29 +653,6 @@ namespace Android.Views
 
             public bool HasFocus { get; }
         }
-
-        public class TouchEventArgs : EventArgs
-        {
-            public TouchEventArgs(bool handled, MotionEvent e)
-            {
-                this.Handled = handled;
-                this.Event = e;
-            }
-
-            public bool Handled { get; set; }
-
-            public MotionEvent Event { get; }
-        }
-
-        public class LongClickEventArgs : EventArgs
-        {
-            public LongClickEventArgs(bool handled)
-            {
-                this.Handled = handled;
-            }
-
-            public bool Handled { get; set; }
-        }
     }
 
     /// <summary>The token of the device's one window, handed to the input method manager.</summary>
@@ -886,14 +665,10 @@ namespace Android.Views
     {
         private readonly List<IOnGlobalLayoutListener> listeners = new List<IOnGlobalLayoutListener>();
 
-        public event EventHandler GlobalLayout;
-
         public interface IOnGlobalLayoutListener
         {
             void OnGlobalLayout();
         }
-
-        public bool IsAlive { get { return true; } }
 
         public void AddOnGlobalLayoutListener(IOnGlobalLayoutListener listener)
         {
@@ -916,8 +691,6 @@ namespace Android.Views
             {
                 listener.OnGlobalLayout();
             }
-
-            this.GlobalLayout?.Invoke(this, EventArgs.Empty);
         }
     }
 }

@@ -42,7 +42,7 @@ namespace Android.Views
             }
         }
 
-        public bool DisallowIntercept { get; private set; }
+        internal bool DisallowIntercept { get; private set; }
 
         public virtual View GetChildAt(int index)
         {
@@ -59,19 +59,9 @@ namespace Android.Views
             this.AddView(child, -1, child.LayoutParameters);
         }
 
-        public void AddView(View child, int index)
-        {
-            this.AddView(child, index, child.LayoutParameters);
-        }
-
         public void AddView(View child, LayoutParams @params)
         {
             this.AddView(child, -1, @params);
-        }
-
-        public void AddView(View child, int width, int height)
-        {
-            this.AddView(child, -1, new LayoutParams(width, height));
         }
 
         public virtual void AddView(View child, int index, LayoutParams @params)
@@ -99,11 +89,6 @@ namespace Android.Views
                 view.Parent = null;
                 this.RequestLayout();
             }
-        }
-
-        public void RemoveViewAt(int index)
-        {
-            this.RemoveView(this.children[index]);
         }
 
         public virtual void RemoveAllViews()
@@ -141,11 +126,6 @@ namespace Android.Views
             (this.Parent as ViewGroup)?.RequestDisallowInterceptTouchEvent(disallowIntercept);
         }
 
-        public virtual bool OnInterceptTouchEvent(MotionEvent ev)
-        {
-            return false;
-        }
-
         protected virtual LayoutParams GenerateDefaultLayoutParams()
         {
             return new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
@@ -178,26 +158,6 @@ namespace Android.Views
             return null;
         }
 
-        internal override View FindViewWithTagTraversal(Java.Lang.Object tag)
-        {
-            var self = base.FindViewWithTagTraversal(tag);
-            if (self != null)
-            {
-                return self;
-            }
-
-            foreach (var child in this.children)
-            {
-                var found = child.FindViewWithTagTraversal(tag);
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-
-            return null;
-        }
-
         internal override void CollectObservers(List<ViewTreeObserver> list)
         {
             base.CollectObservers(list);
@@ -216,53 +176,121 @@ namespace Android.Views
         /// <summary>True when children lie on top of each other (FrameLayout).</summary>
         internal virtual bool Overlays { get { return false; } }
 
+        /// <summary>True when children are measured without a height limit (ScrollView, lists).</summary>
+        internal virtual bool ScrollsVertically { get { return false; } }
+
+        /// <summary>
+        /// Children are measured in order (horizontal rows share the width left; weighted children of a LinearLayout share
+        /// what the others left), then this group wraps them unless its own size is fixed.
+        /// </summary>
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
-            var available = this.ScrollsHorizontally || MeasureSpec.GetMode(widthMeasureSpec) == MeasureSpecMode.Unspecified
+            var horizontal = this.StacksHorizontally;
+            var availW = this.ScrollsHorizontally || MeasureSpec.GetMode(widthMeasureSpec) == MeasureSpecMode.Unspecified
                 ? -1
                 : MeasureSpec.GetSize(widthMeasureSpec) - this.PaddingLeft - this.PaddingRight;
-            int sumW = 0, sumH = 0, maxW = 0, maxH = 0;
-            foreach (var child in this.children)
+            var availH = this.ScrollsVertically || MeasureSpec.GetMode(heightMeasureSpec) != MeasureSpecMode.Exactly
+                ? -1
+                : MeasureSpec.GetSize(heightMeasureSpec) - this.PaddingTop - this.PaddingBottom;
+            var kids = this.children.FindAll(c => c.Visibility != ViewStates.Gone);
+            var totalWeight = 0f;
+            int usedW = 0, usedH = 0, maxW = 0, maxH = 0;
+            foreach (var child in kids)
             {
-                if (child.Visibility == ViewStates.Gone)
+                var lp = LayoutOf(child);
+                if (lp.HasWeight && (horizontal ? availW >= 0 : availH >= 0))
                 {
+                    totalWeight += ((Android.Widget.LinearLayout.LayoutParams)lp).Weight;
                     continue;
                 }
 
-                var lp = child.LayoutParameters ?? this.GenerateDefaultLayoutParams();
-                var margins = lp as MarginLayoutParams;
-                var mw = margins == null ? 0 : margins.LeftMargin + margins.RightMargin;
-                var mh = margins == null ? 0 : margins.TopMargin + margins.BottomMargin;
-                var room = available < 0 ? -1 : Math.Max(0, available - mw - (this.StacksHorizontally ? sumW : 0));
-                int childW;
-                if (lp.Width >= 0 && !(lp.Width == 0 && lp.HasWeight))
-                {
-                    childW = MeasureSpec.MakeMeasureSpec(lp.Width, MeasureSpecMode.Exactly);
-                }
-                else if (room < 0 || (this.StacksHorizontally && lp.Width == LayoutParams.WrapContent))
-                {
-                    childW = room < 0 ? MeasureSpec.MakeMeasureSpec(0, MeasureSpecMode.Unspecified) : MeasureSpec.MakeMeasureSpec(room, MeasureSpecMode.AtMost);
-                }
-                else
-                {
-                    childW = MeasureSpec.MakeMeasureSpec(room, lp.Width == LayoutParams.WrapContent ? MeasureSpecMode.AtMost : MeasureSpecMode.Exactly);
-                }
-
-                var childH = lp.Height >= 0 && !(lp.Height == 0 && lp.HasWeight)
-                    ? MeasureSpec.MakeMeasureSpec(lp.Height, MeasureSpecMode.Exactly)
-                    : MeasureSpec.MakeMeasureSpec(0, MeasureSpecMode.Unspecified);
-                child.Measure(childW, childH);
-                sumW += child.MeasuredWidth + mw;
-                sumH += child.MeasuredHeight + mh;
-                maxW = Math.Max(maxW, child.MeasuredWidth + mw);
-                maxH = Math.Max(maxH, child.MeasuredHeight + mh);
+                var roomW = availW < 0 ? -1 : Math.Max(0, availW - (horizontal ? usedW : 0));
+                var roomH = availH < 0 ? -1 : Math.Max(0, availH - (horizontal || this.Overlays ? 0 : usedH));
+                child.Measure(SpecFor(lp.Width, roomW, Margins(lp, true)), SpecFor(lp.Height, roomH, Margins(lp, false)));
+                Add(child, lp, ref usedW, ref usedH, ref maxW, ref maxH);
             }
 
-            var contentW = this.StacksHorizontally ? sumW : maxW;
-            var contentH = this.StacksHorizontally || this.Overlays ? maxH : sumH;
+            if (totalWeight > 0)
+            {
+                var left = Math.Max(0, horizontal ? availW - usedW : availH - usedH);
+                foreach (var child in kids)
+                {
+                    var lp = LayoutOf(child);
+                    if (!lp.HasWeight)
+                    {
+                        continue;
+                    }
+
+                    var share = (int)(left * ((Android.Widget.LinearLayout.LayoutParams)lp).Weight / totalWeight);
+                    var exact = MeasureSpec.MakeMeasureSpec(Math.Max(0, share - Margins(lp, horizontal)), MeasureSpecMode.Exactly);
+                    child.Measure(
+                        horizontal ? exact : SpecFor(lp.Width, availW, Margins(lp, true)),
+                        horizontal ? SpecFor(lp.Height, availH, Margins(lp, false)) : exact);
+                    Add(child, lp, ref usedW, ref usedH, ref maxW, ref maxH);
+                }
+            }
+
+            var contentW = horizontal ? usedW : maxW;
+            var contentH = horizontal || this.Overlays ? maxH : usedH;
             var w = Resolve(Math.Max(this.MinimumWidth, contentW + this.PaddingLeft + this.PaddingRight), widthMeasureSpec);
             var h = Resolve(Math.Max(this.MinimumHeight, contentH + this.PaddingTop + this.PaddingBottom), heightMeasureSpec);
+            if (this.Overlays && !this.ScrollsVertically)
+            {
+                // Children of a frame that match its height get the frame's final height.
+                foreach (var child in kids)
+                {
+                    var lp = LayoutOf(child);
+                    var height = h - this.PaddingTop - this.PaddingBottom - Margins(lp, false);
+                    if (lp.Height == LayoutParams.MatchParent && child.MeasuredHeight != height)
+                    {
+                        child.Measure(SpecFor(lp.Width, availW, Margins(lp, true)), MeasureSpec.MakeMeasureSpec(Math.Max(0, height), MeasureSpecMode.Exactly));
+                    }
+                }
+            }
+
             this.SetMeasuredDimension(w, h);
+        }
+
+        private LayoutParams LayoutOf(View child)
+        {
+            return child.LayoutParameters ?? this.GenerateDefaultLayoutParams();
+        }
+
+        private static int Margins(LayoutParams lp, bool horizontal)
+        {
+            var m = lp as MarginLayoutParams;
+            return m == null ? 0 : horizontal ? m.LeftMargin + m.RightMargin : m.TopMargin + m.BottomMargin;
+        }
+
+        private static void Add(View child, LayoutParams lp, ref int usedW, ref int usedH, ref int maxW, ref int maxH)
+        {
+            usedW += child.MeasuredWidth + Margins(lp, true);
+            usedH += child.MeasuredHeight + Margins(lp, false);
+            maxW = Math.Max(maxW, child.MeasuredWidth + Margins(lp, true));
+            maxH = Math.Max(maxH, child.MeasuredHeight + Margins(lp, false));
+        }
+
+        /// <summary>Measure spec of a child dimension: a fixed size, all the room (match_parent), or at most the room (wrap_content).</summary>
+        private static int SpecFor(int size, int room, int margins)
+        {
+            if (size >= 0)
+            {
+                return MeasureSpec.MakeMeasureSpec(size, MeasureSpecMode.Exactly);
+            }
+
+            if (room < 0)
+            {
+                return MeasureSpec.MakeMeasureSpec(0, MeasureSpecMode.Unspecified);
+            }
+
+            var space = Math.Max(0, room - margins);
+            return MeasureSpec.MakeMeasureSpec(space, size == LayoutParams.MatchParent ? MeasureSpecMode.Exactly : MeasureSpecMode.AtMost);
+        }
+
+        /// <summary>Where an overlaid child sits (FrameLayout's layout_gravity, RelativeLayout's alignParent rules).</summary>
+        internal virtual GravityFlags GravityOf(View child)
+        {
+            return GravityFlags.NoGravity;
         }
 
         protected override void OnLayout(bool changed, int l, int t, int r, int b)
@@ -275,17 +303,27 @@ namespace Android.Views
                     continue;
                 }
 
-                var margins = child.LayoutParameters as MarginLayoutParams;
-                var left = x + (margins?.LeftMargin ?? 0);
-                var top = y + (margins?.TopMargin ?? 0);
-                child.Layout(left, top, left + child.MeasuredWidth, top + child.MeasuredHeight);
+                var m = child.LayoutParameters as MarginLayoutParams;
+                int w = child.MeasuredWidth, h = child.MeasuredHeight;
+                var left = x + (m?.LeftMargin ?? 0);
+                var top = y + (m?.TopMargin ?? 0);
+                if (this.Overlays)
+                {
+                    var gravity = (int)this.GravityOf(child);
+                    left = (gravity & 7) == (int)GravityFlags.Right ? this.Width - this.PaddingRight - (m?.RightMargin ?? 0) - w
+                        : (gravity & 7) == (int)GravityFlags.CenterHorizontal ? (this.Width - w) / 2 : left;
+                    top = (gravity & 0x70) == (int)GravityFlags.Bottom ? this.Height - this.PaddingBottom - (m?.BottomMargin ?? 0) - h
+                        : (gravity & 0x70) == (int)GravityFlags.CenterVertical ? (this.Height - h) / 2 : top;
+                }
+
+                child.Layout(left, top, left + w, top + h);
                 if (this.StacksHorizontally)
                 {
-                    x = left + child.MeasuredWidth + (margins?.RightMargin ?? 0);
+                    x = left + w + (m?.RightMargin ?? 0);
                 }
                 else if (!this.Overlays)
                 {
-                    y = top + child.MeasuredHeight + (margins?.BottomMargin ?? 0);
+                    y = top + h + (m?.BottomMargin ?? 0);
                 }
             }
         }
@@ -302,10 +340,6 @@ namespace Android.Views
                 this.Height = height;
             }
 
-            public LayoutParams(LayoutParams source) : this(source.Width, source.Height)
-            {
-            }
-
             public int Width { get; set; }
 
             public int Height { get; set; }
@@ -317,14 +351,6 @@ namespace Android.Views
         {
             public MarginLayoutParams(int width, int height) : base(width, height)
             {
-            }
-
-            public MarginLayoutParams(LayoutParams source) : base(source)
-            {
-                if (source is MarginLayoutParams m)
-                {
-                    this.SetMargins(m.LeftMargin, m.TopMargin, m.RightMargin, m.BottomMargin);
-                }
             }
 
             public int LeftMargin { get; set; }

@@ -1,8 +1,7 @@
 // Stand-in for the adapter types of Android.Widget (IAdapter, IListAdapter, IWrapperListAdapter, BaseAdapter,
-// BaseAdapter<T>, ArrayAdapter<T>) of Mono.Android: adapters tell their DataSetObservers about changes.
+// BaseAdapter<T>) of Mono.Android: adapters tell their DataSetObservers about changes.
 using System;
 using System.Collections.Generic;
-using Android.Content;
 using Android.Database;
 using Android.Views;
 
@@ -99,27 +98,15 @@ namespace Android.Widget
 
         public virtual void NotifyDataSetChanged()
         {
-            foreach (var observer in this.Observers())
-            {
-                observer.OnChanged();
-            }
-        }
-
-        public virtual void NotifyDataSetInvalidated()
-        {
-            foreach (var observer in this.Observers())
-            {
-                observer.OnInvalidated();
-            }
-        }
-
-        private DataSetObserver[] Observers()
-        {
+            DataSetObserver[] copy;
             lock (this.observers)
             {
-                var copy = this.observers.ToArray();
-                Array.Reverse(copy);
-                return copy;
+                copy = this.observers.ToArray();
+            }
+
+            foreach (var observer in copy)
+            {
+                observer.OnChanged();
             }
         }
     }
@@ -127,65 +114,5 @@ namespace Android.Widget
     public abstract class BaseAdapter<T> : BaseAdapter
     {
         public abstract T this[int position] { get; }
-    }
-
-    public class ArrayAdapter<T> : BaseAdapter<T>
-    {
-        private readonly Context context;
-        private readonly int resource;
-        private readonly int textViewResourceId;
-        private readonly List<T> objects;
-
-        public ArrayAdapter(Context context, int textViewResourceId) : this(context, textViewResourceId, new List<T>())
-        {
-        }
-
-        public ArrayAdapter(Context context, int textViewResourceId, IList<T> objects) : this(context, textViewResourceId, 0, objects)
-        {
-        }
-
-        public ArrayAdapter(Context context, int resource, int textViewResourceId, IList<T> objects)
-        {
-            this.context = context;
-            this.resource = resource;
-            this.textViewResourceId = textViewResourceId;
-            this.objects = new List<T>(objects);
-        }
-
-        public Context Context { get { return this.context; } }
-
-        public override int Count { get { return this.objects.Count; } }
-
-        public override T this[int position] { get { return this.objects[position]; } }
-
-        public void Add(T item)
-        {
-            this.objects.Add(item);
-            this.NotifyDataSetChanged();
-        }
-
-        public void Clear()
-        {
-            this.objects.Clear();
-            this.NotifyDataSetChanged();
-        }
-
-        public override Java.Lang.Object GetItem(int position)
-        {
-            return this.objects[position]?.ToString();
-        }
-
-        public override long GetItemId(int position)
-        {
-            return position;
-        }
-
-        public override View GetView(int position, View convertView, ViewGroup parent)
-        {
-            var view = convertView ?? LayoutInflater.From(this.context).Inflate(this.resource, parent, false);
-            var text = (TextView)(this.textViewResourceId == 0 ? view : view.FindViewById(this.textViewResourceId));
-            text.Text = this.objects[position]?.ToString();
-            return view;
-        }
     }
 }

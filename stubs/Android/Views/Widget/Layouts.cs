@@ -41,17 +41,12 @@ namespace Android.Widget
 
         public Orientation Orientation { get; set; }
 
-        public GravityFlags Gravity { get; set; }
-
-        public float WeightSum { get; set; }
-
         internal override bool StacksHorizontally { get { return this.Orientation == Orientation.Horizontal; } }
 
         internal override void ApplyAttributes(XmlAttributes a)
         {
             base.ApplyAttributes(a);
             this.Orientation = a.Get("orientation") == "vertical" ? Orientation.Vertical : Orientation.Horizontal;
-            this.Gravity = a.Gravity("gravity");
         }
 
         internal override ViewGroup.LayoutParams GenerateLayoutParams(XmlAttributes a)
@@ -59,13 +54,6 @@ namespace Android.Widget
             var lp = new LayoutParams(a.Size("layout_width"), a.Size("layout_height"), a.Float("layout_weight", 0f)) { Gravity = a.Gravity("layout_gravity") };
             lp.ReadMargins(a);
             return lp;
-        }
-
-        protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams()
-        {
-            return this.Orientation == Orientation.Horizontal
-                ? new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent)
-                : new LayoutParams(LayoutParams.MatchParent, LayoutParams.WrapContent);
         }
 
         public new class LayoutParams : MarginLayoutParams
@@ -79,10 +67,6 @@ namespace Android.Widget
                 this.Weight = weight;
             }
 
-            public LayoutParams(ViewGroup.LayoutParams source) : base(source)
-            {
-            }
-
             public float Weight { get; set; }
 
             public GravityFlags Gravity { get; set; }
@@ -93,15 +77,6 @@ namespace Android.Widget
 
     public enum LayoutRules
     {
-        LeftOf = 0,
-        RightOf = 1,
-        Above = 2,
-        Below = 3,
-        AlignBaseline = 4,
-        AlignLeft = 5,
-        AlignTop = 6,
-        AlignRight = 7,
-        AlignBottom = 8,
         AlignParentLeft = 9,
         AlignParentTop = 10,
         AlignParentRight = 11,
@@ -111,6 +86,7 @@ namespace Android.Widget
         CenterVertical = 15,
     }
 
+    /// <summary>Children lie on top of each other, placed by their alignParent / center rules (other rules are not followed).</summary>
     public class RelativeLayout : ViewGroup
     {
         public RelativeLayout(Context context) : base(context)
@@ -121,11 +97,31 @@ namespace Android.Widget
         {
         }
 
+        internal override bool Overlays { get { return true; } }
+
         internal override ViewGroup.LayoutParams GenerateLayoutParams(XmlAttributes a)
         {
             var lp = new LayoutParams(a.Size("layout_width"), a.Size("layout_height"));
             lp.ReadMargins(a);
+            foreach (LayoutRules rule in Enum.GetValues(typeof(LayoutRules)))
+            {
+                var name = rule.ToString();
+                if (a.Get("layout_" + char.ToLowerInvariant(name[0]) + name.Substring(1)) == "true")
+                {
+                    lp.AddRule(rule);
+                }
+            }
+
             return lp;
+        }
+
+        internal override GravityFlags GravityOf(View child)
+        {
+            var rules = (child.LayoutParameters as LayoutParams)?.GetRules() ?? new int[16];
+            var g = rules[(int)LayoutRules.AlignParentRight] != 0 ? GravityFlags.Right
+                : rules[(int)LayoutRules.CenterInParent] != 0 || rules[(int)LayoutRules.CenterHorizontal] != 0 ? GravityFlags.CenterHorizontal : 0;
+            return g | (rules[(int)LayoutRules.AlignParentBottom] != 0 ? GravityFlags.Bottom
+                : rules[(int)LayoutRules.CenterInParent] != 0 || rules[(int)LayoutRules.CenterVertical] != 0 ? GravityFlags.CenterVertical : 0);
         }
 
         public new class LayoutParams : MarginLayoutParams
@@ -136,23 +132,9 @@ namespace Android.Widget
             {
             }
 
-            public LayoutParams(ViewGroup.LayoutParams source) : base(source)
-            {
-            }
-
             public void AddRule(LayoutRules verb)
             {
                 this.rules[(int)verb] = -1;
-            }
-
-            public void AddRule(LayoutRules verb, int anchor)
-            {
-                this.rules[(int)verb] = anchor;
-            }
-
-            public void RemoveRule(LayoutRules verb)
-            {
-                this.rules[(int)verb] = 0;
             }
 
             public int[] GetRules()
@@ -162,6 +144,7 @@ namespace Android.Widget
         }
     }
 
+    /// <summary>Children lie on top of each other at the top left, or where their layout_gravity puts them.</summary>
     public class FrameLayout : ViewGroup
     {
         public FrameLayout(Context context) : base(context)
@@ -174,9 +157,14 @@ namespace Android.Widget
 
         internal override bool Overlays { get { return true; } }
 
+        internal override GravityFlags GravityOf(View child)
+        {
+            return (child.LayoutParameters as LayoutParams)?.Gravity ?? GravityFlags.NoGravity;
+        }
+
         internal override ViewGroup.LayoutParams GenerateLayoutParams(XmlAttributes a)
         {
-            var lp = new LayoutParams(a.Size("layout_width"), a.Size("layout_height"), a.Gravity("layout_gravity"));
+            var lp = new LayoutParams(a.Size("layout_width"), a.Size("layout_height")) { Gravity = a.Gravity("layout_gravity") };
             lp.ReadMargins(a);
             return lp;
         }
@@ -189,15 +177,6 @@ namespace Android.Widget
         public new class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height)
-            {
-            }
-
-            public LayoutParams(int width, int height, GravityFlags gravity) : base(width, height)
-            {
-                this.Gravity = gravity;
-            }
-
-            public LayoutParams(ViewGroup.LayoutParams source) : base(source)
             {
             }
 
@@ -215,21 +194,7 @@ namespace Android.Widget
         {
         }
 
-        public void SmoothScrollTo(int x, int y)
-        {
-            this.ScrollTo(x, y);
-        }
-
-        public void SmoothScrollBy(int dx, int dy)
-        {
-            this.ScrollBy(dx, dy);
-        }
-
-        public bool FullScroll(FocusSearchDirection direction)
-        {
-            this.ScrollTo(0, direction == FocusSearchDirection.Up ? 0 : Math.Max(0, (this.GetChildAt(0)?.Height ?? 0) - this.Height));
-            return true;
-        }
+        internal override bool ScrollsVertically { get { return true; } }
     }
 
     public class HorizontalScrollView : FrameLayout
@@ -247,14 +212,8 @@ namespace Android.Widget
         /// <summary>Scrolls at once (no frames to animate), kept within the content's width.</summary>
         public void SmoothScrollTo(int x, int y)
         {
-            var content = this.GetChildAt(0);
-            var max = Math.Max(0, (content?.Width ?? 0) - this.Width);
+            var max = Math.Max(0, (this.GetChildAt(0)?.Width ?? 0) - this.Width);
             this.ScrollTo(Math.Max(0, Math.Min(x, max)), y);
-        }
-
-        public void SmoothScrollBy(int dx, int dy)
-        {
-            this.SmoothScrollTo(this.ScrollX + dx, this.ScrollY + dy);
         }
 
         internal override void AppendDump(System.Text.StringBuilder sb)
@@ -264,16 +223,5 @@ namespace Android.Widget
                 sb.Append(" scrollX=").Append(this.ScrollX);
             }
         }
-    }
-}
-
-namespace Android.Views
-{
-    public enum FocusSearchDirection
-    {
-        Up = 33,
-        Down = 130,
-        Left = 17,
-        Right = 66,
     }
 }

@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using System.Text;
 using Android.Content;
 using Android.Database;
-using Android.Graphics;
-using Android.Graphics.Drawables;
 using Android.OS;
 using Android.Util;
 using Android.Views;
@@ -18,17 +16,7 @@ namespace Android.Widget
     {
         public const int InvalidPosition = -1;
 
-        private IOnItemClickListener onItemClickListener;
-
-        protected AdapterView(Context context) : base(context)
-        {
-        }
-
         protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        protected AdapterView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
         {
         }
 
@@ -39,34 +27,13 @@ namespace Android.Widget
             void OnItemClick(AdapterView parent, View view, int position, long id);
         }
 
-        public IOnItemClickListener OnItemClickListener
-        {
-            get { return this.onItemClickListener; }
-            set { this.onItemClickListener = value; }
-        }
+        public IOnItemClickListener OnItemClickListener { get; set; }
 
-        public virtual int FirstVisiblePosition { get { return 0; } }
+        public int FirstVisiblePosition { get { return 0; } }
 
-        public virtual int LastVisiblePosition { get { return this.ChildCount - 1; } }
-
-        public int Count { get { return this.RawAdapter?.Count ?? 0; } }
-
-        public virtual int SelectedItemPosition { get; protected set; } = InvalidPosition;
-
-        public View EmptyView { get; set; }
+        public int SelectedItemPosition { get; protected set; } = InvalidPosition;
 
         internal abstract IAdapter RawAdapter { get; }
-
-        public void SetOnItemClickListener(IOnItemClickListener listener)
-        {
-            this.onItemClickListener = listener;
-        }
-
-        public Java.Lang.Object GetItemAtPosition(int position)
-        {
-            var adapter = this.RawAdapter;
-            return adapter == null || position < 0 ? null : adapter.GetItem(position);
-        }
 
         public long GetItemIdAtPosition(int position)
         {
@@ -74,44 +41,18 @@ namespace Android.Widget
             return adapter == null || position < 0 ? long.MinValue : adapter.GetItemId(position);
         }
 
-        public int GetPositionForView(View view)
+        public bool PerformItemClick(View view, int position, long id)
         {
-            for (var v = view; v != null; v = v.Parent as View)
-            {
-                if (v.Parent == this)
-                {
-                    return this.IndexOfChild(v) + this.FirstVisiblePosition;
-                }
-            }
-
-            return InvalidPosition;
-        }
-
-        public virtual bool PerformItemClick(View view, int position, long id)
-        {
-            var handled = false;
-            if (this.onItemClickListener != null)
-            {
-                this.onItemClickListener.OnItemClick(this, view, position, id);
-                handled = true;
-            }
-
-            var handler = this.ItemClick;
-            if (handler != null)
-            {
-                handler(this, new ItemClickEventArgs(this, view, position, id));
-                handled = true;
-            }
-
-            return handled;
+            this.OnItemClickListener?.OnItemClick(this, view, position, id);
+            this.ItemClick?.Invoke(this, new ItemClickEventArgs(this, view, position, id));
+            return this.OnItemClickListener != null || this.ItemClick != null;
         }
 
         /// <summary>The device's tap on row <paramref name="position"/>: like a finger, it does nothing on a disabled row.</summary>
         public bool PerformItemClick(int position)
         {
-            var adapter = this.RawAdapter as IListAdapter;
             var view = this.GetChildAt(position - this.FirstVisiblePosition);
-            if (view == null || (adapter != null && !adapter.IsEnabled(position)))
+            if (view == null || (this.RawAdapter is IListAdapter adapter && !adapter.IsEnabled(position)))
             {
                 return false;
             }
@@ -141,15 +82,7 @@ namespace Android.Widget
 
     public abstract class AdapterView<T> : AdapterView where T : class, IAdapter
     {
-        protected AdapterView(Context context) : base(context)
-        {
-        }
-
         protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        protected AdapterView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
         {
         }
 
@@ -158,46 +91,19 @@ namespace Android.Widget
         internal override IAdapter RawAdapter { get { return this.Adapter; } }
     }
 
-    public enum ScrollState
-    {
-        Idle = 0,
-        TouchScroll = 1,
-        Fling = 2,
-    }
-
     public abstract class AbsListView : AdapterView<IListAdapter>
     {
-        private readonly Observer observer;
         private readonly List<int> rowTypes = new List<int>();
+        private readonly Observer observer;
         private IListAdapter adapter;
-        private IOnScrollListener scrollListener;
         private bool bindPosted;
-
-        protected AbsListView(Context context) : base(context)
-        {
-            this.observer = new Observer(this);
-        }
 
         protected AbsListView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
             this.observer = new Observer(this);
         }
 
-        protected AbsListView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
-        {
-            this.observer = new Observer(this);
-        }
-
-        public event EventHandler<ScrollEventArgs> Scroll;
-
-        public event EventHandler<ScrollStateChangedEventArgs> ScrollStateChanged;
-
-        public interface IOnScrollListener
-        {
-            void OnScroll(AbsListView view, int firstVisibleItem, int visibleItemCount, int totalItemCount);
-
-            void OnScrollStateChanged(AbsListView view, ScrollState scrollState);
-        }
+        internal override bool ScrollsVertically { get { return true; } }
 
         public override IListAdapter Adapter
         {
@@ -216,30 +122,8 @@ namespace Android.Widget
             }
         }
 
-        public bool ScrollingCacheEnabled { get; set; }
-
-        public bool FastScrollEnabled { get; set; }
-
-        public bool SmoothScrollbarEnabled { get; set; }
-
-        public Color CacheColorHint { get; set; }
-
-        public ChoiceMode ChoiceMode { get; set; }
-
-        public void SetSelector(int resId)
-        {
-        }
-
-        public void SetSelector(Drawable selector)
-        {
-        }
-
-        public void SetOnScrollListener(IOnScrollListener listener)
-        {
-            this.scrollListener = listener;
-        }
-
-        public virtual void SetSelection(int position)
+        /// <summary>Scrolling only records the position (every row is on the device's screen).</summary>
+        public void SetSelection(int position)
         {
             this.SelectedItemPosition = position;
         }
@@ -258,11 +142,6 @@ namespace Android.Widget
         {
         }
 
-        public void SmoothScrollToPositionFromTop(int position, int offset)
-        {
-            this.SetSelection(position);
-        }
-
         private void PostBind()
         {
             if (!this.bindPosted)
@@ -277,9 +156,9 @@ namespace Android.Widget
         {
             this.bindPosted = false;
             var old = new List<View>();
-            for (var i = 0; i < base.ChildCount; i++)
+            for (var i = 0; i < this.ChildCount; i++)
             {
-                old.Add(base.GetChildAt(i));
+                old.Add(this.GetChildAt(i));
             }
 
             var types = new List<int>();
@@ -288,8 +167,8 @@ namespace Android.Widget
             for (var position = 0; position < count; position++)
             {
                 var type = this.adapter.GetItemViewType(position);
-                var convert = position < old.Count && position < this.rowTypes.Count && this.rowTypes[position] == type && old[position].Parent == null ? old[position] : null;
-                var row = this.adapter.GetView(position, convert, this);
+                var reuse = position < old.Count && position < this.rowTypes.Count && this.rowTypes[position] == type && old[position].Parent == null;
+                var row = this.adapter.GetView(position, reuse ? old[position] : null, this);
                 if (row == null || row.Parent == this)
                 {
                     row = new View(this.Context) { Visibility = ViewStates.Gone };
@@ -302,27 +181,7 @@ namespace Android.Widget
 
             this.rowTypes.Clear();
             this.rowTypes.AddRange(types);
-            if (this.EmptyView != null)
-            {
-                this.EmptyView.Visibility = count == 0 ? ViewStates.Visible : ViewStates.Gone;
-            }
-
             this.RequestLayout();
-            this.scrollListener?.OnScroll(this, 0, count, count);
-            this.Scroll?.Invoke(this, new ScrollEventArgs(this, 0, count, count));
-        }
-
-        public void PerformScrollStateChanged(ScrollState state)
-        {
-            this.scrollListener?.OnScrollStateChanged(this, state);
-            this.ScrollStateChanged?.Invoke(this, new ScrollStateChangedEventArgs(this, state));
-        }
-
-        public new class LayoutParams : ViewGroup.LayoutParams
-        {
-            public LayoutParams(int width, int height) : base(width, height)
-            {
-            }
         }
 
         internal override void AppendDump(StringBuilder sb)
@@ -332,38 +191,6 @@ namespace Android.Widget
             {
                 sb.Append(" selection=").Append(this.SelectedItemPosition);
             }
-        }
-
-        public class ScrollEventArgs : EventArgs
-        {
-            public ScrollEventArgs(AbsListView view, int firstVisibleItem, int visibleItemCount, int totalItemCount)
-            {
-                this.View = view;
-                this.FirstVisibleItem = firstVisibleItem;
-                this.VisibleItemCount = visibleItemCount;
-                this.TotalItemCount = totalItemCount;
-            }
-
-            public AbsListView View { get; }
-
-            public int FirstVisibleItem { get; }
-
-            public int VisibleItemCount { get; }
-
-            public int TotalItemCount { get; }
-        }
-
-        public class ScrollStateChangedEventArgs : EventArgs
-        {
-            public ScrollStateChangedEventArgs(AbsListView view, ScrollState scrollState)
-            {
-                this.View = view;
-                this.ScrollState = scrollState;
-            }
-
-            public AbsListView View { get; }
-
-            public ScrollState ScrollState { get; }
         }
 
         private sealed class Observer : DataSetObserver
@@ -387,16 +214,9 @@ namespace Android.Widget
         }
     }
 
-    public enum ChoiceMode
-    {
-        None = 0,
-        Single = 1,
-        Multiple = 2,
-    }
-
     public class ListView : AbsListView
     {
-        public ListView(Context context) : base(context)
+        public ListView(Context context) : base(context, null)
         {
         }
 
@@ -404,19 +224,8 @@ namespace Android.Widget
         {
         }
 
-        public ListView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
+        public ListView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs)
         {
-        }
-
-        public Drawable Divider { get; set; }
-
-        public int DividerHeight { get; set; }
-
-        public bool ItemsCanFocus { get; set; }
-
-        protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams()
-        {
-            return new LayoutParams(LayoutParams.MatchParent, LayoutParams.WrapContent);
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the text and image widgets of Android.Widget (TextView, EditText, Button, ImageView, ImageButton,
-// CheckBox) and Toast of Mono.Android.
+// ProgressBar) and Toast of Mono.Android.
 using System;
 using System.Linq;
 using System.Text;
@@ -13,14 +13,12 @@ using Android.Text.Method;
 using Android.Text.Style;
 using Android.Util;
 using Android.Views;
-using Java.Lang;
 
 namespace Android.Widget
 {
     public class TextView : View
     {
-        private ICharSequence text = new Java.Lang.String(string.Empty);
-        private ITextWatcher watcher;
+        private Java.Lang.ICharSequence text = new Java.Lang.String(string.Empty);
 
         public TextView(Context context) : base(context)
         {
@@ -30,37 +28,39 @@ namespace Android.Widget
         {
         }
 
-        public event EventHandler<TextChangedEventArgs> BeforeTextChanged;
-
         public event EventHandler<TextChangedEventArgs> TextChanged;
-
-        public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
 
         public string Text
         {
             get { return this.text.ToString(); }
-            set { this.SetText(new Java.Lang.String(value)); }
+            set { this.TextFormatted = new Java.Lang.String(value); }
         }
 
-        public ICharSequence TextFormatted
+        public Java.Lang.ICharSequence TextFormatted
         {
-            get { return this.text; }
-            set { this.SetText(value ?? new Java.Lang.String(string.Empty)); }
+            get
+            {
+                return this.text;
+            }
+
+            set
+            {
+                var before = this.text.Length();
+                this.text = value ?? new Java.Lang.String(string.Empty);
+                this.TextChanged?.Invoke(this, new TextChangedEventArgs(this.text.ToString(), 0, before, this.text.Length()));
+                this.RequestLayout();
+            }
         }
 
         public string Hint { get; set; }
 
         public Color CurrentTextColor { get; private set; } = Color.Black;
 
-        public float TextSize { get; set; } = 14f;
-
-        public GravityFlags Gravity { get; set; }
-
         public IMovementMethod MovementMethod { get; set; }
 
-        public int Length()
+        internal override bool TakesTap
         {
-            return this.text.Length();
+            get { return base.TakesTap || this.MovementMethod is LinkMovementMethod; }
         }
 
         public void SetText(int resid)
@@ -68,91 +68,40 @@ namespace Android.Widget
             this.Text = this.Resources.GetString(resid);
         }
 
-        public void SetText(ICharSequence value)
-        {
-            var old = this.text;
-            var before = new TextChangedEventArgs(old.ToString(), 0, old.Length(), value.Length());
-            this.BeforeTextChanged?.Invoke(this, before);
-            this.watcher?.BeforeTextChanged(old, 0, old.Length(), value.Length());
-            this.text = value;
-            this.TextChanged?.Invoke(this, new TextChangedEventArgs(value.ToString(), 0, old.Length(), value.Length()));
-            this.watcher?.OnTextChanged(value, 0, old.Length(), value.Length());
-            if (this.AfterTextChanged != null || this.watcher != null)
-            {
-                var editable = value as IEditable ?? new SpannableStringBuilder(value.ToString());
-                this.AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(editable));
-                this.watcher?.AfterTextChanged(editable);
-            }
-
-            this.RequestLayout();
-        }
-
-        public void SetHint(int resid)
-        {
-            this.Hint = this.Resources.GetString(resid);
-        }
-
-        public void AddTextChangedListener(ITextWatcher textWatcher)
-        {
-            this.watcher = textWatcher;
-        }
-
-        public void RemoveTextChangedListener(ITextWatcher textWatcher)
-        {
-            if (this.watcher == textWatcher)
-            {
-                this.watcher = null;
-            }
-        }
-
         public void SetTextColor(Color color)
         {
             this.CurrentTextColor = color;
-        }
-
-        public void SetTextSize(ComplexUnitType unit, float size)
-        {
-            this.TextSize = size;
-        }
-
-        public void SetSingleLine(bool singleLine)
-        {
-        }
-
-        internal override bool TakesTap
-        {
-            get { return base.TakesTap || this.MovementMethod is LinkMovementMethod; }
         }
 
         /// <summary>A tap on text with links (and a LinkMovementMethod) opens its first link.</summary>
         public override bool PerformClick()
         {
             var handled = base.PerformClick();
-            if (this.MovementMethod is LinkMovementMethod && this.text is SpannableString spanned)
+            var link = (this.text as SpannableString)?.Spans.OfType<ClickableSpan>().FirstOrDefault();
+            if (this.MovementMethod is LinkMovementMethod && link != null)
             {
-                var link = spanned.Spans.Select(s => s.What).OfType<ClickableSpan>().FirstOrDefault();
-                if (link != null)
-                {
-                    link.OnClick(this);
-                    return true;
-                }
+                link.OnClick(this);
+                return true;
             }
 
             return handled;
         }
 
+        /// <summary>About half an em per character and 1.3 em per line (14sp text unless textSize says otherwise).</summary>
         internal override int ContentWidth()
         {
-            var lines = this.ShownText().Split('\n');
-            return System.Math.Max(base.ContentWidth(), lines.Max(l => l.Length) * this.Dp(this.TextSize / 2));
+            return Math.Max(base.ContentWidth(), this.ShownText().Split('\n').Max(l => l.Length) * this.Dp(this.TextSize / 2));
         }
 
         internal override int ContentHeight(int width)
         {
-            var charsPerLine = System.Math.Max(1, (width - this.PaddingLeft - this.PaddingRight) / System.Math.Max(1, this.Dp(this.TextSize / 2)));
-            var lines = this.ShownText().Split('\n').Sum(l => 1 + (l.Length - 1) / charsPerLine);
-            return System.Math.Max(base.ContentHeight(width), lines * this.Dp(this.TextSize * 1.3f));
+            var room = width - this.PaddingLeft - this.PaddingRight;
+            var perLine = room <= 0 ? int.MaxValue : Math.Max(1, room / Math.Max(1, this.Dp(this.TextSize / 2)));
+            var lines = this.ShownText().Split('\n').Sum(l => 1 + (Math.Max(0, l.Length - 1) / perLine));
+            return Math.Max(base.ContentHeight(width), lines * this.Dp(this.TextSize * 1.3f));
         }
+
+        private float TextSize { get; set; } = 14f;
 
         private string ShownText()
         {
@@ -163,21 +112,17 @@ namespace Android.Widget
         internal override void ApplyAttributes(XmlAttributes a)
         {
             base.ApplyAttributes(a);
-            var value = a.Get("text");
-            if (value != null)
+            if (a.Get("text") != null)
             {
-                this.text = new Java.Lang.String(ResourceTable.Text(value));
+                this.text = new Java.Lang.String(ResourceTable.Text(a.Get("text")));
             }
 
-            this.Gravity = a.Gravity("gravity");
-            var hint = a.Get("hint");
-            if (hint != null)
+            if (a.Get("hint") != null)
             {
-                this.Hint = ResourceTable.Text(hint);
+                this.Hint = ResourceTable.Text(a.Get("hint"));
             }
 
-            var size = a.Get("textSize");
-            if (size != null)
+            if (a.Get("textSize") != null)
             {
                 this.TextSize = a.Dimension("textSize", 28) / this.Resources.DisplayMetrics.ScaledDensity;
             }
@@ -193,7 +138,7 @@ namespace Android.Widget
 
             if (this.MovementMethod is LinkMovementMethod && this.text is SpannableString spanned)
             {
-                foreach (var link in spanned.Spans.Select(s => s.What).OfType<URLSpan>())
+                foreach (var link in spanned.Spans.OfType<URLSpan>())
                 {
                     sb.Append(" link=").Append(link.URL);
                 }
@@ -203,78 +148,30 @@ namespace Android.Widget
 
     public class EditText : TextView
     {
-        public EditText(Context context) : base(context)
+        public EditText(Context context) : this(context, null)
         {
-            this.Focusable = this.FocusableInTouchMode = true;
-            this.Clickable = true;
         }
 
         public EditText(Context context, IAttributeSet attrs) : base(context, attrs)
         {
-            this.Focusable = this.FocusableInTouchMode = true;
-            this.Clickable = true;
-        }
-
-        public IEditable EditableText
-        {
-            get { return this.TextFormatted as IEditable ?? new SpannableStringBuilder(this.Text); }
-        }
-
-        public int SelectionStart { get; private set; }
-
-        public void SetSelection(int index)
-        {
-            this.SelectionStart = index;
-        }
-
-        public void SelectAll()
-        {
-            this.SelectionStart = 0;
+            this.Focusable = this.FocusableInTouchMode = this.Clickable = true;
         }
     }
 
     public class Button : TextView
     {
-        public Button(Context context) : base(context)
+        public Button(Context context) : this(context, null)
         {
-            this.Focusable = true;
-            this.Clickable = true;
         }
 
         public Button(Context context, IAttributeSet attrs) : base(context, attrs)
         {
-            this.Focusable = true;
-            this.Clickable = true;
+            this.Focusable = this.Clickable = true;
         }
 
         internal override int ContentHeight(int width)
         {
-            return System.Math.Max(this.Dp(48), base.ContentHeight(width));
-        }
-    }
-
-    public class CheckBox : Button
-    {
-        public CheckBox(Context context) : base(context)
-        {
-        }
-
-        public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        public bool Checked { get; set; }
-
-        public override bool PerformClick()
-        {
-            this.Checked = !this.Checked;
-            return base.PerformClick();
-        }
-
-        internal override void AppendDump(StringBuilder sb)
-        {
-            base.AppendDump(sb);
-            sb.Append(this.Checked ? " checked" : " unchecked");
+            return Math.Max(this.Dp(48), base.ContentHeight(width));
         }
     }
 
@@ -292,8 +189,6 @@ namespace Android.Widget
 
         public Drawable Drawable { get; private set; }
 
-        public bool AdjustViewBounds { get; private set; }
-
         public void SetImageResource(int resId)
         {
             this.SetImageDrawable(resId == 0 ? null : this.Resources.GetDrawable(resId));
@@ -302,15 +197,11 @@ namespace Android.Widget
         /// <summary>A file (file:// URI or plain path) is read at once; an image that cannot be read leaves no drawable, as on a phone.</summary>
         public void SetImageURI(Android.Net.Uri uri)
         {
-            Drawable drawable = null;
-            if (uri != null)
+            var path = uri == null ? null : uri.Scheme == "file" ? uri.Path : uri.ToString();
+            var drawable = path == null ? null : Drawable.CreateFromPath(path);
+            if (path != null && drawable == null)
             {
-                var path = uri.Scheme == "file" ? uri.Path : uri.ToString();
-                drawable = Drawable.CreateFromPath(path);
-                if (drawable == null)
-                {
-                    Android.Util.Log.Warn("ImageView", "{0}", "Unable to decode stream: " + path);
-                }
+                Log.Warn("ImageView", "{0}", "Unable to decode stream: " + path);
             }
 
             this.SetImageDrawable(drawable);
@@ -321,7 +212,7 @@ namespace Android.Widget
             this.SetImageDrawable(bitmap == null ? null : new BitmapDrawable(bitmap));
         }
 
-        public virtual void SetImageDrawable(Drawable drawable)
+        public void SetImageDrawable(Drawable drawable)
         {
             this.Drawable = drawable;
             this.RequestLayout();
@@ -329,7 +220,6 @@ namespace Android.Widget
 
         public void SetAdjustViewBounds(bool adjustViewBounds)
         {
-            this.AdjustViewBounds = adjustViewBounds;
         }
 
         public void SetScaleType(ScaleType type)
@@ -344,30 +234,21 @@ namespace Android.Widget
 
         internal override int ContentWidth()
         {
-            return System.Math.Max(base.ContentWidth(), this.Drawable?.IntrinsicWidth ?? 0);
+            return Math.Max(base.ContentWidth(), this.Drawable?.IntrinsicWidth ?? 0);
         }
 
         internal override int ContentHeight(int width)
         {
-            var d = this.Drawable;
-            if (d == null || d.IntrinsicHeight <= 0)
-            {
-                return base.ContentHeight(width);
-            }
-
-            return this.AdjustViewBounds && d.IntrinsicWidth > 0 && width > 0 ? d.IntrinsicHeight * width / d.IntrinsicWidth : d.IntrinsicHeight;
+            return Math.Max(base.ContentHeight(width), this.Drawable?.IntrinsicHeight ?? 0);
         }
 
         internal override void ApplyAttributes(XmlAttributes a)
         {
             base.ApplyAttributes(a);
-            var src = a.Get("src");
-            if (src != null)
+            if (a.Get("src") != null)
             {
-                this.Drawable = a.Drawable(src);
+                this.Drawable = a.Drawable(a.Get("src"));
             }
-
-            this.AdjustViewBounds = a.Get("adjustViewBounds") == "true";
         }
 
         internal override void AppendDump(StringBuilder sb)
@@ -380,39 +261,20 @@ namespace Android.Widget
 
         public sealed class ScaleType : Java.Lang.Object
         {
-            public static readonly ScaleType Center = new ScaleType("CENTER");
-            public static readonly ScaleType CenterCrop = new ScaleType("CENTER_CROP");
-            public static readonly ScaleType CenterInside = new ScaleType("CENTER_INSIDE");
-            public static readonly ScaleType FitCenter = new ScaleType("FIT_CENTER");
-            public static readonly ScaleType FitXy = new ScaleType("FIT_XY");
-            public static readonly ScaleType Matrix = new ScaleType("MATRIX");
-
-            private readonly string name;
-
-            private ScaleType(string name)
-            {
-                this.name = name;
-            }
-
-            public override string ToString()
-            {
-                return this.name;
-            }
+            public static readonly ScaleType CenterCrop = new ScaleType();
+            public static readonly ScaleType FitCenter = new ScaleType();
         }
     }
 
     public class ImageButton : ImageView
     {
-        public ImageButton(Context context) : base(context)
+        public ImageButton(Context context) : this(context, null)
         {
-            this.Focusable = true;
-            this.Clickable = true;
         }
 
         public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs)
         {
-            this.Focusable = true;
-            this.Clickable = true;
+            this.Focusable = this.Clickable = true;
         }
     }
 
@@ -426,15 +288,7 @@ namespace Android.Widget
         {
         }
 
-        public ProgressBar(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
-        {
-        }
-
         public bool Indeterminate { get; set; }
-
-        public int Max { get; set; } = 100;
-
-        public int Progress { get; set; }
 
         internal override int ContentHeight(int width)
         {
@@ -449,7 +303,7 @@ namespace Android.Widget
 
         internal override void AppendDump(StringBuilder sb)
         {
-            sb.Append(this.Indeterminate ? " indeterminate" : " progress=" + this.Progress + "/" + this.Max);
+            sb.Append(this.Indeterminate ? " indeterminate" : string.Empty);
         }
     }
 
@@ -464,48 +318,16 @@ namespace Android.Widget
     {
         private string text;
 
-        public Toast(Context context)
-        {
-        }
-
         public ToastLength Duration { get; set; }
 
         public static Toast MakeText(Context context, string text, ToastLength duration)
         {
-            return new Toast(context) { text = text, Duration = duration };
-        }
-
-        public static Toast MakeText(Context context, int resId, ToastLength duration)
-        {
-            return MakeText(context, context.Resources.GetString(resId), duration);
-        }
-
-        public static Toast MakeText(Context context, ICharSequence text, ToastLength duration)
-        {
-            return MakeText(context, text?.ToString(), duration);
-        }
-
-        public void SetText(string s)
-        {
-            this.text = s;
-        }
-
-        public void SetText(int resId)
-        {
-            this.text = Android.Content.Res.Resources.System.GetString(resId);
-        }
-
-        public void SetGravity(GravityFlags gravity, int xOffset, int yOffset)
-        {
+            return new Toast { text = text, Duration = duration };
         }
 
         public void Show()
         {
             DeviceHost.ShowToast(this.text);
-        }
-
-        public void Cancel()
-        {
         }
     }
 }
