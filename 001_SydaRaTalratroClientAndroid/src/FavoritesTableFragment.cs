@@ -527,8 +527,8 @@ namespace SydaRa.Talratro.Client.Android
         {
             favoritesRepository.SwitchService(service.Code);
 
-            // Read after SwitchService, so it reflects the state the switch produced.
-            var state = favoritesRepository.ServicesFavorites.Contains(service.Code) ? "del from " : "add to ";
+            // Read after SwitchService: a service now in the favourites was just added.
+            var state = favoritesRepository.ServicesFavorites.Contains(service.Code) ? "add to " : "del from ";
 
             tracker.TrackEvent("Airport service", "Airport service " + state + " favorites ", service.Code, 0);
         }

@@ -349,8 +349,8 @@ namespace SydaRa.Talratro.Client.Android
         private void OnAddToFaforites(IServicesModel service)
         {
             favoritesRepository.SwitchService(service.Code);
-            // Read after switching, so the label reflects the state the switch produced.
-            string action = favoritesRepository.ServicesFavorites.Contains(service.Code) ? "del from " : "add to ";
+            // Read after switching: a service now in the favourites was just added.
+            string action = favoritesRepository.ServicesFavorites.Contains(service.Code) ? "add to " : "del from ";
             tracker.TrackEvent("Airport service", "Airport service " + action + " favorites ", service.Code, 0);
         }
 

@@ -30,18 +30,13 @@ namespace SydaRa.Talratro.Client.Android
             return view;
         }
 
-        public bool IsAnyItemExpanded()
-        {
-            return lastOpen != null && lastOpen.Visibility == ViewStates.Visible;
-        }
-
         /// <summary>
         /// Forgets the row opened last; returns false when none was open. Callers clear the wrapped
         /// adapter's selection and notify, and that bind closes the row together with its chevron.
         /// </summary>
         public bool collapseLastOpen()
         {
-            var wasOpen = IsAnyItemExpanded();
+            var wasOpen = lastOpen != null && lastOpen.Visibility == ViewStates.Visible;
             lastOpen = null;
             return wasOpen;
         }
