@@ -100,8 +100,7 @@ namespace SydaRa.Talratro.Client.Tests
             Assert.Equal(TimeSpan.FromHours(4).TotalMilliseconds, operation.Period);
         }
 
-        // BUG (reported to the coordinator): when a listed picture is missing, BannerRepository's clean-up deletes the files
-        // but keeps the old list in memory, so BannerOperation reuses the entries and the picture is never downloaded again.
+        // A lost picture makes BannerRepository's clean-up empty the cache, so the next run downloads the banners again.
         [Fact]
         public void ABannerPictureLostFromTheCacheIsDownloadedAgainAfterARestart()
         {

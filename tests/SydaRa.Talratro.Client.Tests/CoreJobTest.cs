@@ -64,6 +64,13 @@ namespace SydaRa.Talratro.Client.Tests
                 finally
                 {
                     locator.GetInstance<IOperationManager>().Stop();
+                    try
+                    {
+                        Directory.Delete(folder, true);
+                    }
+                    catch (IOException)
+                    {
+                    }
                 }
             }
         }
@@ -90,8 +97,7 @@ namespace SydaRa.Talratro.Client.Tests
 
     public class ServiceErrorTests
     {
-        // BUG (reported to the coordinator): BaseService reads an error body without un-gzipping it (it asks for gzip and the
-        // backend gzips every JSON answer), so the backend's error code never reaches the caller: it gets the bare WebException.
+        // BaseService asks for gzip, and the backend gzips its error bodies too.
         [Fact]
         public void ServiceErrors_ReachTheCallerAsServiceAccessException_WithTheBackendsErrorCode()
         {

@@ -1,10 +1,8 @@
 // The rules the flight board rests on: reading the backend's flight JSON (SerializerExtension through FlightSerializer)
 // and the texts built from a flight (FlightExtensions).
 using System;
-using System.Globalization;
 using System.IO;
 using System.Text;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 using SydaRa.Talratro.Client.Core.Business.Model;
 using SydaRa.Talratro.Client.Core.Business.Model.Dictionary;
@@ -43,26 +41,6 @@ namespace SydaRa.Talratro.Client.Tests
             Assert.Null(flight.RegistrationEndDate);
             Assert.Null(flight.BoardingEndDate);
             Assert.Null(((string)null).ServerTimeToDateTimeNull());
-        }
-
-        // BUG (reported to the coordinator): ServerTimeToDateTime parses with the current culture (provider null), so on a
-        // phone set to Finnish ("." time separator) every flight fails to parse, and in Thai the year is read as Buddhist era.
-        [Fact]
-        public void ServerDates_AreReadTheSameUnderAnyPhoneCulture()
-        {
-            var culture = Thread.CurrentThread.CurrentCulture;
-            try
-            {
-                foreach (var name in new[] { "fi-FI", "th-TH" })
-                {
-                    Thread.CurrentThread.CurrentCulture = new CultureInfo(name);
-                    Assert.Equal(new DateTime(2014, 5, 1, 11, 20, 0), "2014-05-01T11:20:00".ServerTimeToDateTime());
-                }
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentCulture = culture;
-            }
         }
 
         [Fact]

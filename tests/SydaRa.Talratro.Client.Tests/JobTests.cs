@@ -9,8 +9,15 @@ using Xunit;
 
 namespace SydaRa.Talratro.Client.Tests
 {
+    /// <summary>Device tests run one at a time within each device collection; the collections run side by side (every test
+    /// has its own backend port and HOME).</summary>
     [CollectionDefinition("device")]
     public class DeviceCollection
+    {
+    }
+
+    [CollectionDefinition("device, waiting")]
+    public class WaitingDeviceCollection
     {
     }
 
@@ -250,80 +257,6 @@ namespace SydaRa.Talratro.Client.Tests
         }
 
         [Fact]
-        public void Job12_EachTabWarnsWhileTheBackendIsDown_AndTheWarningsGoWhenItIsBack()
-        {
-            using (var stage = new Stage())
-            {
-                stage.StartDevice();
-                Assert.Contains("text=\"No internet connection.\"", stage.Until("id=timetable_warning"));
-                stage.Do("tap tab_services");
-                Assert.Contains("id=warningMessage", stage.Do("dump"));
-                stage.Do("tap tab_favorites");
-                Assert.Contains("id=non_updated_info_panel", stage.Do("dump"));
-
-                stage.StartBackend();
-                stage.Until(d => !d.Contains("id=non_updated_info_panel"), 45);
-                stage.Do("tap tab_services");
-                Assert.DoesNotContain("id=warningMessage", stage.Do("dump"));
-                stage.Do("tap tab_timetable");
-                Assert.DoesNotContain("id=timetable_warning", stage.Do("dump"));
-            }
-        }
-
-        [Fact]
-        public void Job13_RatePromptAfterThreeStars_LaterAsksAgainAfterTenMore_RateOpensTheMarketAndStopsAsking()
-        {
-            using (var stage = Online())
-            {
-                for (var i = 0; i < 3; i++)
-                {
-                    Star(stage, "PS 101");
-                }
-
-                Assert.Contains("id=rateDialog", stage.Do("dump"));
-                stage.Do("tap rateLaterButton");
-                Assert.DoesNotContain("id=rateDialog", stage.Do("dump"));
-                for (var i = 0; i < 9; i++)
-                {
-                    Star(stage, "PS 101");
-                }
-
-                Assert.DoesNotContain("id=rateDialog", stage.Do("dump"));
-                Star(stage, "PS 101");
-                Assert.Contains("id=rateDialog", stage.Do("dump"));
-                Assert.Contains("intent for another app: android.intent.action.VIEW data=market://", stage.Do("tap rateButton"));
-                for (var i = 0; i < 3; i++)
-                {
-                    Star(stage, "PS 101");
-                }
-
-                Assert.DoesNotContain("id=rateDialog", stage.Do("dump"));
-            }
-        }
-
-        [Fact]
-        public void Job14_TheBoardRefreshesByItself_AndCachedDataIsShownAfterARestartWithTheBackendDown()
-        {
-            using (var stage = Online(copyData: true))
-            {
-                var flights = Path.Combine(stage.Data, "flights.json");
-                File.WriteAllText(flights, File.ReadAllText(flights).Replace("\"flightNo\": \"PS 105\"", "\"flightNo\": \"PS 1050\""));
-                stage.Until("text=\"PS 1050\"", 50);
-                stage.Do("tap tab_services");
-                stage.Until("text=\"Riverside Lodge\"");
-                stage.QuitDevice();
-
-                stage.StopBackend();
-                stage.StartDevice();
-                var dump = stage.Until("id=timetable_warning");
-                Assert.Contains("PS 1050", Stage.Texts(dump, "flight_no"));
-                Assert.Contains("Last update", Stage.Texts(dump, "timetable_warning_text").Single());
-                stage.Do("tap tab_services");
-                Assert.Contains("Riverside Lodge", Stage.Texts(stage.Do("dump"), "service_title"));
-            }
-        }
-
-        [Fact]
         public void Job15_FavoritesAreReplacedByTheServersSubscriptionsAtTheNextStart()
         {
             using (var stage = Online())
@@ -360,13 +293,16 @@ namespace SydaRa.Talratro.Client.Tests
                 Assert.Contains("analytics: screenview screen=\"Arrivals\"", stage.Do("tap timetable_flights_view_case_right"));
                 stage.Do("tap timetable_flights_view_case_left");
                 Assert.Contains("category=\"Departure flight\" action=\"Departure flight add to  favorites\" label=\"Kyiv Boryspil PS 101\"", Star(stage, "PS 101"));
+                stage.Do("tap tab_services");
+                Assert.Contains("action=\"Airport service add to  favorites \" label=\"H2\"", stage.Tap("service_title", "Kyiv Centre Inn", "favorite_image"));
+                stage.Do("tap tab_timetable");
                 stage.StopBackend();
                 stage.Do("tap imgFavorite 0");
                 stage.Until(d => stage.DeviceLog.Contains("analytics: exception screen=\"Departures\" description=\"PushNotificationManager.Unsubscribe error"), 20);
             }
         }
 
-        private static Stage Online(bool copyData = false)
+        internal static Stage Online(bool copyData = false)
         {
             var stage = new Stage(copyData);
             stage.StartBackend();
@@ -376,7 +312,7 @@ namespace SydaRa.Talratro.Client.Tests
         }
 
         /// <summary>Taps the star of a flight on the board and waits until the backend answered and the HUD closed; returns the output.</summary>
-        private static string Star(Stage stage, string flightNo)
+        internal static string Star(Stage stage, string flightNo)
         {
             var before = stage.BackendLog.Split('\n').Count(l => l.Contains("/subscription/"));
             var output = stage.Tap("flight_no", flightNo, "imgFavorite");
@@ -388,6 +324,85 @@ namespace SydaRa.Talratro.Client.Tests
         {
             var identity = ((JObject)JToken.Parse(File.ReadAllText(stage.StateFile))).Properties().Single().Name;
             return stage.Api("registration/" + identity + "/subscription").Select(t => (string)t).ToArray();
+        }
+    }
+
+    /// <summary>The jobs that wait for the core's timers (retries, the 30 s refresh) or for many round trips.</summary>
+    [Collection("device, waiting")]
+    public class WaitingJobTests
+    {
+        [Fact]
+        public void Job12_EachTabWarnsWhileTheBackendIsDown_AndTheWarningsGoWhenItIsBack()
+        {
+            using (var stage = new Stage())
+            {
+                stage.StartDevice();
+                Assert.Contains("text=\"No internet connection.\"", stage.Until("id=timetable_warning"));
+                stage.Do("tap tab_services");
+                Assert.Contains("id=warningMessage", stage.Do("dump"));
+                stage.Do("tap tab_favorites");
+                Assert.Contains("id=non_updated_info_panel", stage.Do("dump"));
+
+                stage.StartBackend();
+                stage.Until(d => !d.Contains("id=non_updated_info_panel"), 45);
+                stage.Do("tap tab_services");
+                Assert.DoesNotContain("id=warningMessage", stage.Do("dump"));
+                stage.Do("tap tab_timetable");
+                Assert.DoesNotContain("id=timetable_warning", stage.Do("dump"));
+            }
+        }
+
+        [Fact]
+        public void Job13_RatePromptAfterThreeStars_LaterAsksAgainAfterTenMore_RateOpensTheMarketAndStopsAsking()
+        {
+            using (var stage = JobTests.Online())
+            {
+                for (var i = 0; i < 3; i++)
+                {
+                    JobTests.Star(stage, "PS 101");
+                }
+
+                Assert.Contains("id=rateDialog", stage.Do("dump"));
+                stage.Do("tap rateLaterButton");
+                Assert.DoesNotContain("id=rateDialog", stage.Do("dump"));
+                for (var i = 0; i < 9; i++)
+                {
+                    JobTests.Star(stage, "PS 101");
+                }
+
+                Assert.DoesNotContain("id=rateDialog", stage.Do("dump"));
+                JobTests.Star(stage, "PS 101");
+                Assert.Contains("id=rateDialog", stage.Do("dump"));
+                Assert.Contains("intent for another app: android.intent.action.VIEW data=market://", stage.Do("tap rateButton"));
+                for (var i = 0; i < 3; i++)
+                {
+                    JobTests.Star(stage, "PS 101");
+                }
+
+                Assert.DoesNotContain("id=rateDialog", stage.Do("dump"));
+            }
+        }
+
+        [Fact]
+        public void Job14_TheBoardRefreshesByItself_AndCachedDataIsShownAfterARestartWithTheBackendDown()
+        {
+            using (var stage = JobTests.Online(copyData: true))
+            {
+                var flights = Path.Combine(stage.Data, "flights.json");
+                File.WriteAllText(flights, File.ReadAllText(flights).Replace("\"flightNo\": \"PS 105\"", "\"flightNo\": \"PS 1050\""));
+                stage.Until("text=\"PS 1050\"", 50);
+                stage.Do("tap tab_services");
+                stage.Until("text=\"Riverside Lodge\"");
+                stage.QuitDevice();
+
+                stage.StopBackend();
+                stage.StartDevice();
+                var dump = stage.Until("id=timetable_warning");
+                Assert.Contains("PS 1050", Stage.Texts(dump, "flight_no"));
+                Assert.Contains("Last update", Stage.Texts(dump, "timetable_warning_text").Single());
+                stage.Do("tap tab_services");
+                Assert.Contains("Riverside Lodge", Stage.Texts(stage.Do("dump"), "service_title"));
+            }
         }
     }
 }

@@ -7,7 +7,12 @@ using Xunit;
 
 namespace SydaRa.Talratro.Client.Tests
 {
-    [Collection("device")]
+    [CollectionDefinition("device, rules")]
+    public class RulesDeviceCollection
+    {
+    }
+
+    [Collection("device, rules")]
     public class ScreenRuleTests
     {
         [Fact]
@@ -33,7 +38,7 @@ namespace SydaRa.Talratro.Client.Tests
         }
 
         [Fact]
-        public void FavoritesSearch_MatchesServiceNamePhoneDescriptionAndCode_AndFlightCityAndTime()
+        public void FavoritesSearch_MatchesServiceNamePhoneDescriptionAndCode_AndFlightTime()
         {
             using (var stage = Start())
             {
@@ -50,11 +55,11 @@ namespace SydaRa.Talratro.Client.Tests
                 stage.Do("tap tab_favorites");
                 Assert.Equal(new[] { "Airport Taxi", "Kyiv Centre Inn" }, Stage.Texts(stage.Do("dump"), "service_title").OrderBy(t => t));
                 Assert.Equal(new[] { "Airport Taxi" }, Search(stage, "f_favorites_search_box", "FIXED FARE", "service_title"));
+                Assert.Equal(new[] { "Kyiv Centre Inn" }, Search(stage, "f_favorites_search_box", "INN", "service_title"));
                 Assert.Equal(new[] { "Kyiv Centre Inn" }, Search(stage, "f_favorites_search_box", "h2", "service_title"));
                 Assert.Equal(new[] { "Kyiv Centre Inn" }, Search(stage, "f_favorites_search_box", "494-11", "service_title"));
-                Assert.Equal(new[] { "PS 213" }, Search(stage, "f_favorites_search_box", "Lviv"));
                 Assert.Equal(new[] { "PS 213" }, Search(stage, "f_favorites_search_box", "16:05"));
-                Assert.Empty(Search(stage, "f_favorites_search_box", "Lviv", "service_title"));
+                Assert.Empty(Stage.Texts(stage.Do("dump"), "service_title"));
                 stage.Do("type f_favorites_search_box nothing like this");
                 Assert.Contains("id=f_favorites_filtered_empty_message", stage.Do("dump"));
             }

@@ -84,8 +84,8 @@ namespace SydaRa.Talratro.Client.Tests
             backend = null;
         }
 
-        /// <summary>Starts the device (again, on the same HOME) and returns its output up to "ready".</summary>
-        public string StartDevice()
+        /// <summary>Starts the device (again, on the same HOME) and waits for the main screen.</summary>
+        public void StartDevice()
         {
             var app = Path.Combine(Dir, "app");
             if (!Directory.Exists(app))
@@ -102,7 +102,8 @@ namespace SydaRa.Talratro.Client.Tests
                 lock (deviceLog) { deviceLog.AppendLine(line); }
                 lines.Add(line);
             });
-            return Read(line => line == "ready");
+            Read(line => line == "ready");
+            Until("activity TalratroActivity");
         }
 
         /// <summary>Sends one command and returns the device's answer.</summary>
@@ -226,12 +227,21 @@ namespace SydaRa.Talratro.Client.Tests
                 WorkingDirectory = Dir
             };
             info.EnvironmentVariables["HOME"] = Home;
-            var process = new Process { StartInfo = info };
-            process.OutputDataReceived += (sender, e) => { if (e.Data != null) { output(e.Data); } };
-            process.ErrorDataReceived += (sender, e) => { if (e.Data != null) { output("stderr: " + e.Data); } };
-            process.Start();
-            process.BeginOutputReadLine();
-            process.BeginErrorReadLine();
+            var process = Process.Start(info);
+            foreach (var stream in new[] { process.StandardOutput, process.StandardError })
+            {
+                // Own threads, not the pool's: blocking reads on pool threads starve the core's tasks in the test process.
+                var prefix = stream == process.StandardError ? "stderr: " : string.Empty;
+                new Thread(() =>
+                {
+                    string line;
+                    while ((line = stream.ReadLine()) != null)
+                    {
+                        output(prefix + line);
+                    }
+                }) { IsBackground = true }.Start();
+            }
+
             return process;
         }
 

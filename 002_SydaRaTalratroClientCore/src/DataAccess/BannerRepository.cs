@@ -238,7 +238,7 @@ namespace SydaRa.Talratro.Client.Core.DataAccess
                 var banners = this.GetBanners();
 
                 // If any listed banner file is missing, the whole folder is wiped, including the
-                // meta file.
+                // meta file, and the loaded list with it.
                 if (banners.Any(x => !File.Exists(this.GetAbsoluteFilePath(x.ETag, x.Name))))
                 {
                     string[] files = Directory.GetFiles(this.specialFolder);
@@ -247,6 +247,8 @@ namespace SydaRa.Talratro.Client.Core.DataAccess
                     {
                         File.Delete(file);
                     }
+
+                    this.currentModel = null;
 
                     return;
                 }

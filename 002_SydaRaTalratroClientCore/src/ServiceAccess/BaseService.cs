@@ -270,7 +270,7 @@ namespace SydaRa.Talratro.Client.Core.ServiceAccess
                                 var errorResponse = webException.Response as HttpWebResponse;
                                 if (errorResponse != null)
                                 {
-                                    errorStream = errorResponse.GetResponseStream();
+                                    errorStream = GetResponseStream(errorResponse);
                                     ServiceAccessException serviceAccessException;
 
                                     using (var reader = new StreamReader(errorStream))
