@@ -54,6 +54,9 @@ namespace SydaRa.Talratro.Client.Tests
                     Assert.Empty(Call<string[]>(done => push.GetSubscriptions(list => done(list, null))));
 
                     Core.Wait(() => banners.GetBanners().Length == 2);
+                    // The banner operation would list the removed banner again: it is stopped and let finish first.
+                    locator.GetInstance<IOperationManager>().Stop();
+                    System.Threading.Thread.Sleep(2000);
                     var removed = banners.GetBanners()[0];
                     banners.Remove(new[] { removed.Id });
                     Assert.DoesNotContain(removed.Id, banners.GetBanners().Select(b => b.Id));
