@@ -32,13 +32,6 @@ namespace TinyIoC
                 return this;
             }
 
-            public RegisterOptions AsMultiInstance()
-            {
-                this.singleton = false;
-                this.instance = null;
-                return this;
-            }
-
             internal object GetObject()
             {
                 if (!this.singleton)

@@ -32,8 +32,6 @@ namespace Android.Graphics
 
         public static Color Blue { get { return new Color(0, 0, 255); } }
 
-        public static Color Transparent { get { return new Color(0); } }
-
         public static Color Rgb(int r, int g, int b)
         {
             return new Color(r, g, b);
@@ -139,11 +137,6 @@ namespace Android.Graphics
             {
                 return Decode(stream, Path.GetFileName(pathName), opts);
             }
-        }
-
-        public static Bitmap DecodeStream(Stream stream)
-        {
-            return Decode(stream, null, null);
         }
 
         private static Bitmap Decode(Stream stream, string name, Options opts)

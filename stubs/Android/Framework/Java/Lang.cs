@@ -40,11 +40,6 @@ namespace Java.Lang
         public override int GetHashCode() { return this.value.GetHashCode(); }
     }
 
-    public interface IRunnable : IDisposable
-    {
-        void Run();
-    }
-
     public static class JavaSystem
     {
         private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);

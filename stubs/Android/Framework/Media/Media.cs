@@ -1,5 +1,5 @@
-// Stand-ins for Android.Provider.Settings (the default notification sound URI) and for namespaces that app files import
-// without using a type of them (Android.Media, Java.Text, Org.Apache.Http).
+// Stand-ins for Android.Provider.Settings (the default notification sound URI) and for Android.Media, a
+// namespace that an app file imports without using a type of it.
 namespace Android.Media
 {
     public static class RingtoneManager
@@ -15,19 +15,5 @@ namespace Android.Provider
         {
             public static readonly Android.Net.Uri DefaultNotificationUri = Android.Net.Uri.Parse("content://settings/system/notification_sound");
         }
-    }
-}
-
-namespace Java.Text
-{
-    public class SimpleDateFormat : Java.Lang.Object
-    {
-    }
-}
-
-namespace Org.Apache.Http
-{
-    public static class HttpStatus
-    {
     }
 }

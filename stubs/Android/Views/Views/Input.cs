@@ -1,5 +1,5 @@
 // Stand-in for the input side of Android.Views (MotionEvent, KeyEvent, GestureDetector), the window manager and
-// display, Window, and Android.Views.InputMethods.InputMethodManager of Mono.Android.
+// display, and Android.Views.InputMethods.InputMethodManager of Mono.Android.
 using System;
 using Android.Content;
 using Android.Util;
@@ -14,35 +14,14 @@ namespace Android.Views
         Cancel = 3,
     }
 
+    /// <summary>The device takes no touch input, so no motion event is ever made; the app's handlers only compile.</summary>
     public sealed class MotionEvent : Java.Lang.Object
     {
-        private MotionEvent(MotionEventActions action, float x, float y)
+        private MotionEvent()
         {
-            this.Action = action;
-            this.X = x;
-            this.Y = y;
         }
 
-        public MotionEventActions Action { get; }
-
-        public float X { get; }
-
-        public float Y { get; }
-
-        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState)
-        {
-            return new MotionEvent(action, x, y);
-        }
-
-        public float GetX()
-        {
-            return this.X;
-        }
-
-        public float GetY()
-        {
-            return this.Y;
-        }
+        public MotionEventActions Action { get; private set; }
     }
 
     public enum Keycode
@@ -70,17 +49,11 @@ namespace Android.Views
         public Keycode KeyCode { get; }
     }
 
-    /// <summary>Turns touch events into gestures: scrolls while the finger moves, a tap when it did not.</summary>
+    /// <summary>Gesture listeners of the app; with no touch input on the device no gesture is ever reported.</summary>
     public class GestureDetector : Java.Lang.Object
     {
-        private readonly IOnGestureListener listener;
-        private MotionEvent down;
-        private MotionEvent last;
-        private bool moved;
-
         public GestureDetector(IOnGestureListener listener)
         {
-            this.listener = listener;
         }
 
         public interface IOnGestureListener
@@ -92,32 +65,10 @@ namespace Android.Views
             bool OnSingleTapUp(MotionEvent e);
         }
 
+        /// <summary>No motion event is ever made on the device, so there is no gesture to detect.</summary>
         public bool OnTouchEvent(MotionEvent e)
         {
-            switch (e.Action)
-            {
-                case MotionEventActions.Down:
-                    this.down = this.last = e;
-                    this.moved = false;
-                    return this.listener.OnDown(e);
-                case MotionEventActions.Move:
-                    if (this.down == null)
-                    {
-                        return false;
-                    }
-
-                    var handled = this.listener.OnScroll(this.down, e, this.last.X - e.X, this.last.Y - e.Y);
-                    this.moved = true;
-                    this.last = e;
-                    return handled;
-                case MotionEventActions.Up:
-                    var tap = this.down != null && !this.moved && this.listener.OnSingleTapUp(e);
-                    this.down = null;
-                    return tap;
-                default:
-                    this.down = null;
-                    return false;
-            }
+            return false;
         }
 
         public class SimpleOnGestureListener : Java.Lang.Object, IOnGestureListener
@@ -157,33 +108,6 @@ namespace Android.Views
         public void GetMetrics(DisplayMetrics outMetrics)
         {
             outMetrics.SetTo(Android.Content.Res.Resources.System.DisplayMetrics);
-        }
-    }
-
-    [Flags]
-    public enum SoftInput
-    {
-        StateUnspecified = 0,
-        StateHidden = 2,
-        StateAlwaysHidden = 3,
-        AdjustResize = 16,
-        AdjustPan = 32,
-    }
-
-    public class Window : Java.Lang.Object
-    {
-        public Window(Context context)
-        {
-            this.Context = context;
-        }
-
-        public Context Context { get; }
-
-        public SoftInput SoftInputMode { get; private set; }
-
-        public void SetSoftInputMode(SoftInput mode)
-        {
-            this.SoftInputMode = mode;
         }
     }
 }

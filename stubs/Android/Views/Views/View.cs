@@ -338,15 +338,6 @@ namespace Android.Views
             this.BackgroundSetByCode = this.Background?.Name;
         }
 
-        public void SetPadding(int left, int top, int right, int bottom)
-        {
-            this.PaddingLeft = left;
-            this.PaddingTop = top;
-            this.PaddingRight = right;
-            this.PaddingBottom = bottom;
-            this.RequestLayout();
-        }
-
         public void ScrollTo(int x, int y)
         {
             if (x != this.ScrollX || y != this.ScrollY)
@@ -373,11 +364,6 @@ namespace Android.Views
 
             location[0] = x;
             location[1] = y;
-        }
-
-        public void StartAnimation(Animation animation)
-        {
-            animation.Run(this);
         }
 
         public void Invalidate()
@@ -602,18 +588,8 @@ namespace Android.Views
                 sb.Append(" background=").Append(this.BackgroundSetByCode);
             }
 
-            if (ShowGeometry)
-            {
-                var at = new int[2];
-                this.GetLocationOnScreen(at);
-                sb.Append(" @").Append(at[0]).Append(',').Append(at[1]).Append(' ').Append(this.Width).Append('x').Append(this.Height);
-            }
-
             return sb.ToString();
         }
-
-        /// <summary>With DEVICE_GEOMETRY=1 in the environment, dump lines also give each view's screen position and size.</summary>
-        private static readonly bool ShowGeometry = Environment.GetEnvironmentVariable("DEVICE_GEOMETRY") == "1";
 
         internal virtual void AppendDump(StringBuilder sb)
         {

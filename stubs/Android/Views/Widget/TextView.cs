@@ -63,11 +63,6 @@ namespace Android.Widget
             get { return base.TakesTap || this.MovementMethod is LinkMovementMethod; }
         }
 
-        public void SetText(int resid)
-        {
-            this.Text = this.Resources.GetString(resid);
-        }
-
         public void SetTextColor(Color color)
         {
             this.CurrentTextColor = color;
@@ -177,7 +172,6 @@ namespace Android.Widget
 
     public class ImageView : View
     {
-        private ScaleType scaleType = ScaleType.FitCenter;
 
         public ImageView(Context context) : base(context)
         {
@@ -207,11 +201,6 @@ namespace Android.Widget
             this.SetImageDrawable(drawable);
         }
 
-        public void SetImageBitmap(Bitmap bitmap)
-        {
-            this.SetImageDrawable(bitmap == null ? null : new BitmapDrawable(bitmap));
-        }
-
         public void SetImageDrawable(Drawable drawable)
         {
             this.Drawable = drawable;
@@ -224,12 +213,6 @@ namespace Android.Widget
 
         public void SetScaleType(ScaleType type)
         {
-            this.scaleType = type;
-        }
-
-        public ScaleType GetScaleType()
-        {
-            return this.scaleType;
         }
 
         internal override int ContentWidth()
