@@ -59,11 +59,11 @@ namespace SydaRa.Talratro.Client.Core
                 container.Register<ILocalSiteRepository, LocalSiteRepository>().AsSingleton();
                 container.Register<IFavoritesRepository, FavoritesRepository>().AsSingleton();
                 container.Register<IPushNotificationManager, PushNotificationManager>().AsSingleton();
-                container.Register<IOperation, FavoritesOperation>().AsSingleton();
-                container.Register<IOperation, HotelOperation>().AsSingleton();
-                container.Register<IOperation, TaxiOperation>().AsSingleton();
-                container.Register<IOperation, FlightsDashboardOperation>().AsSingleton();
-                container.Register<IOperation, BannerOperation>().AsSingleton();
+                container.Register<IOperation, FavoritesOperation>("FavoritesOperation").AsSingleton();
+                container.Register<IOperation, HotelOperation>("HotelOperation").AsSingleton();
+                container.Register<IOperation, TaxiOperation>("TaxiOperation").AsSingleton();
+                container.Register<IOperation, FlightsDashboardOperation>("FlightsDashboardOperation").AsSingleton();
+                container.Register<IOperation, BannerOperation>("BannerOperation").AsSingleton();
                 container.Register<IOperationManager, DefaultOperationManager>().AsSingleton();
 
                 registerPlatform(container);

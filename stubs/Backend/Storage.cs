@@ -2,7 +2,6 @@
 // A blob's metadata sits beside it in "{blob}.meta" (key=value lines) and is answered as x-ms-meta-*
 // headers; .meta files are never listed or served. ETags are computed from the content.
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -27,7 +26,7 @@ namespace Talratro.Backend
         public void Handle(HttpListenerContext context, string[] path)
         {
             var request = context.Request;
-            if (request.HttpMethod != "GET" && request.HttpMethod != "HEAD")
+            if (request.HttpMethod != "GET")
             {
                 throw new HttpError(405, "UnsupportedHttpVerb", "Storage is read-only");
             }
@@ -55,7 +54,6 @@ namespace Talratro.Backend
             var etag = ETag(content);
             var response = context.Response;
             response.AddHeader("ETag", etag);
-            response.AddHeader("Last-Modified", File.GetLastWriteTimeUtc(file).ToString("R"));
             if (request.Headers["If-None-Match"] == etag)
             {
                 response.StatusCode = 304;
@@ -75,17 +73,11 @@ namespace Talratro.Backend
                 }
             }
 
-            if (request.HttpMethod == "HEAD")
-            {
-                response.ContentLength64 = content.Length;
-                return;
-            }
-
             Http.Bytes(response, content);
         }
 
         /// <summary>
-        /// Answers the EnumerationResults listing (Name, Url, Properties/Etag ...) of the blobs whose
+        /// Answers the EnumerationResults listing (Name, Url, Properties/Etag) of the blobs whose
         /// names start with the prefix, in name order.
         /// </summary>
         private static void List(HttpListenerContext context, string container, string containerDir, string prefix)
@@ -97,26 +89,15 @@ namespace Talratro.Backend
                 .OrderBy(name => name, StringComparer.Ordinal)
                 .Select(name =>
                 {
-                    var file = Path.Combine(containerDir, name);
-                    var content = File.ReadAllBytes(file);
                     return new XElement("Blob",
                         new XElement("Name", name),
                         new XElement("Url", baseUrl + "/" + Uri.EscapeDataString(name)),
-                        new XElement("Properties",
-                            new XElement("Last-Modified", File.GetLastWriteTimeUtc(file).ToString("R")),
-                            new XElement("Etag", ETag(content)),
-                            new XElement("Content-Length", content.Length.ToString(CultureInfo.InvariantCulture)),
-                            new XElement("Content-Type", ContentType(file)),
-                            new XElement("BlobType", "BlockBlob")));
+                        new XElement("Properties", new XElement("Etag", ETag(File.ReadAllBytes(Path.Combine(containerDir, name))))));
                 });
 
             var document = new XDocument(
                 new XDeclaration("1.0", "utf-8", null),
-                new XElement("EnumerationResults",
-                    new XAttribute("ContainerName", baseUrl),
-                    new XElement("Prefix", prefix),
-                    new XElement("Blobs", blobs),
-                    new XElement("NextMarker")));
+                new XElement("EnumerationResults", new XElement("Blobs", blobs)));
 
             var bytes = Encoding.UTF8.GetBytes(document.Declaration + "\n" + document.ToString(SaveOptions.DisableFormatting));
             context.Response.ContentType = "application/xml";
@@ -139,15 +120,9 @@ namespace Talratro.Backend
                 case ".jpg":
                 case ".jpeg":
                     return "image/jpeg";
-                case ".png":
-                    return "image/png";
                 case ".html":
                 case ".htm":
                     return "text/html; charset=utf-8";
-                case ".css":
-                    return "text/css";
-                case ".js":
-                    return "application/javascript";
                 default:
                     return "application/octet-stream";
             }

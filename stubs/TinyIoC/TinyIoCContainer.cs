@@ -1,5 +1,6 @@
 // Stand-in for the TinyIoC container (package not served): only the members the project calls.
-// Several registrations of one type are kept in order; Resolve gives the last, ResolveAll gives all.
+// An unnamed registration of a type replaces the earlier unnamed one; named ones sit beside it.
+// Resolve gives the unnamed one, ResolveAll gives all of them in the order they were registered.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +9,7 @@ namespace TinyIoC
 {
     public sealed class TinyIoCContainer
     {
-        private readonly Dictionary<Type, List<RegisterOptions>> registrations = new Dictionary<Type, List<RegisterOptions>>();
+        private readonly Dictionary<Type, List<KeyValuePair<string, RegisterOptions>>> registrations = new Dictionary<Type, List<KeyValuePair<string, RegisterOptions>>>();
 
         private readonly object syncObject = new object();
 
@@ -17,7 +18,6 @@ namespace TinyIoC
             private readonly TinyIoCContainer container;
             private readonly Type implementation;
             private object instance;
-            private bool singleton = true;
 
             internal RegisterOptions(TinyIoCContainer container, Type implementation, object instance)
             {
@@ -28,17 +28,11 @@ namespace TinyIoC
 
             public RegisterOptions AsSingleton()
             {
-                this.singleton = true;
                 return this;
             }
 
             internal object GetObject()
             {
-                if (!this.singleton)
-                {
-                    return this.container.Construct(this.implementation);
-                }
-
                 return this.instance ?? (this.instance = this.container.Construct(this.implementation));
             }
         }
@@ -46,14 +40,21 @@ namespace TinyIoC
         public RegisterOptions Register<RegisterType>(RegisterType instance)
             where RegisterType : class
         {
-            return this.Add(typeof(RegisterType), new RegisterOptions(this, instance.GetType(), instance));
+            return this.Add(typeof(RegisterType), string.Empty, new RegisterOptions(this, instance.GetType(), instance));
         }
 
         public RegisterOptions Register<RegisterType, RegisterImplementation>()
             where RegisterType : class
             where RegisterImplementation : class, RegisterType
         {
-            return this.Add(typeof(RegisterType), new RegisterOptions(this, typeof(RegisterImplementation), null));
+            return this.Register<RegisterType, RegisterImplementation>(string.Empty);
+        }
+
+        public RegisterOptions Register<RegisterType, RegisterImplementation>(string name)
+            where RegisterType : class
+            where RegisterImplementation : class, RegisterType
+        {
+            return this.Add(typeof(RegisterType), name, new RegisterOptions(this, typeof(RegisterImplementation), null));
         }
 
         public RegisterType Resolve<RegisterType>()
@@ -66,56 +67,57 @@ namespace TinyIoC
         {
             lock (this.syncObject)
             {
-                List<RegisterOptions> list;
-                if (this.registrations.TryGetValue(type, out list))
+                var unnamed = this.Unnamed(type);
+                if (unnamed != null)
                 {
-                    return list[list.Count - 1].GetObject();
+                    return unnamed.GetObject();
                 }
 
                 if (type.IsInterface || type.IsAbstract)
                 {
-                    throw new InvalidOperationException("Unable to resolve type: " + type.FullName);
+                    throw new InvalidOperationException("Nothing unnamed is registered for " + type.FullName);
                 }
 
                 return this.Construct(type);
             }
         }
 
-        public IEnumerable<ResolveType> ResolveAll<ResolveType>()
-            where ResolveType : class
-        {
-            return this.ResolveAll(typeof(ResolveType)).Cast<ResolveType>();
-        }
-
         public IEnumerable<object> ResolveAll(Type type)
         {
             lock (this.syncObject)
             {
-                List<RegisterOptions> list;
+                List<KeyValuePair<string, RegisterOptions>> list;
                 return this.registrations.TryGetValue(type, out list)
-                    ? list.Select(x => x.GetObject()).ToArray()
+                    ? list.Select(x => x.Value.GetObject()).ToArray()
                     : new object[0];
             }
         }
 
         public bool CanResolve(Type type)
         {
-            return this.registrations.ContainsKey(type) || (type.IsClass && !type.IsAbstract && type != typeof(string));
+            return this.Unnamed(type) != null || (type.IsClass && !type.IsAbstract && type != typeof(string));
         }
 
-        private RegisterOptions Add(Type type, RegisterOptions options)
+        private RegisterOptions Add(Type type, string name, RegisterOptions options)
         {
             lock (this.syncObject)
             {
-                List<RegisterOptions> list;
+                List<KeyValuePair<string, RegisterOptions>> list;
                 if (!this.registrations.TryGetValue(type, out list))
                 {
-                    this.registrations[type] = list = new List<RegisterOptions>();
+                    this.registrations[type] = list = new List<KeyValuePair<string, RegisterOptions>>();
                 }
 
-                list.Add(options);
+                list.RemoveAll(x => x.Key == name);
+                list.Add(new KeyValuePair<string, RegisterOptions>(name, options));
                 return options;
             }
+        }
+
+        private RegisterOptions Unnamed(Type type)
+        {
+            List<KeyValuePair<string, RegisterOptions>> list;
+            return this.registrations.TryGetValue(type, out list) ? list.FirstOrDefault(x => x.Key.Length == 0).Value : null;
         }
 
         /// <summary>

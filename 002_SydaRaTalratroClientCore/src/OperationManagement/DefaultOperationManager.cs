@@ -224,6 +224,7 @@ namespace SydaRa.Talratro.Client.Core.OperationManagement
                         // are not blocked forever while offline.
                         this.Initialized = true;
                         networkManager.SetAvailability(false, true);
+                        networkManager.SetBackendAvailability(false, true);
                     }
 
                     // retryLast means the current operation failed, so it is rerun after the
@@ -332,6 +333,7 @@ namespace SydaRa.Talratro.Client.Core.OperationManagement
                 if (successful)
                 {
                     // Any success restores availability; the backoff state is left unchanged.
+                    this.networkManager.SetBackendAvailability(true, true);
                     this.networkManager.SetAvailability(true, true);
                 }
 

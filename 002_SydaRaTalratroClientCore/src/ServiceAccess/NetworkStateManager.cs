@@ -65,7 +65,6 @@ namespace SydaRa.Talratro.Client.Core.ServiceAccess
             lock (this.syncObject)
             {
                 this.available = value;
-                this.backendAvailable = value;
             }
 
             this.Publish(publish);

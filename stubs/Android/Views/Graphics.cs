@@ -1,6 +1,5 @@
 // Stand-in for Android.Graphics and Android.Graphics.Drawables of Mono.Android: colours, paints, and bitmaps that know
-// their file and pixel size (read from the PNG/JPEG/GIF/BMP header; pixels are not decoded).
-using System;
+// their file and pixel size (read from the PNG/JPEG header; pixels are not decoded).
 using System.IO;
 using Android.Runtime;
 
@@ -9,11 +8,6 @@ namespace Android.Graphics
     public struct Color
     {
         private readonly int argb;
-
-        public Color(int argb)
-        {
-            this.argb = argb;
-        }
 
         public Color(int r, int g, int b) : this(r, g, b, 255)
         {
@@ -37,26 +31,9 @@ namespace Android.Graphics
             return new Color(r, g, b);
         }
 
-        public static Color ParseColor(string text)
-        {
-            var hex = text.TrimStart('#');
-            if (hex.Length == 3 || hex.Length == 4)
-            {
-                hex = string.Concat(Array.ConvertAll(hex.ToCharArray(), c => new string(c, 2)));
-            }
-
-            var value = Convert.ToUInt32(hex, 16);
-            return new Color(hex.Length == 6 ? (int)(value | 0xff000000) : (int)value);
-        }
-
         public static implicit operator int(Color color)
         {
             return color.argb;
-        }
-
-        public override string ToString()
-        {
-            return "#" + this.argb.ToString("x8");
         }
     }
 
@@ -84,14 +61,11 @@ namespace Android.Graphics
         public float Bottom { get; set; }
     }
 
-    /// <summary>The device draws nothing on screen; a canvas only counts what was drawn on it.</summary>
+    /// <summary>The device draws nothing on screen.</summary>
     public class Canvas : Java.Lang.Object
     {
-        public int DrawCount { get; private set; }
-
         public void DrawOval(RectF oval, Paint paint)
         {
-            this.DrawCount++;
         }
     }
 
@@ -157,7 +131,7 @@ namespace Android.Graphics
             return new Bitmap(width / sample, height / sample, name);
         }
 
-        /// <summary>Reads the pixel size from the header of a PNG, GIF, BMP or JPEG image.</summary>
+        /// <summary>Reads the pixel size from the header of a PNG or JPEG image.</summary>
         private static bool TryReadSize(byte[] b, int n, out int width, out int height)
         {
             width = height = 0;
@@ -165,16 +139,6 @@ namespace Android.Graphics
             {
                 width = b[16] << 24 | b[17] << 16 | b[18] << 8 | b[19];
                 height = b[20] << 24 | b[21] << 16 | b[22] << 8 | b[23];
-            }
-            else if (n >= 10 && b[0] == 'G' && b[1] == 'I' && b[2] == 'F')
-            {
-                width = b[6] | b[7] << 8;
-                height = b[8] | b[9] << 8;
-            }
-            else if (n >= 26 && b[0] == 'B' && b[1] == 'M')
-            {
-                width = BitConverter.ToInt32(b, 18);
-                height = Math.Abs(BitConverter.ToInt32(b, 22));
             }
             else if (n >= 4 && b[0] == 0xFF && b[1] == 0xD8)
             {
@@ -231,10 +195,8 @@ namespace Android.Graphics.Drawables
                 return new XmlDrawable { Name = name };
             }
 
-            // A resource picture is scaled from its folder's density to the screen's (drawable/ counts as mdpi).
-            var folder = Path.GetFileName(Path.GetDirectoryName(path));
-            var dpi = folder.Contains("xxhdpi") ? 480f : folder.Contains("xhdpi") ? 320f : folder.Contains("hdpi") ? 240f : folder.Contains("ldpi") ? 120f : 160f;
-            return new BitmapDrawable(bitmap) { Name = name, Scale = Android.Content.Res.Resources.System.DisplayMetrics.Density * 160f / dpi };
+            // A resource picture (drawable/ counts as mdpi) is scaled to the screen's density.
+            return new BitmapDrawable(bitmap) { Name = name, Scale = Android.Content.Res.Resources.System.DisplayMetrics.Density };
         }
 
         private sealed class XmlDrawable : Drawable
@@ -257,16 +219,5 @@ namespace Android.Graphics.Drawables
         public override int IntrinsicWidth { get { return this.Bitmap == null ? -1 : (int)(this.Bitmap.Width * this.Scale); } }
 
         public override int IntrinsicHeight { get { return this.Bitmap == null ? -1 : (int)(this.Bitmap.Height * this.Scale); } }
-    }
-
-    public class ColorDrawable : Drawable
-    {
-        public ColorDrawable(Color color)
-        {
-            this.Color = color;
-            this.Name = color.ToString();
-        }
-
-        public Color Color { get; }
     }
 }

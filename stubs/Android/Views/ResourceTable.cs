@@ -15,7 +15,6 @@ namespace Android.Runtime
         private static readonly Dictionary<string, Dictionary<string, int>> Ids = new Dictionary<string, Dictionary<string, int>>(StringComparer.OrdinalIgnoreCase);
         private static readonly Dictionary<string, Dictionary<int, string>> Names = new Dictionary<string, Dictionary<int, string>>(StringComparer.OrdinalIgnoreCase);
         private static readonly Dictionary<string, string> Strings = new Dictionary<string, string>();
-        private static int nextId = 0x7f7f0000;
 
         public static Assembly AppAssembly { get; private set; }
 
@@ -78,22 +77,6 @@ namespace Android.Runtime
             }
         }
 
-        /// <summary>Id of `@+id/name` in a layout; names missing from the Resource class get a new id, as aapt would.</summary>
-        public static int IdOrNew(string name)
-        {
-            lock (Names)
-            {
-                var id = IdOf("Id", name);
-                if (id == 0)
-                {
-                    id = nextId++;
-                    Register("Id", name, id);
-                }
-
-                return id;
-            }
-        }
-
         /// <summary>Resolves a reference such as `@string/x`, `@drawable/y` or `@+id/z` to its id (0 when unknown).</summary>
         public static int Resolve(string reference)
         {
@@ -109,13 +92,7 @@ namespace Android.Runtime
             }
 
             var kind = reference.Substring(1, slash - 1).TrimStart('+');
-            var name = reference.Substring(slash + 1);
-            if (kind.StartsWith("android:", StringComparison.Ordinal))
-            {
-                return 0;
-            }
-
-            return kind == "id" ? IdOrNew(name) : IdOf(kind, name);
+            return IdOf(kind, reference.Substring(slash + 1));
         }
 
         public static string GetString(int id)
@@ -123,7 +100,7 @@ namespace Android.Runtime
             var name = NameOf("String", id);
             if (name == null)
             {
-                throw new Android.Content.Res.Resources.NotFoundException("String resource ID #0x" + id.ToString("x"));
+                throw new Android.Content.Res.Resources.NotFoundException("No string resource has the id 0x" + id.ToString("x"));
             }
 
             return GetString(name);
@@ -147,12 +124,7 @@ namespace Android.Runtime
                 return GetString(value.Substring(8));
             }
 
-            if (value != null && value.StartsWith("@android:string/", StringComparison.Ordinal))
-            {
-                return value.Substring(16);
-            }
-
-            return value != null && value.StartsWith("\\@", StringComparison.Ordinal) ? value.Substring(1) : value;
+            return value;
         }
 
         public static string LayoutPath(int id)
@@ -160,7 +132,7 @@ namespace Android.Runtime
             var name = NameOf("Layout", id);
             if (name == null)
             {
-                throw new Android.Content.Res.Resources.NotFoundException("Layout resource ID #0x" + id.ToString("x"));
+                throw new Android.Content.Res.Resources.NotFoundException("No layout resource has the id 0x" + id.ToString("x"));
             }
 
             var dir = Path.Combine(AppDirectory, "Resources", "layout");
@@ -207,15 +179,7 @@ namespace Android.Runtime
 
         private static string UnescapeString(string raw)
         {
-            var text = raw.Trim();
-            if (text.Length >= 2 && text[0] == '"' && text[text.Length - 1] == '"')
-            {
-                text = text.Substring(1, text.Length - 2);
-            }
-            else
-            {
-                text = System.Text.RegularExpressions.Regex.Replace(text, "\\s+", " ");
-            }
+            var text = System.Text.RegularExpressions.Regex.Replace(raw.Trim(), "\\s+", " ");
 
             var sb = new StringBuilder();
             for (var i = 0; i < text.Length; i++)

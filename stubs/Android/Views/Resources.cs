@@ -24,17 +24,12 @@ namespace Android.Content.Res
             return ResourceTable.GetString(id);
         }
 
-        public string GetString(int id, params object[] formatArgs)
-        {
-            return string.Format(ResourceTable.GetString(id), formatArgs);
-        }
-
         public Drawable GetDrawable(int id)
         {
             var name = ResourceTable.NameOf("Drawable", id);
             if (name == null)
             {
-                throw new NotFoundException("Drawable resource ID #0x" + id.ToString("x"));
+                throw new NotFoundException("No drawable resource has the id 0x" + id.ToString("x"));
             }
 
             return Drawable.FromResource(name);
@@ -53,13 +48,6 @@ namespace Android.Util
 {
     public interface IAttributeSet
     {
-        int AttributeCount { get; }
-
-        string GetAttributeName(int index);
-
-        string GetAttributeValue(int index);
-
-        string GetAttributeValue(string namespaceUri, string name);
     }
 
     /// <summary>The phone's screen: 720 x 1280 pixels at density 2 (xhdpi).</summary>

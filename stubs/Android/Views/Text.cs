@@ -11,10 +11,7 @@ namespace Android.Text
 {
     public enum SpanTypes
     {
-        InclusiveExclusive = 17,
-        InclusiveInclusive = 18,
         ExclusiveExclusive = 33,
-        ExclusiveInclusive = 34,
     }
 
     public interface ISpanned : Java.Lang.ICharSequence
@@ -39,16 +36,11 @@ namespace Android.Text
             return this.value.Length;
         }
 
-        public char CharAt(int index)
-        {
-            return this.value[index];
-        }
-
         public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags)
         {
             if (start < 0 || end > this.value.Length || start > end)
             {
-                throw new IndexOutOfRangeException("setSpan (" + start + " ... " + end + ") ends beyond length " + this.value.Length);
+                throw new IndexOutOfRangeException("A span from " + start + " to " + end + " does not fit in a text of " + this.value.Length + " characters");
             }
 
             this.spans.Remove(what);

@@ -51,12 +51,7 @@ namespace Android.Webkit
     {
         private readonly List<string> history = new List<string>();
         private readonly List<string> links = new List<string>();
-        private readonly Dictionary<string, Java.Lang.Object> interfaces = new Dictionary<string, Java.Lang.Object>();
         private WebViewClient client;
-
-        public WebView(Context context) : base(context)
-        {
-        }
 
         public WebView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
@@ -73,9 +68,9 @@ namespace Android.Webkit
             this.client = client;
         }
 
+        /// <summary>There is no script on the device to call the object.</summary>
         public void AddJavascriptInterface(Java.Lang.Object obj, string interfaceName)
         {
-            this.interfaces[interfaceName] = obj;
         }
 
         public void LoadUrl(string url)
@@ -114,12 +109,6 @@ namespace Android.Webkit
             var url = this.links[index];
             if (this.client != null && this.client.ShouldOverrideUrlLoading(this, url))
             {
-                return true;
-            }
-
-            if (this.client == null && !url.StartsWith("file:", StringComparison.Ordinal))
-            {
-                this.Context.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(url)));
                 return true;
             }
 

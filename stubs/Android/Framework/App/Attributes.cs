@@ -53,22 +53,17 @@ namespace Android.Content.PM
 {
     public enum ScreenOrientation
     {
-        Unspecified = -1,
-        Landscape = 0,
         Portrait = 1,
     }
 
     public enum LaunchMode
     {
-        Multiple = 0,
         SingleTop = 1,
         SingleTask = 2,
-        SingleInstance = 3,
     }
 
     public enum PackageInfoFlags
     {
-        None = 0,
     }
 
     public class PackageInfo : Java.Lang.Object

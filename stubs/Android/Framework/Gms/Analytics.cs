@@ -16,11 +16,9 @@ namespace Android.Gms.Analytics
             return instance ?? (instance = new GoogleAnalytics());
         }
 
-        public int LocalDispatchPeriod { get; private set; }
-
+        /// <summary>Hits are printed at once, so there is nothing to dispatch later.</summary>
         public void SetLocalDispatchPeriod(int seconds)
         {
-            this.LocalDispatchPeriod = seconds;
         }
 
         public Tracker NewTracker(string trackingId)

@@ -1,6 +1,5 @@
 // Stand-in for Java.IO.File (a path, as java.io.File) and the Java.Util.Concurrent / Java.Interop bits the app uses.
 using System;
-using System.IO;
 
 namespace Java.IO
 {
@@ -23,8 +22,6 @@ namespace Java.IO
         {
         }
 
-        public string Path { get { return this.path; } }
-
         public string AbsolutePath { get { return System.IO.Path.GetFullPath(this.path); } }
 
         public string Name { get { return System.IO.Path.GetFileName(this.path.TrimEnd('/')); } }
@@ -32,11 +29,6 @@ namespace Java.IO
         public string Parent { get { return System.IO.Path.GetDirectoryName(this.AbsolutePath.TrimEnd('/')); } }
 
         public File ParentFile { get { return this.Parent == null ? null : new File(this.Parent); } }
-
-        public bool Exists()
-        {
-            return System.IO.File.Exists(this.path) || Directory.Exists(this.path);
-        }
 
         public override string ToString()
         {
@@ -49,7 +41,6 @@ namespace Java.Util.Concurrent
 {
     public enum TimeUnit
     {
-        Milliseconds,
         Seconds,
     }
 
@@ -76,7 +67,7 @@ namespace Java.Util.Concurrent
 
         public bool Await(long timeout, TimeUnit unit)
         {
-            var end = DateTime.UtcNow.AddMilliseconds(unit == TimeUnit.Seconds ? timeout * 1000 : timeout);
+            var end = DateTime.UtcNow.AddSeconds(timeout);
             lock (this.gate)
             {
                 while (this.count > 0)

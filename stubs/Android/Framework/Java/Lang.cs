@@ -1,4 +1,4 @@
-// Stand-in for Java.Lang of Mono.Android (Object, String, Runnable, JavaSystem, exceptions): plain managed classes.
+// Stand-in for Java.Lang of Mono.Android (Object, String, JavaSystem, exceptions): plain managed classes.
 using System;
 
 namespace Java.Lang
@@ -19,8 +19,6 @@ namespace Java.Lang
     public interface ICharSequence : IDisposable
     {
         int Length();
-
-        char CharAt(int index);
     }
 
     public sealed class String : Object, ICharSequence
@@ -30,8 +28,6 @@ namespace Java.Lang
         public String(string value) { this.value = value ?? string.Empty; }
 
         public int Length() { return this.value.Length; }
-
-        public char CharAt(int index) { return this.value[index]; }
 
         public override string ToString() { return this.value; }
 

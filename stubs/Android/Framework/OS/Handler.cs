@@ -32,7 +32,7 @@ namespace Android.OS
         {
             if (this.executed)
             {
-                throw new InvalidOperationException("Cannot execute task: the task is already running or has run.");
+                throw new InvalidOperationException("A task runs once; this one was started before.");
             }
 
             this.executed = true;

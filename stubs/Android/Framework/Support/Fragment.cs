@@ -85,7 +85,7 @@ namespace Android.Support.V4.App
                 var container = this.Activity.FindViewById<ViewGroup>(this.containerId);
                 if (container == null)
                 {
-                    throw new InvalidOperationException("No view found for id " + Android.Runtime.ResourceTable.NameOf(this.containerId) + " for fragment " + this.GetType().Name);
+                    throw new InvalidOperationException(this.GetType().Name + " has no container: the activity holds no view " + Android.Runtime.ResourceTable.NameOf(this.containerId));
                 }
 
                 this.View = this.OnCreateView(LayoutInflater.From(this.Activity), container, null);
@@ -237,7 +237,7 @@ namespace Android.Support.V4.App
         {
             if (this.added.Contains(fragment))
             {
-                throw new InvalidOperationException("Fragment already added: " + fragment.GetType().Name);
+                throw new InvalidOperationException("The manager holds this fragment already: " + fragment.GetType().Name);
             }
 
             fragment.Activity = this.activity;
@@ -298,7 +298,7 @@ namespace Android.Support.V4.App
         {
             if (this.committed)
             {
-                throw new InvalidOperationException("commit already called");
+                throw new InvalidOperationException("This transaction has been committed before");
             }
 
             this.committed = true;

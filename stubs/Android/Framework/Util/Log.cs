@@ -26,8 +26,6 @@ namespace Android.Util
 
         public static int Verbose(string tag, string format, params object[] args) { return Write("V", tag, format, args); }
 
-        public static int Debug(string tag, string format, params object[] args) { return Write("D", tag, format, args); }
-
         public static int Info(string tag, string format, params object[] args) { return Write("I", tag, format, args); }
 
         public static int Warn(string tag, string format, params object[] args) { return Write("W", tag, format, args); }

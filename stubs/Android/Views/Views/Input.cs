@@ -27,13 +27,11 @@ namespace Android.Views
     public enum Keycode
     {
         Back = 4,
-        Menu = 82,
     }
 
     public enum KeyEventActions
     {
         Down = 0,
-        Up = 1,
     }
 
     public class KeyEvent : Java.Lang.Object
@@ -58,11 +56,6 @@ namespace Android.Views
 
         public interface IOnGestureListener
         {
-            bool OnDown(MotionEvent e);
-
-            bool OnScroll(MotionEvent e1, MotionEvent e2, float distanceX, float distanceY);
-
-            bool OnSingleTapUp(MotionEvent e);
         }
 
         /// <summary>No motion event is ever made on the device, so there is no gesture to detect.</summary>
@@ -71,19 +64,10 @@ namespace Android.Views
             return false;
         }
 
+        /// <summary>The app overrides OnScroll; no gesture ever calls it on the device.</summary>
         public class SimpleOnGestureListener : Java.Lang.Object, IOnGestureListener
         {
-            public virtual bool OnDown(MotionEvent e)
-            {
-                return false;
-            }
-
             public virtual bool OnScroll(MotionEvent e1, MotionEvent e2, float distanceX, float distanceY)
-            {
-                return false;
-            }
-
-            public virtual bool OnSingleTapUp(MotionEvent e)
             {
                 return false;
             }
@@ -126,22 +110,16 @@ namespace Android.Views.InputMethods
     public enum HideSoftInputFlags
     {
         None = 0,
-        ImplicitOnly = 1,
-        NotAlways = 2,
     }
 
-    /// <summary>The soft keyboard: the device has none to show, it only remembers whether the app asked to hide it.</summary>
+    /// <summary>The soft keyboard: the device has none, so there is never one to hide.</summary>
     public sealed class InputMethodManager : Java.Lang.Object
     {
         public static readonly InputMethodManager Instance = new InputMethodManager();
 
-        public bool KeyboardShown { get; private set; } = true;
-
         public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags)
         {
-            var wasShown = this.KeyboardShown;
-            this.KeyboardShown = false;
-            return wasShown;
+            return false;
         }
     }
 }

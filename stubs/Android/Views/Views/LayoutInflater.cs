@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Xml;
 using Android.Content;
-using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Runtime;
 using Android.Util;
@@ -43,25 +42,7 @@ namespace Android.Views
             View.SuppressLayout++;
             try
             {
-                if (element.LocalName == "merge")
-                {
-                    if (root == null || !attachToRoot)
-                    {
-                        throw new InflateException("<merge /> can be used only with a valid ViewGroup root and attachToRoot=true");
-                    }
-
-                    this.InflateChildren(element, root);
-                    return result = root;
-                }
-
-                var view = this.CreateView(element, root);
-                if (root != null && attachToRoot)
-                {
-                    root.AddView(view);
-                    return result = root;
-                }
-
-                return result = view;
+                return result = this.CreateView(element, root);
             }
             finally
             {
@@ -89,11 +70,11 @@ namespace Android.Views
         private View CreateView(XmlElement element, ViewGroup parent)
         {
             var attrs = new XmlAttributes(element, this.Context);
-            var name = element.LocalName == "view" ? element.GetAttribute("class") : element.LocalName;
+            var name = element.LocalName;
             var type = FindType(name);
             if (type == null)
             {
-                throw new InflateException("Binary XML file: Error inflating class " + name);
+                throw new InflateException("No view class for the layout tag " + name);
             }
 
             View view;
@@ -106,7 +87,7 @@ namespace Android.Views
             }
             catch (TargetInvocationException ex)
             {
-                throw new InflateException("Binary XML file: Error inflating class " + name + ": " + ex.InnerException.Message, ex.InnerException);
+                throw new InflateException("Making a " + name + " from its layout failed: " + ex.InnerException.Message, ex.InnerException);
             }
 
             view.ApplyAttributes(attrs);
@@ -128,47 +109,11 @@ namespace Android.Views
         {
             foreach (var child in element.ChildNodes.OfType<XmlElement>())
             {
-                if (child.LocalName == "requestFocus")
-                {
-                    continue;
-                }
-
-                if (child.LocalName == "include")
-                {
-                    var layout = ResourceTable.Resolve(child.GetAttribute("layout"));
-                    var included = Load(ResourceTable.LayoutPath(layout)).DocumentElement;
-                    if (included.LocalName == "merge")
-                    {
-                        this.InflateChildren(included, parent);
-                        continue;
-                    }
-
-                    var view = this.CreateView(included, parent);
-                    var attrs = new XmlAttributes(child, this.Context);
-                    if (attrs.Get("id") != null)
-                    {
-                        view.Id = ResourceTable.Resolve(attrs.Get("id"));
-                    }
-
-                    if (attrs.Get("visibility") != null)
-                    {
-                        view.ApplyAttributes(new XmlAttributes(child, this.Context, "visibility"));
-                    }
-
-                    if (attrs.Get("layout_width") != null && attrs.Get("layout_height") != null)
-                    {
-                        view.SetLayoutParamsQuietly(parent.GenerateLayoutParams(attrs));
-                    }
-
-                    parent.AddView(view);
-                    continue;
-                }
-
                 parent.AddView(this.CreateView(child, parent));
             }
         }
 
-        /// <summary>A tag is a widget name (LinearLayout, TextView...) or a full class name, as Xamarin also allows with a lower-cased namespace.</summary>
+        /// <summary>A tag is a widget name (LinearLayout, TextView...) or the full name of one of the app's view classes.</summary>
         private static Type FindType(string name)
         {
             lock (Types)
@@ -185,16 +130,7 @@ namespace Android.Views
                 }
                 else
                 {
-                    var assemblies = new[] { ResourceTable.AppAssembly, stub }.Where(a => a != null)
-                        .Concat(AppDomain.CurrentDomain.GetAssemblies()).Distinct();
-                    foreach (var assembly in assemblies)
-                    {
-                        found = assembly.GetType(name) ?? assembly.GetType(name, false, true);
-                        if (found != null)
-                        {
-                            break;
-                        }
-                    }
+                    found = ResourceTable.AppAssembly.GetType(name);
                 }
 
                 if (found != null && !typeof(View).IsAssignableFrom(found))
@@ -225,43 +161,16 @@ namespace Android.Views
         private const string AndroidNs = "http://schemas.android.com/apk/res/android";
         private readonly XmlElement element;
         private readonly Context context;
-        private readonly string only;
 
-        public XmlAttributes(XmlElement element, Context context, string only = null)
+        public XmlAttributes(XmlElement element, Context context)
         {
             this.element = element;
             this.context = context;
-            this.only = only;
-        }
-
-        public int AttributeCount { get { return this.element.Attributes.Count; } }
-
-        public string GetAttributeName(int index)
-        {
-            return this.element.Attributes[index].LocalName;
-        }
-
-        public string GetAttributeValue(int index)
-        {
-            return this.element.Attributes[index].Value;
-        }
-
-        public string GetAttributeValue(string namespaceUri, string name)
-        {
-            var attr = namespaceUri == null
-                ? this.element.Attributes.OfType<XmlAttribute>().FirstOrDefault(a => a.LocalName == name)
-                : this.element.GetAttributeNode(name, namespaceUri);
-            return attr?.Value;
         }
 
         /// <summary>Value of android:name, or null.</summary>
         public string Get(string name)
         {
-            if (this.only != null && name != this.only)
-            {
-                return null;
-            }
-
             var attr = this.element.GetAttributeNode(name, AndroidNs);
             return attr?.Value;
         }
@@ -288,34 +197,14 @@ namespace Android.Views
             }
         }
 
-        /// <summary>A gravity attribute such as "center_vertical|right".</summary>
-        public GravityFlags Gravity(string name)
-        {
-            var flags = GravityFlags.NoGravity;
-            foreach (var part in (this.Get(name) ?? string.Empty).Split('|'))
-            {
-                if (Enum.TryParse(part.Replace("_", string.Empty), true, out GravityFlags flag))
-                {
-                    flags |= flag;
-                }
-            }
-
-            return flags;
-        }
-
         public float Float(string name, float defaultValue)
         {
             return float.TryParse(this.Get(name), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var value) ? value : defaultValue;
         }
 
-        /// <summary>A drawable attribute: `@drawable/x`, `@color/x` or `#rrggbb`.</summary>
+        /// <summary>A drawable attribute: `@drawable/x`.</summary>
         public Drawable Drawable(string value)
         {
-            if (value.StartsWith("#", StringComparison.Ordinal))
-            {
-                return new ColorDrawable(Color.ParseColor(value));
-            }
-
             var id = ResourceTable.Resolve(value);
             if (id != 0 && value.StartsWith("@drawable/", StringComparison.Ordinal))
             {

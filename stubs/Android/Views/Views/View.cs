@@ -23,10 +23,7 @@ namespace Android.Views
 
     public enum ScrollbarStyles
     {
-        InsideOverlay = 0,
-        InsideInset = 16777216,
         OutsideOverlay = 33554432,
-        OutsideInset = 50331648,
     }
 
     public enum MeasureSpecMode
@@ -60,10 +57,6 @@ namespace Android.Views
         }
 
         public View(Context context, IAttributeSet attrs) : this(context)
-        {
-        }
-
-        public View(Context context, IAttributeSet attrs, int defStyle) : this(context)
         {
         }
 
@@ -184,17 +177,7 @@ namespace Android.Views
 
         public int MeasuredHeight { get; private set; }
 
-        public int PaddingLeft { get; private set; }
-
-        public int PaddingTop { get; private set; }
-
-        public int PaddingRight { get; private set; }
-
-        public int PaddingBottom { get; private set; }
-
         public int MinimumHeight { get; set; }
-
-        public int MinimumWidth { get; set; }
 
         public int ScrollX { get; private set; }
 
@@ -264,14 +247,10 @@ namespace Android.Views
             get { return this.Clickable || this.Click != null; }
         }
 
+        /// <summary>No motion event is ever made on the device (the device taps through DeviceTap), so no touch reaches a view.</summary>
         public virtual bool OnTouchEvent(MotionEvent e)
         {
-            if (e.Action == MotionEventActions.Up && this.Enabled && this.Click != null)
-            {
-                return this.PerformClick();
-            }
-
-            return this.Click != null;
+            return false;
         }
 
         public bool RequestFocus()
@@ -427,8 +406,8 @@ namespace Android.Views
 
         protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
-            var w = Resolve(Math.Max(this.MinimumWidth, this.ContentWidth() + this.PaddingLeft + this.PaddingRight), widthMeasureSpec);
-            var h = Resolve(Math.Max(this.MinimumHeight, this.ContentHeight(w) + this.PaddingTop + this.PaddingBottom), heightMeasureSpec);
+            var w = Resolve(this.ContentWidth(), widthMeasureSpec);
+            var h = Resolve(Math.Max(this.MinimumHeight, this.ContentHeight(w)), heightMeasureSpec);
             this.SetMeasuredDimension(w, h);
         }
 
@@ -513,49 +492,12 @@ namespace Android.Views
                     break;
             }
 
-            var background = a.Get("background");
-            if (background != null)
-            {
-                this.Background = a.Drawable(background);
-            }
-
-            if (a.Get("focusable") != null)
-            {
-                this.Focusable = a.Get("focusable") == "true";
-            }
-
-            if (a.Get("focusableInTouchMode") != null)
-            {
-                this.FocusableInTouchMode = a.Get("focusableInTouchMode") == "true";
-            }
-
             if (a.Get("clickable") != null)
             {
                 this.Clickable = a.Get("clickable") == "true";
             }
 
-            if (a.Get("enabled") == "false")
-            {
-                this.Enabled = false;
-            }
-
-            if (a.Get("selected") == "true")
-            {
-                this.selected = true;
-            }
-
-            var padding = a.Dimension("padding", -1);
-            this.PaddingLeft = a.Dimension("paddingLeft", padding < 0 ? 0 : padding);
-            this.PaddingTop = a.Dimension("paddingTop", padding < 0 ? 0 : padding);
-            this.PaddingRight = a.Dimension("paddingRight", padding < 0 ? 0 : padding);
-            this.PaddingBottom = a.Dimension("paddingBottom", padding < 0 ? 0 : padding);
             this.MinimumHeight = a.Dimension("minHeight", 0);
-            this.MinimumWidth = a.Dimension("minWidth", 0);
-            var tag = a.Get("tag");
-            if (tag != null)
-            {
-                this.Tag = new Java.Lang.String(ResourceTable.Text(tag));
-            }
         }
 
         /// <summary>One line of the device's dump: type, id name and what the view shows.</summary>

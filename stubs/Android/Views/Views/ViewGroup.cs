@@ -19,10 +19,6 @@ namespace Android.Views
         {
         }
 
-        protected ViewGroup(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
-        {
-        }
-
         public virtual int ChildCount { get { return this.children.Count; } }
 
         public override bool Selected
@@ -42,8 +38,6 @@ namespace Android.Views
             }
         }
 
-        internal bool DisallowIntercept { get; private set; }
-
         public virtual View GetChildAt(int index)
         {
             return index >= 0 && index < this.children.Count ? this.children[index] : null;
@@ -59,16 +53,11 @@ namespace Android.Views
             this.AddView(child, -1, child.LayoutParameters);
         }
 
-        public void AddView(View child, LayoutParams @params)
-        {
-            this.AddView(child, -1, @params);
-        }
-
         public virtual void AddView(View child, int index, LayoutParams @params)
         {
             if (child.Parent != null)
             {
-                throw new InvalidOperationException("The specified child already has a parent. You must call RemoveView() on the child's parent first.");
+                throw new InvalidOperationException("This view sits in a group already; take it out of that group before adding it here.");
             }
 
             if (@params == null)
@@ -120,10 +109,9 @@ namespace Android.Views
             }
         }
 
+        /// <summary>The device takes no touch input, so there is no touch for a parent to take over.</summary>
         public void RequestDisallowInterceptTouchEvent(bool disallowIntercept)
         {
-            this.DisallowIntercept = disallowIntercept;
-            (this.Parent as ViewGroup)?.RequestDisallowInterceptTouchEvent(disallowIntercept);
         }
 
         protected virtual LayoutParams GenerateDefaultLayoutParams()
@@ -134,9 +122,7 @@ namespace Android.Views
         /// <summary>Layout params a child element of this group gets from its layout_* attributes.</summary>
         internal virtual LayoutParams GenerateLayoutParams(XmlAttributes a)
         {
-            var lp = new MarginLayoutParams(a.Size("layout_width"), a.Size("layout_height"));
-            lp.ReadMargins(a);
-            return lp;
+            return new MarginLayoutParams(a.Size("layout_width"), a.Size("layout_height"));
         }
 
         internal override View FindViewTraversal(int id)
@@ -176,7 +162,7 @@ namespace Android.Views
         /// <summary>True when children lie on top of each other (FrameLayout).</summary>
         internal virtual bool Overlays { get { return false; } }
 
-        /// <summary>True when children are measured without a height limit (ScrollView, lists).</summary>
+        /// <summary>True when children are measured without a height limit (lists).</summary>
         internal virtual bool ScrollsVertically { get { return false; } }
 
         /// <summary>
@@ -188,10 +174,10 @@ namespace Android.Views
             var horizontal = this.StacksHorizontally;
             var availW = this.ScrollsHorizontally || MeasureSpec.GetMode(widthMeasureSpec) == MeasureSpecMode.Unspecified
                 ? -1
-                : MeasureSpec.GetSize(widthMeasureSpec) - this.PaddingLeft - this.PaddingRight;
+                : MeasureSpec.GetSize(widthMeasureSpec);
             var availH = this.ScrollsVertically || MeasureSpec.GetMode(heightMeasureSpec) != MeasureSpecMode.Exactly
                 ? -1
-                : MeasureSpec.GetSize(heightMeasureSpec) - this.PaddingTop - this.PaddingBottom;
+                : MeasureSpec.GetSize(heightMeasureSpec);
             var kids = this.children.FindAll(c => c.Visibility != ViewStates.Gone);
             var totalWeight = 0f;
             int usedW = 0, usedH = 0, maxW = 0, maxH = 0;
@@ -232,15 +218,15 @@ namespace Android.Views
 
             var contentW = horizontal ? usedW : maxW;
             var contentH = horizontal || this.Overlays ? maxH : usedH;
-            var w = Resolve(Math.Max(this.MinimumWidth, contentW + this.PaddingLeft + this.PaddingRight), widthMeasureSpec);
-            var h = Resolve(Math.Max(this.MinimumHeight, contentH + this.PaddingTop + this.PaddingBottom), heightMeasureSpec);
+            var w = Resolve(contentW, widthMeasureSpec);
+            var h = Resolve(Math.Max(this.MinimumHeight, contentH), heightMeasureSpec);
             if (this.Overlays && !this.ScrollsVertically)
             {
                 // Children of a frame that match its height get the frame's final height.
                 foreach (var child in kids)
                 {
                     var lp = LayoutOf(child);
-                    var height = h - this.PaddingTop - this.PaddingBottom - Margins(lp, false);
+                    var height = h - Margins(lp, false);
                     if (lp.Height == LayoutParams.MatchParent && child.MeasuredHeight != height)
                     {
                         child.Measure(SpecFor(lp.Width, availW, Margins(lp, true)), MeasureSpec.MakeMeasureSpec(Math.Max(0, height), MeasureSpecMode.Exactly));
@@ -287,15 +273,9 @@ namespace Android.Views
             return MeasureSpec.MakeMeasureSpec(space, size == LayoutParams.MatchParent ? MeasureSpecMode.Exactly : MeasureSpecMode.AtMost);
         }
 
-        /// <summary>Where an overlaid child sits (FrameLayout's layout_gravity, RelativeLayout's alignParent rules).</summary>
-        internal virtual GravityFlags GravityOf(View child)
-        {
-            return GravityFlags.NoGravity;
-        }
-
         protected override void OnLayout(bool changed, int l, int t, int r, int b)
         {
-            int x = this.PaddingLeft, y = this.PaddingTop;
+            int x = 0, y = 0;
             foreach (var child in this.children)
             {
                 if (child.Visibility == ViewStates.Gone)
@@ -307,15 +287,6 @@ namespace Android.Views
                 int w = child.MeasuredWidth, h = child.MeasuredHeight;
                 var left = x + (m?.LeftMargin ?? 0);
                 var top = y + (m?.TopMargin ?? 0);
-                if (this.Overlays)
-                {
-                    var gravity = (int)this.GravityOf(child);
-                    left = (gravity & 7) == (int)GravityFlags.Right ? this.Width - this.PaddingRight - (m?.RightMargin ?? 0) - w
-                        : (gravity & 7) == (int)GravityFlags.CenterHorizontal ? (this.Width - w) / 2 : left;
-                    top = (gravity & 0x70) == (int)GravityFlags.Bottom ? this.Height - this.PaddingBottom - (m?.BottomMargin ?? 0) - h
-                        : (gravity & 0x70) == (int)GravityFlags.CenterVertical ? (this.Height - h) / 2 : top;
-                }
-
                 child.Layout(left, top, left + w, top + h);
                 if (this.StacksHorizontally)
                 {
@@ -360,24 +331,6 @@ namespace Android.Views
             public int RightMargin { get; set; }
 
             public int BottomMargin { get; set; }
-
-            public void SetMargins(int left, int top, int right, int bottom)
-            {
-                this.LeftMargin = left;
-                this.TopMargin = top;
-                this.RightMargin = right;
-                this.BottomMargin = bottom;
-            }
-
-            internal void ReadMargins(XmlAttributes a)
-            {
-                var all = a.Dimension("layout_margin", 0);
-                this.SetMargins(
-                    a.Dimension("layout_marginLeft", a.Dimension("layout_marginStart", all)),
-                    a.Dimension("layout_marginTop", all),
-                    a.Dimension("layout_marginRight", a.Dimension("layout_marginEnd", all)),
-                    a.Dimension("layout_marginBottom", all));
-            }
         }
     }
 }

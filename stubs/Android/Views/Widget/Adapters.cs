@@ -81,7 +81,7 @@ namespace Android.Widget
             {
                 if (this.observers.Contains(observer))
                 {
-                    throw new InvalidOperationException("Observer " + observer + " is already registered.");
+                    throw new InvalidOperationException("This observer is registered with the adapter already: " + observer);
                 }
 
                 this.observers.Add(observer);

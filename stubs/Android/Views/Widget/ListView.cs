@@ -206,11 +206,6 @@ namespace Android.Widget
             {
                 this.list.PostBind();
             }
-
-            public override void OnInvalidated()
-            {
-                this.list.PostBind();
-            }
         }
     }
 
@@ -221,10 +216,6 @@ namespace Android.Widget
         }
 
         public ListView(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        public ListView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs)
         {
         }
     }

@@ -1,5 +1,5 @@
-// Stand-in for the text and image widgets of Android.Widget (TextView, EditText, Button, ImageView, ImageButton,
-// ProgressBar) and Toast of Mono.Android.
+// Stand-in for the text and image widgets of Android.Widget (TextView, EditText, Button, ImageView, ProgressBar)
+// and Toast of Mono.Android.
 using System;
 using System.Linq;
 using System.Text;
@@ -19,10 +19,6 @@ namespace Android.Widget
     public class TextView : View
     {
         private Java.Lang.ICharSequence text = new Java.Lang.String(string.Empty);
-
-        public TextView(Context context) : base(context)
-        {
-        }
 
         public TextView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
@@ -54,8 +50,6 @@ namespace Android.Widget
 
         public string Hint { get; set; }
 
-        public Color CurrentTextColor { get; private set; } = Color.Black;
-
         public IMovementMethod MovementMethod { get; set; }
 
         internal override bool TakesTap
@@ -63,9 +57,9 @@ namespace Android.Widget
             get { return base.TakesTap || this.MovementMethod is LinkMovementMethod; }
         }
 
+        /// <summary>The device shows no colours.</summary>
         public void SetTextColor(Color color)
         {
-            this.CurrentTextColor = color;
         }
 
         /// <summary>A tap on text with links (and a LinkMovementMethod) opens its first link.</summary>
@@ -82,7 +76,7 @@ namespace Android.Widget
             return handled;
         }
 
-        /// <summary>About half an em per character and 1.3 em per line (14sp text unless textSize says otherwise).</summary>
+        /// <summary>About half an em per character and 1.3 em per line of 14sp text.</summary>
         internal override int ContentWidth()
         {
             return Math.Max(base.ContentWidth(), this.ShownText().Split('\n').Max(l => l.Length) * this.Dp(this.TextSize / 2));
@@ -90,13 +84,12 @@ namespace Android.Widget
 
         internal override int ContentHeight(int width)
         {
-            var room = width - this.PaddingLeft - this.PaddingRight;
-            var perLine = room <= 0 ? int.MaxValue : Math.Max(1, room / Math.Max(1, this.Dp(this.TextSize / 2)));
+            var perLine = width <= 0 ? int.MaxValue : Math.Max(1, width / Math.Max(1, this.Dp(this.TextSize / 2)));
             var lines = this.ShownText().Split('\n').Sum(l => 1 + (Math.Max(0, l.Length - 1) / perLine));
             return Math.Max(base.ContentHeight(width), lines * this.Dp(this.TextSize * 1.3f));
         }
 
-        private float TextSize { get; set; } = 14f;
+        private float TextSize { get; } = 14f;
 
         private string ShownText()
         {
@@ -115,11 +108,6 @@ namespace Android.Widget
             if (a.Get("hint") != null)
             {
                 this.Hint = ResourceTable.Text(a.Get("hint"));
-            }
-
-            if (a.Get("textSize") != null)
-            {
-                this.TextSize = a.Dimension("textSize", 28) / this.Resources.DisplayMetrics.ScaledDensity;
             }
         }
 
@@ -143,10 +131,6 @@ namespace Android.Widget
 
     public class EditText : TextView
     {
-        public EditText(Context context) : this(context, null)
-        {
-        }
-
         public EditText(Context context, IAttributeSet attrs) : base(context, attrs)
         {
             this.Focusable = this.FocusableInTouchMode = this.Clickable = true;
@@ -155,10 +139,6 @@ namespace Android.Widget
 
     public class Button : TextView
     {
-        public Button(Context context) : this(context, null)
-        {
-        }
-
         public Button(Context context, IAttributeSet attrs) : base(context, attrs)
         {
             this.Focusable = this.Clickable = true;
@@ -172,11 +152,6 @@ namespace Android.Widget
 
     public class ImageView : View
     {
-
-        public ImageView(Context context) : base(context)
-        {
-        }
-
         public ImageView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
@@ -195,7 +170,7 @@ namespace Android.Widget
             var drawable = path == null ? null : Drawable.CreateFromPath(path);
             if (path != null && drawable == null)
             {
-                Log.Warn("ImageView", "{0}", "Unable to decode stream: " + path);
+                Log.Warn("ImageView", "{0}", "No picture could be read from " + path);
             }
 
             this.SetImageDrawable(drawable);
@@ -249,24 +224,8 @@ namespace Android.Widget
         }
     }
 
-    public class ImageButton : ImageView
-    {
-        public ImageButton(Context context) : this(context, null)
-        {
-        }
-
-        public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-            this.Focusable = this.Clickable = true;
-        }
-    }
-
     public class ProgressBar : View
     {
-        public ProgressBar(Context context) : base(context)
-        {
-        }
-
         public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
@@ -276,12 +235,6 @@ namespace Android.Widget
         internal override int ContentHeight(int width)
         {
             return this.Dp(48);
-        }
-
-        internal override void ApplyAttributes(XmlAttributes a)
-        {
-            base.ApplyAttributes(a);
-            this.Indeterminate = a.Get("indeterminate") == "true";
         }
 
         internal override void AppendDump(StringBuilder sb)
