@@ -245,7 +245,7 @@ namespace Android.Views
         private static int Margins(LayoutParams lp, bool horizontal)
         {
             var m = lp as MarginLayoutParams;
-            return m == null ? 0 : horizontal ? m.LeftMargin + m.RightMargin : m.TopMargin + m.BottomMargin;
+            return m == null ? 0 : horizontal ? m.LeftMargin : m.TopMargin;
         }
 
         private static void Add(View child, LayoutParams lp, ref int usedW, ref int usedH, ref int maxW, ref int maxH)
@@ -290,11 +290,11 @@ namespace Android.Views
                 child.Layout(left, top, left + w, top + h);
                 if (this.StacksHorizontally)
                 {
-                    x = left + w + (m?.RightMargin ?? 0);
+                    x = left + w;
                 }
                 else if (!this.Overlays)
                 {
-                    y = top + h + (m?.BottomMargin ?? 0);
+                    y = top + h;
                 }
             }
         }
@@ -327,10 +327,6 @@ namespace Android.Views
             public int LeftMargin { get; set; }
 
             public int TopMargin { get; set; }
-
-            public int RightMargin { get; set; }
-
-            public int BottomMargin { get; set; }
         }
     }
 }
