@@ -241,10 +241,10 @@ namespace SydaRa.Talratro.Client.Android
                 favoritesSectionAdapter.OnItemClick(listView, itemClickEventArgs.View, itemClickEventArgs.Position,
                     itemClickEventArgs.Id);
 
-                // The section adapter's click has just toggled the selection; an unchanged index
-                // here means the tap opened a row rather than closed it, so only openings are
-                // tracked.
-                if (favoritesListadapter.SelectedIndex != favoritesSectionAdapter.GetLinkedPosition(itemClickEventArgs.Position))
+                // The section adapter's click has just toggled the selection; an index equal to the
+                // tapped row here means the tap opened it rather than closed it, so only openings
+                // are tracked.
+                if (favoritesListadapter.SelectedIndex == favoritesSectionAdapter.GetLinkedPosition(itemClickEventArgs.Position))
                 {
                     using (var item = favoritesSectionAdapter.GetItem(itemClickEventArgs.Position))
                     {

@@ -57,6 +57,9 @@ namespace SydaRa.Talratro.Client.Android
                 // 3, to 7 and both separates empty, "3 - 7, , " trims to "3 - 7".
                 var registrationDesk = string.Format("{0} - {1}, {2}, {3}", departureFlight.RegistrationDeskRangeFrom, departureFlight.RegistrationDeskRangeTo, departureFlight.RegistrationDeskSeparate1, departureFlight.RegistrationDeskSeparate2).Replace(" - ,", ",").Trim(new char[4] { ' ', ',', '-', ' ' });
                 infoViewHolder.Gate.Text = departureFlight.Gate;
+                // A reused row may have been bound to an arrival, which hid both blocks.
+                infoViewHolder.ExitContainer.Visibility = ViewStates.Visible;
+                infoViewHolder.RegistrationContainer.Visibility = ViewStates.Visible;
                 infoViewHolder.Desk.Text = string.IsNullOrEmpty(registrationDesk) ? string.Empty : $"{Context.Resources.GetString(Resource.String.registration_desk)} {registrationDesk}";
             }
             else

@@ -134,6 +134,13 @@ namespace SydaRa.Talratro.Client.Android
 					"TALRATRO",
 					ex.Message,
 					ex);
+
+				// A start that failed before the manager was found never gets its state change, so
+				// completed runs here and the splash screen does not wait forever.
+				if (manager == null)
+				{
+					completed();
+				}
 			}
 		}
 

@@ -75,7 +75,7 @@ namespace SydaRa.Talratro.Client.Android
             for (int i = 0; i < contents.ChildCount; i++)
             {
                 View item = contents.GetChildAt(i);
-                item.LayoutParameters = new RelativeLayout.LayoutParams(Width, RelativeLayout.LayoutParams.WrapContent);
+                item.LayoutParameters = new LinearLayout.LayoutParams(Width, LinearLayout.LayoutParams.WrapContent);
             }
 
             contents.RequestLayout();

@@ -170,9 +170,8 @@ namespace SydaRa.Talratro.Client.Android
 
 			try
 			{
-				File basePath = new File(promotionUrl);
-				// The image path is resolved against the folder of the first promotion file, not
-				// against the page now showing.
+				File basePath = file;
+				// The image path is resolved against the folder of the page now showing.
 				File imagePath = new File(basePath.ParentFile, imageUrl);
 
 				headerImage.SetImageURI(global::Android.Net.Uri.FromFile(imagePath));
@@ -230,12 +229,14 @@ namespace SydaRa.Talratro.Client.Android
 			{
 				base.OnPageFinished(view, url);
 
-				// Links to other local pages update the file name used in the analytics labels.
+				// Links to other local pages update the file whose header values and name (in the
+				// analytics labels) are shown.
 				if (url.StartsWith("file"))
 				{
-					File file = new File(url);
+					File file = new File(global::Android.Net.Uri.Parse(url).Path);
 
 					parent.currentFileName = file.Name;
+					parent.file = file;
 				}
 
 				// The header is refreshed 100 ms after each page finishes loading.

@@ -89,10 +89,10 @@ namespace SydaRa.Talratro.Client.Android
             uiIntent.PutExtra("FlightId", flightId);
 
             Notification notification = null;
-            // Used only as the pending-intent request code, in the range 0 to 999, so two messages
-            // in the same millisecond share it and the later one replaces the earlier extras
-            // through UpdateCurrent.
-            int id = DateTime.Now.Millisecond;
+            // Used as the pending-intent request code and taken from the flight id like the
+            // notification id, so UpdateCurrent only replaces the extras of the same flight's
+            // notification.
+            int id = string.Intern(flightId).GetHashCode();
 
             // API levels below 11 build the notification through the old constructor and
             // SetLatestEventInfo; newer ones use the compat builder.

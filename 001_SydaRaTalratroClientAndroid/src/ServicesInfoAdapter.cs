@@ -170,10 +170,15 @@ namespace SydaRa.Talratro.Client.Android
         /// <summary>
         /// Clicking the expanded row collapses it. Clicking any other row fills its details, moves
         /// the expanded arrow onto it and remembers its index. In both cases the row's button is
-        /// then clicked programmatically.
+        /// then clicked programmatically. The banner header row has no details and is ignored.
         /// </summary>
         public void OnItemClick(AdapterView parent, View view, int position, long id)
         {
+            if (withActions && position == 0)
+            {
+                return;
+            }
+
             if (selectedIndex != position)
             {
                 InitInfo(view.Tag as ListItemViewHolder, this[position].Item as IServicesModel);
@@ -524,14 +529,15 @@ namespace SydaRa.Talratro.Client.Android
             holder.Description.Text = serviceTexts[service.Code];
             holder.Description.RequestLayout();
 
-            // With no phone numbers, the phone views are left untouched, so a recycled row can
-            // still show a previous service's numbers.
+            // With no phone numbers both phone views are hidden, so a recycled row does not show
+            // a previous service's numbers.
             if (servicePhones[service.Code].Count > 0)
             {
                 var phoneText = new SpannableString(servicePhones[service.Code][0]);
                 // The underline marks the numbers as tappable.
                 phoneText.SetSpan(new UnderlineSpan(), 0, phoneText.Length(), default(SpanTypes));
                 holder.PhoneText.TextFormatted = phoneText;
+                holder.PhoneContainer.Visibility = ViewStates.Visible;
 
                 if (servicePhones[service.Code].Count > 1)
                 {
@@ -544,6 +550,11 @@ namespace SydaRa.Talratro.Client.Android
                 {
                     holder.Phone2Container.Visibility = ViewStates.Gone;
                 }
+            }
+            else
+            {
+                holder.PhoneContainer.Visibility = ViewStates.Gone;
+                holder.Phone2Container.Visibility = ViewStates.Gone;
             }
         }
     }

@@ -61,15 +61,16 @@ namespace SydaRa.Talratro.Client.Android
 
 	    /// <summary>
 	    /// Every page change, manual or automatic, is tracked as a banner display. Indices outside
-	    /// Banners are scrolled to but not tracked.
+	    /// the added pages are scrolled to but not tracked.
 	    /// </summary>
 	    public override void GoToPage(int page)
 	    {
 	        base.GoToPage(page);
-	        // Banners stays null until UpdateImages has run, so calling this earlier throws.
-	        if (page >= 0 && Banners.Length > page)
+	        // Pages are only ever appended, one for each banner in existsBanners, so page n shows
+	        // existsBanners[n] whatever the repository's list now holds.
+	        if (page >= 0 && existsBanners.Count > page)
 	        {
-	            BannerModel banner = Banners[page];
+	            BannerModel banner = existsBanners[page];
 	            this.Tracker.TrackEvent(banner.PromotionTitle, banner.PromotionTitle + " banner display", banner.BannerName);
 	        }
 	    }
@@ -124,9 +125,9 @@ namespace SydaRa.Talratro.Client.Android
 
         public void StopAnimateTimer()
         {
-            // A timer still in its initial delay is not Enabled, so it is not cleared here and
-            // will start later.
-            if (this.timer != null && this.timer.Enabled)
+            // A timer still in its initial delay is cleared too, so the delayed start finds no
+            // timer.
+            if (this.timer != null)
             {
                 this.timer.Stop();
                 this.timer = null;

@@ -40,9 +40,11 @@ namespace SydaRa.Talratro.Client.Android
             {
                 // block (for a max timeout) until the JS side calls our @Export callback..
                 //
-                latch.Await(1, TimeUnit.Seconds);
-
-                return returnValue;
+                // Without the callback within the second there is no current value.
+                if (latch.Await(1, TimeUnit.Seconds))
+                {
+                    return returnValue;
+                }
             }
             catch (Java.Lang.InterruptedException ex)
             {

@@ -33,8 +33,8 @@ namespace SydaRa.Talratro.Client.Android
         private readonly List<string> days = new List<string>();
         private readonly Collection<string> terminalFilters = new Collection<string>();
 
-        private FlightDetailsArrivalDto[] allArrivals;
-        private FlightDetailsDepartureDto[] allDepartures;
+        private FlightDetailsArrivalDto[] allArrivals = new FlightDetailsArrivalDto[0];
+        private FlightDetailsDepartureDto[] allDepartures = new FlightDetailsDepartureDto[0];
         
         private int arrivalCurrentDatePosition;
         private SectionListAdapter arrivalsSectionAdapter;
@@ -385,18 +385,17 @@ namespace SydaRa.Talratro.Client.Android
 
             if (isDeparturesSelected)
             {
-                departuresSectionAdapter.OnItemClick(listView, itemClickEventArgs.View, itemClickEventArgs.Position, itemClickEventArgs.Id);
-                // beforeId is read after the section adapter handled the click, so it holds the
-                // new selection; it differs from the clicked row unless the click expanded that
-                // row. The event is tracked only when the row closed or another one stayed
-                // selected.
+                // beforeId is read before the section adapter handles the click, so it holds the
+                // old selection; it differs from the clicked row unless the click collapses that
+                // row. The event is tracked only when the row opens.
                 beforeId = departuresFlightsListadapter.SelectedIndex;
+                departuresSectionAdapter.OnItemClick(listView, itemClickEventArgs.View, itemClickEventArgs.Position, itemClickEventArgs.Id);
                 afterId = departuresSectionAdapter.GetLinkedPosition(itemClickEventArgs.Position);
             }
             else
             {
-                arrivalsSectionAdapter.OnItemClick(listView, itemClickEventArgs.View, itemClickEventArgs.Position, itemClickEventArgs.Id);
                 beforeId = arrivalsflightsListadapter.SelectedIndex;
+                arrivalsSectionAdapter.OnItemClick(listView, itemClickEventArgs.View, itemClickEventArgs.Position, itemClickEventArgs.Id);
                 afterId = arrivalsSectionAdapter.GetLinkedPosition(itemClickEventArgs.Position);
             }
 
@@ -803,12 +802,9 @@ namespace SydaRa.Talratro.Client.Android
                 
                 foreach (var filter in filters)
                 {
-                    // Only buttons whose text is missing from the collected terminals are touched,
-                    // so each one becomes Gone; a button already hidden is never shown again.
-                    if (!terminalFilters.Contains(filter.Text))
-                    {
-                        filter.Visibility = terminalFilters.Contains(filter.Text) ? ViewStates.Visible : ViewStates.Gone;
-                    }
+                    // Each button shows only while its text is among the collected terminals, so a
+                    // hidden one comes back once its terminal has flights.
+                    filter.Visibility = terminalFilters.Contains(filter.Text) ? ViewStates.Visible : ViewStates.Gone;
                 }
 
                 var searchField = View.FindViewById<EditText>(Resource.Id.timetable_search_field);
@@ -851,8 +847,8 @@ namespace SydaRa.Talratro.Client.Android
 
         private void UpdateModel()
         {
-            // Both arrays can still be null before the first Update has loaded data; empty arrays
-            // keep the filters from throwing.
+            // Both arrays start empty and Update never stores null; empty arrays keep the filters
+            // from throwing.
             var allDepartureFlights = allDepartures ?? new FlightDetailsDepartureDto[0];
             var allArrivalFlights = allArrivals ?? new FlightDetailsArrivalDto[0];
 

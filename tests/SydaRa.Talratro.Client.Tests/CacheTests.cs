@@ -21,7 +21,7 @@ namespace SydaRa.Talratro.Client.Tests
         }
 
         [Fact]
-        public void FlightCache_IsReloadedWithBothDirections_AndAnUnreadableCacheLeavesTheRepositoryEmptyAndUninitialized()
+        public void FlightCache_IsReloadedWithBothDirections_AndAnUnreadableCacheLeavesTheRepositoryEmptyAndUninitialized_AndANullModelIsCachedAsTheStub()
         {
             var config = new Config(folder);
             var empty = Core.Make<IFlightsRepository>("FlightsRepository", config);
@@ -50,10 +50,13 @@ namespace SydaRa.Talratro.Client.Tests
             Assert.False(broken.TryInitialize());
             Assert.Empty(broken.GetFlights());
             Assert.Null(broken.LastModifiedDate);
+
+            Core.Make<IHotelRepository>("HotelRepository", config).Update(null);
+            Assert.Empty(Core.Make<IHotelRepository>("HotelRepository", config).GetHotels());
         }
 
         [Fact]
-        public void BannerCache_IsReloaded_CleanUpDeletesStrayFiles_OrAllFilesWhenAPictureIsMissing_AndAnUnreadableListGivesNoBanners()
+        public void BannerCache_IsReloaded_CleanUpDeletesStrayFiles_OrAllFilesWhenAPictureIsMissing_AndAnUnreadableListGivesNoBannersUntilItIsWrittenAgain()
         {
             var config = new Config(folder);
             var banners = Core.Make<IBannerRepository>("BannerRepository", config);
@@ -72,11 +75,18 @@ namespace SydaRa.Talratro.Client.Tests
             Assert.Equal(new[] { "container.meta", "e1_b1.jpg", "e2_b2.jpg" }, Directory.GetFiles(cache).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
 
             File.Delete(banners.GetAbsoluteFilePath("e2", "b2.jpg"));
-            Core.Make<IBannerRepository>("BannerRepository", config);
+            Assert.Empty(Core.Make<IBannerRepository>("BannerRepository", config).GetBanners());
             Assert.Empty(Directory.GetFiles(cache));
 
-            File.WriteAllText(Path.Combine(cache, "container.meta"), "<ArrayOfBannerModel><BannerModel>");
-            Assert.Empty(Core.Make<IBannerRepository>("BannerRepository", config).GetBanners());
+            var meta = Path.Combine(cache, "container.meta");
+            File.WriteAllText(meta, "<ArrayOfBannerModel><BannerModel>");
+            var broken = Core.Make<IBannerRepository>("BannerRepository", config);
+            Assert.Empty(broken.GetBanners());
+            broken.Update(new BannerModel { Id = "u3", ETag = "e3", Name = "b3.jpg" });
+            Assert.Equal("u3", broken.GetBanners().Single().Id);
+            File.WriteAllText(meta, "<ArrayOfBannerModel><BannerModel>");
+            Core.Make<IBannerRepository>("BannerRepository", config).Remove(new[] { "u3" });
+            Assert.DoesNotContain("<BannerModel>", File.ReadAllText(meta));
         }
 
         [Fact]

@@ -70,6 +70,8 @@ namespace SydaRa.Talratro.Client.Tests
             Assert.Equal("Kyiv - Dubai", flight.FormatFlightPlan());
             flight.ConnectionAirports = new[] { "Istanbul" };
             Assert.Equal("Kyiv - Istanbul - Dubai", flight.FormatFlightPlan());
+            flight.ConnectionAirports = new[] { "Istanbul", "Doha" };
+            Assert.Equal("Kyiv - Istanbul - Doha - Dubai", flight.FormatFlightPlan());
             Assert.Equal(string.Empty, ((FlightDetailsDto)null).FormatFlightPlan());
 
             Assert.Equal(string.Empty, flight.FormatRegistrationDesks());

@@ -88,7 +88,7 @@ namespace SydaRa.Talratro.Client.Tests
         {
             using (var stage = Online())
             {
-                stage.Tap("flight_no", "PS 9301");
+                Assert.Contains("action=\"Departure flight detail form open\"", stage.Tap("flight_no", "PS 9301"));
                 var row = Stage.Row(stage.Do("dump"), "flight_no", "PS 9301");
                 Assert.Contains("id=flight_info_container", row);
                 Assert.Contains("id=gate text=\"D21\"", row);
@@ -96,8 +96,20 @@ namespace SydaRa.Talratro.Client.Tests
                 Assert.Contains("id=airlines text=\"Ukraine International\"", row);
                 Assert.Contains("id=flight_plan text=\"Kyiv Boryspil - Istanbul - Dubai\"", row);
                 Assert.Contains("id=scheduled_date text=\"11:20\"", row);
-                stage.Tap("flight_no", "PS 9301");
+                Assert.DoesNotContain("detail form open", stage.Tap("flight_no", "PS 9301"));
                 Assert.DoesNotContain("id=flight_info_container", stage.Do("dump"));
+
+                // In Favorites the row that showed an arrival's details shows a departure's gate again.
+                Star(stage, "PS 9301");
+                stage.Do("tap timetable_flights_view_case_right");
+                Star(stage, "PS 102");
+                stage.Do("tap tab_favorites");
+                stage.Do("type f_favorites_search_box PS 102");
+                Assert.Contains("action=\"Arrival flight detail form open\"", stage.Tap("flight_no", "PS 102"));
+                Assert.DoesNotContain("detail form open", stage.Tap("flight_no", "PS 102"));
+                stage.Do("tap f_favorites_search_clear");
+                stage.Tap("flight_no", "PS 9301");
+                Assert.Contains("id=gate text=\"D21\"", Stage.Row(stage.Do("dump"), "flight_no", "PS 9301"));
             }
         }
 
@@ -226,6 +238,7 @@ namespace SydaRa.Talratro.Client.Tests
                 Assert.Contains("GET /storage/promotion-android?restype=container&comp=list&prefix=banner-en -> 200", stage.BackendLog);
                 var site = Directory.GetFiles(Path.Combine(stage.Home, "site_cache_en", "promo-dutyfree-en"), "*.html", SearchOption.AllDirectories);
                 Assert.Equal(new[] { "index.html", "more.html" }, site.Select(Path.GetFileName).OrderBy(n => n));
+                Assert.DoesNotContain("analytics: exception", stage.Do("tap listOfStoresSmallCards 1"));
 
                 Assert.Contains("start activity: PromotionActivity", stage.Do("tap banner_page 0"));
                 dump = stage.Do("dump");
@@ -234,6 +247,11 @@ namespace SydaRa.Talratro.Client.Tests
                 Assert.Contains("id=PromotionFragment_PhoneButton", dump);
                 Assert.Contains("id=PromotionFragment_MailButton", dump);
                 Assert.Contains("url=file://" + Path.GetDirectoryName(site.First(f => f.EndsWith("index.html"))) + "/index.html", dump);
+                stage.Do("tap PromotionFragment_WebView 0");
+                stage.Until("id=PromotionFragment_Header text=\"Shops and opening hours\"");
+                Assert.Contains("info@example.com", stage.Do("tap PromotionFragment_MailButton"));
+                stage.Do("back");
+                stage.Until("id=PromotionFragment_Header text=\"Duty Free spring sale\"");
                 stage.Do("back");
                 Assert.Contains("activity TalratroActivity", stage.Do("dump"));
             }
@@ -338,6 +356,9 @@ namespace SydaRa.Talratro.Client.Tests
             {
                 stage.StartDevice();
                 Assert.Contains("text=\"No internet connection.\"", stage.Until("id=timetable_warning"));
+                stage.Do("tap timetable_terminal_filter_view_a");
+                stage.Do("type timetable_search_field PS");
+                stage.Do("tap timetable_search_field_clear");
                 stage.Do("tap tab_services");
                 Assert.Contains("id=warningMessage", stage.Do("dump"));
                 stage.Do("tap tab_favorites");
@@ -349,6 +370,11 @@ namespace SydaRa.Talratro.Client.Tests
                 Assert.DoesNotContain("id=warningMessage", stage.Do("dump"));
                 stage.Do("tap tab_timetable");
                 Assert.DoesNotContain("id=timetable_warning", stage.Do("dump"));
+                // The terminal chosen before any flight came in shows again, and so do the others once it is cleared.
+                stage.Until("id=timetable_terminal_filter_view_a");
+                stage.Do("tap timetable_terminal_filter_view_a");
+                Assert.Contains("id=timetable_terminal_filter_view_c", stage.Do("dump"));
+                Assert.DoesNotContain("FATAL EXCEPTION", stage.DeviceLog);
             }
         }
 
@@ -357,6 +383,13 @@ namespace SydaRa.Talratro.Client.Tests
         {
             using (var stage = JobTests.Online())
             {
+                // The main screen is closed and opened again from a notification; the prompt shows on the new one.
+                stage.Until("id=tutorial_star");
+                stage.Do("tap tutorial_overlay");
+                stage.Do("back");
+                stage.Do("push Message=Hello");
+                stage.Do("tap notification:0");
+                stage.Until("activity TalratroActivity");
                 for (var i = 0; i < 3; i++)
                 {
                     JobTests.Star(stage, "PS 101");

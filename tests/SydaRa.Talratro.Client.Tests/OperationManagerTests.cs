@@ -73,6 +73,39 @@ namespace SydaRa.Talratro.Client.Tests
             Assert.True(network.NetworkState.HasFlag(NetworkStateTypes.NoNetwork));
         }
 
+        [Fact]
+        public void AThrowingOperationIsRetriedLikeAFailedOne_AndASuccessStartsTheBackOffOver()
+        {
+            var failing = new Operation("fails once", 2, run => run > 1);
+            var manager = Manager(new Operation("throws once", 1, run => run == 1 ? throw new InvalidOperationException("broken") : true), failing);
+            manager.Start();
+            Core.Wait(() => log.Count == 4);
+            manager.Stop();
+
+            Assert.Equal(new[] { "throws once", "throws once", "fails once", "fails once" }, log);
+            Assert.InRange((failing.Runs[1] - failing.Runs[0]).TotalSeconds, 1.9, 3.5);
+        }
+
+        [Fact]
+        public void AStopRightAfterStartLeavesNoChain_AndASecondStartReplacesTheFirstChain()
+        {
+            // A run already handed to the pool may still come; no retry of it may follow.
+            var manager = Manager(new Operation("failing", 1, run => false));
+            manager.Start();
+            manager.Stop();
+            Thread.Sleep(2500);
+            Assert.InRange(log.Count, 0, 1);
+
+            manager.Start();
+            manager.Start();
+            Core.Wait(() => log.Count > 1);
+            Thread.Sleep(300);
+            manager.Stop();
+            var runs = log.Count;
+            Thread.Sleep(4500);
+            Assert.Equal(runs, log.Count);
+        }
+
         private sealed class Locator : ServiceLocatorImplBase
         {
             private readonly IOperation[] operations;

@@ -66,14 +66,15 @@ namespace SydaRa.Talratro.Client.Tests
         }
 
         [Fact]
-        public void ServiceDescription_LinesStartingWithPlus38AreTrimmedIntoAtMostTwoPhones_AndTheRestStaysText()
+        public void ServiceDescription_LinesStartingWithPlus38AreTrimmedIntoAtMostTwoPhones_AndTheRestStaysText_AndNoPhoneHidesThem()
         {
             using (var stage = new Stage(copyData: true))
             {
                 File.WriteAllText(Path.Combine(stage.Data, "api", "en", "hotel.json"), @"[
                     { ""code"": ""H1"", ""name"": ""Three Phones"", ""text"": [""Open all day."", ""Call +38 (044) 000-00-00 at night."", ""   +38 (044) 222-22-22  ""],
                       ""phones"": [""+38 (044) 111-11-11"", ""+38 (044) 333-33-33""] },
-                    { ""code"": ""H2"", ""name"": ""One Phone"", ""text"": [""Breakfast included.""], ""phones"": [""+38 (044) 494-11-22""] } ]");
+                    { ""code"": ""H2"", ""name"": ""One Phone"", ""text"": [""Breakfast included.""], ""phones"": [""+38 (044) 494-11-22""] },
+                    { ""code"": ""H3"", ""name"": ""No Phone"", ""text"": [""Pets welcome.""] } ]");
                 stage.StartBackend();
                 stage.StartDevice();
                 stage.Do("tap tab_services");
@@ -88,6 +89,14 @@ namespace SydaRa.Talratro.Client.Tests
                 row = Stage.Row(stage.Do("dump"), "service_title", "One Phone");
                 Assert.Equal(new[] { "+38 (044) 494-11-22" }, Stage.Texts(row, "service_phone_text1"));
                 Assert.DoesNotContain("id=service_phone_container2", row);
+
+                // The row that showed a service's phones is bound to one without phones.
+                stage.Do("type textSearchPlace three");
+                stage.Tap("service_title", "Three Phones");
+                stage.Do("type textSearchPlace no phone");
+                row = Stage.Row(stage.Do("dump"), "service_title", "No Phone");
+                Assert.Contains("id=service_info_text text=\"Pets welcome.\\n\"", row);
+                Assert.DoesNotContain("id=service_phone_container1", row);
             }
         }
 

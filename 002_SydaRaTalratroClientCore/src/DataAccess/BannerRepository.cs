@@ -110,9 +110,9 @@ namespace SydaRa.Talratro.Client.Core.DataAccess
                 {
                     this.BeginUpdate();
 
-                    // Copies currentModel, which is loaded only by GetBanners; if that was never
-                    // called here, currentModel is null and the copy throws into the catch below.
-                    oldArray = new List<BannerModel>(this.currentModel);
+                    // Copies the list GetBanners gives, which loads it when currentModel is null
+                    // (after a wipe or a failed read).
+                    oldArray = new List<BannerModel>(this.GetBanners());
 
                     oldArray.RemoveAll(x => ids.Any(y => y == x.Id));
 
@@ -183,7 +183,7 @@ namespace SydaRa.Talratro.Client.Core.DataAccess
                 {
                     this.BeginUpdate();
 
-                    var oldArray = new List<BannerModel>(this.currentModel);
+                    var oldArray = new List<BannerModel>(this.GetBanners());
 
                     var old = oldArray.FirstOrDefault(x => x.Id == model.Id);
 

@@ -90,8 +90,8 @@ namespace SydaRa.Talratro.Client.Core.DataAccess
 
         public virtual void UpdateCore(T model)
         {
-            // A null model is stored in memory as the stub, but the file still receives the null
-            // model itself.
+            // A null model is stored as the stub, in memory and in the file, so a later start
+            // reads the stub back.
             this.currentModel = model ?? this.CreateStubModel();
             // Data is now fresh rather than from the cache file.
             this.IsInitializedFromCache = false;
@@ -102,7 +102,7 @@ namespace SydaRa.Talratro.Client.Core.DataAccess
 
                 using (FileStream serializationStream = File.Open(this.metaFile, FileMode.Create))
                 {
-                    serializer.Serialize(serializationStream, model);
+                    serializer.Serialize(serializationStream, this.currentModel);
                 }
             }
             catch (Exception processException)

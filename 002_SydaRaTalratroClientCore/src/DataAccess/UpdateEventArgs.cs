@@ -4,14 +4,14 @@ namespace SydaRa.Talratro.Client.Core.DataAccess
 {
 	public class UpdateEventArgs : EventArgs
 	{
-		/// <summary>
-		/// The exception argument is not stored.
-		/// </summary>
 		public UpdateEventArgs(bool errorOccur, Exception exception)
 		{
 			this.ErrorOccur = errorOccur;
+			this.Exception = exception;
 		}
 
 		public bool ErrorOccur { get; set; }
+
+		public Exception Exception { get; set; }
 	}
 }

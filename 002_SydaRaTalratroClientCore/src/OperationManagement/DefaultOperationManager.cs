@@ -136,6 +136,16 @@ namespace SydaRa.Talratro.Client.Core.OperationManagement
 
         public void Start()
         {
+            // A fresh token source for each start, made here so that a Stop right after Start
+            // cancels it; the earlier chain's source is cancelled, so callbacks still pending from
+            // it stop on their own.
+            CancellationTokenSource source;
+            lock (syncObject)
+            {
+                this.operationCancellationSource?.Cancel();
+                source = this.operationCancellationSource = new CancellationTokenSource();
+            }
+
             // Start returns at once; the reset and the first pass run on a pool thread.
             Task.Factory.StartNew(
                 () =>
@@ -144,12 +154,13 @@ namespace SydaRa.Talratro.Client.Core.OperationManagement
                         {
                             try
                             {
+                                if (source.IsCancellationRequested)
+                                {
+                                    return;
+                                }
+
                                 ResetRetryState();
                                 this.currentOperation = null;
-                                // A fresh token source for each start means that callbacks still
-                                // pending from an earlier chain carry a cancelled token and stop
-                                // on their own.
-                                this.operationCancellationSource = new CancellationTokenSource();
                                 foreach (var item in operations)
                                 {
                                     // Clearing LastExecuted forces every periodic operation to run
@@ -163,7 +174,7 @@ namespace SydaRa.Talratro.Client.Core.OperationManagement
                                 Shell.LoggingService.Debug("DefaultOperationManager.Starting");
                                 this.BeginInvokeUpdate(
                                     false, 
-                                    this.operationCancellationSource.Token);
+                                    source.Token);
                             }
                             catch (Exception exc)
                             {
@@ -182,8 +193,8 @@ namespace SydaRa.Talratro.Client.Core.OperationManagement
                 {
                     ResetRetryState();
                     this.currentOperation = null;
-                    // Stop throws NullReferenceException if Start's task has not yet created the
-                    // source or Stop already ran. The exception is caught and logged.
+                    // Stop throws NullReferenceException if Start never ran or Stop already ran. The
+                    // exception is caught and logged.
                     this.operationCancellationSource.Cancel();
                     this.operationCancellationSource = null;
                 }
@@ -271,7 +282,16 @@ namespace SydaRa.Talratro.Client.Core.OperationManagement
             // Marks network activity as started; OperationExecutedHandler clears it when the
             // operation reports back.
             networkManager.SetCommunicating(true, true);
-            operation.Execute(result => OperationExecutedHandler(result, cancellationToken), cancellationToken);
+            try
+            {
+                operation.Execute(result => OperationExecutedHandler(result, cancellationToken), cancellationToken);
+            }
+            catch (Exception exc)
+            {
+                // A throwing operation counts as failed, so it is retried and the chain goes on.
+                Shell.LoggingService.Error(exc);
+                OperationExecutedHandler(false, cancellationToken);
+            }
         }
 
         /// <summary>
@@ -332,7 +352,8 @@ namespace SydaRa.Talratro.Client.Core.OperationManagement
 
                 if (successful)
                 {
-                    // Any success restores availability; the backoff state is left unchanged.
+                    // Any success restores availability and starts the backoff over.
+                    this.ResetRetryState();
                     this.networkManager.SetBackendAvailability(true, true);
                     this.networkManager.SetAvailability(true, true);
                 }

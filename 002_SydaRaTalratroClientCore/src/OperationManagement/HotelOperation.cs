@@ -66,7 +66,19 @@ namespace SydaRa.Talratro.Client.Core.OperationManagement
             {
                 // Images are fetched before the repository update, so the stored models already
                 // carry their local FileName.
-                var getImagesResult = await GetImageFiles(model, cancellationToken, "hotels");
+                bool getImagesResult;
+                try
+                {
+                    getImagesResult = await GetImageFiles(model, cancellationToken, "hotels");
+                }
+                catch (Exception imagesException)
+                {
+                    // A null listing or an unusable picture folder fails the run instead of
+                    // escaping this async void handler.
+                    Shell.LoggingService.Error("GetHotelsAsync images error ", imagesException);
+                    getImagesResult = false;
+                }
+
                 if (getImagesResult)
                 {
                     repository.Update(model);

@@ -38,7 +38,7 @@ namespace SydaRa.Talratro.Client.Core.OperationManagement
 
         /// <summary>
         /// Downloads each listing's picture into the store subfolder and sets its FileName to the
-        /// local path. A failing item is logged and stops the loop, but the result is still true.
+        /// local path. A failing item is logged and stops the loop with the result false.
         /// </summary>
         protected async Task<bool> GetImageFiles(IEnumerable<IServicesModel> model, CancellationToken cancellationToken, string storeSubfolder)
         {
@@ -106,7 +106,7 @@ namespace SydaRa.Talratro.Client.Core.OperationManagement
                 catch (Exception ex)
                 {
                     Shell.LoggingService.Warn("can't get image for hotel: " + servicesModel.Name, ex);
-                    return true;
+                    return false;
                 }
             }
 

@@ -61,7 +61,7 @@ namespace SydaRa.Talratro.Client.Core.PushNotification
             if (Interlocked.CompareExchange(
                 ref refreshingSubscriptions,
                 1,
-                refreshingSubscriptions)
+                0)
                     != 0)
             {
                 return;
@@ -223,15 +223,16 @@ namespace SydaRa.Talratro.Client.Core.PushNotification
                     tryCount = 0;
                 }
                 updateInProgress = false;
-            }
-            // Retries with the most recent URL, at most 3 times in a row. A success resets the
-            // count.
-            if (scheduleUpdate && tryCount < 3)
-            {
-                tryCount++;
-                // Called outside the lock. CheckUrl takes the lock itself and clears
-                // scheduleUpdate.
-                CheckUrl(currentUrl);
+
+                // Retries with the most recent URL, at most 3 times in a row. A success resets the
+                // count.
+                if (scheduleUpdate && tryCount < 3)
+                {
+                    tryCount++;
+                    // Called inside the lock, which CheckUrl takes again; it clears
+                    // scheduleUpdate.
+                    CheckUrl(currentUrl);
+                }
             }
         }
 

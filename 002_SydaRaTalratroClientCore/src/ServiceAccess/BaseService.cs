@@ -314,11 +314,11 @@ namespace SydaRa.Talratro.Client.Core.ServiceAccess
                 {
                     try
                     {
-                        Stream postStream = requestState.Request.EndGetRequestStream(asynchronousResult);
-
-                        byte[] byteArray = Encoding.UTF8.GetBytes(requestBody);
-                        postStream.Write(byteArray, 0, byteArray.Length);
-                        postStream.Dispose();
+                        using (Stream postStream = requestState.Request.EndGetRequestStream(asynchronousResult))
+                        {
+                            byte[] byteArray = Encoding.UTF8.GetBytes(requestBody);
+                            postStream.Write(byteArray, 0, byteArray.Length);
+                        }
 
                         GetResponse(requestState, handler);
                     }

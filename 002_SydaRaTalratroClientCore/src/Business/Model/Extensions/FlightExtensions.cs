@@ -14,10 +14,9 @@ namespace SydaRa.Talratro.Client.Core.Business.Model.Extensions
             {
                 return string.Empty;
             }
-            // Joining with " - " and then removing " - " concatenates all connection codes without
-            // separators, e.g. ["A","B"] gives "AB".
+            // Connection codes are joined with " - ", e.g. ["A","B"] gives "A - B".
             var connectionAirports = flightDetails.ConnectionAirports != null
-                ? string.Join(" - ", flightDetails.ConnectionAirports).Replace(" - ", string.Empty)
+                ? string.Join(" - ", flightDetails.ConnectionAirports)
                 : string.Empty;
             var airports = $"{flightDetails.DepartureAirport} - {connectionAirports} - {flightDetails.ArrivalAirport}";
             // With no connections the middle is empty, giving "X -  - Y"; this collapses it to "X

@@ -25,9 +25,9 @@ namespace SydaRa.Talratro.Client.Core.ServiceAccess
 
         public void InitDialog(Client.Android.TalratroActivity activity)
         {
-            // Only the first activity is bound. Later calls keep the first context and views, so
-            // handlers are never attached twice.
-            if (context == null)
+            // A new activity (for example after the old one was closed) is bound to its own views;
+            // a second call with the same activity attaches no handlers twice.
+            if (context != activity)
             {
                 context = activity;
 
