@@ -27,7 +27,8 @@ namespace SydaRa.Talratro.Client.Android
 {
 	/// <summary>
 	/// Background startup: copies the settings file, starts the shell and registers for push, then
-	/// calls completed once the operation manager reports it is initialized.
+	/// calls completed once the operation manager reports it is initialized, or at once when the
+	/// start failed before the manager was found.
 	/// </summary>
 	internal class InitCoreTask : AsyncTask<bool, string, bool>
 	{
