@@ -170,9 +170,8 @@ namespace SydaRa.Talratro.Client.Android
 
 			try
 			{
-				File basePath = file;
 				// The image path is resolved against the folder of the page now showing.
-				File imagePath = new File(basePath.ParentFile, imageUrl);
+				File imagePath = new File(file.ParentFile, imageUrl);
 
 				headerImage.SetImageURI(global::Android.Net.Uri.FromFile(imagePath));
 			}

@@ -89,7 +89,7 @@ namespace SydaRa.Talratro.Client.Android
             uiIntent.PutExtra("FlightId", flightId);
 
             Notification notification = null;
-            // Used as the pending-intent request code and taken from the flight id like the
+            // Taken from the flight id and used as both the pending-intent request code and the
             // notification id, so UpdateCurrent only replaces the extras of the same flight's
             // notification.
             int id = string.Intern(flightId).GetHashCode();
@@ -105,7 +105,7 @@ namespace SydaRa.Talratro.Client.Android
                     // The flight id sets the notification id, so a newer message about the same
                     // flight replaces the shown one instead of adding another; messages with no
                     // flight id all share one slot.
-                    notificationManager.Notify(string.Intern(flightId).GetHashCode(), notification);
+                    notificationManager.Notify(id, notification);
                 }
             }
             else 
@@ -126,7 +126,7 @@ namespace SydaRa.Talratro.Client.Android
                         .Build();
                 if (notificationManager != null)
                 {
-                    notificationManager.Notify(string.Intern(flightId).GetHashCode(), notification);
+                    notificationManager.Notify(id, notification);
                 }
             }
         }
