@@ -1,5 +1,6 @@
-// The rule the services list rests on: HotelOperation stores the hotels only when their pictures came down, with the
-// real repository and services against the backend stand-in (a copy of its data that the test changes).
+// The rule the services list rests on: HotelOperation stores the hotels even when one picture does not come down, and
+// fails only without a listing, with the real repository and services against the backend stand-in (a copy of its data
+// that the test changes).
 using System;
 using System.IO;
 using System.Threading;
@@ -16,7 +17,7 @@ namespace SydaRa.Talratro.Client.Tests
     public class ServicesOperationTests
     {
         [Fact]
-        public void AMissingPictureOrNoListing_FailsTheRun_AndStoresNoHotels()
+        public void AMissingPicture_StoresAllHotels_WithTheOtherPictures_ButNoListingFailsTheRun()
         {
             var folder = Core.TempFolder();
             using (var stage = new Stage(copyData: true))
@@ -26,8 +27,13 @@ namespace SydaRa.Talratro.Client.Tests
                 var hotels = Core.Make<IHotelRepository>("HotelRepository", config);
                 var files = new AzureFileDownloadService(new SerializationManager(), config);
                 File.Delete(Path.Combine(stage.Data, "storage", "promotion-services", "en-H2.jpg"));
-                Assert.False(Run(new HotelOperation(hotels, new HotelService(new SerializationManager(), config), files, config)));
-                Assert.Empty(hotels.GetHotels());
+                Assert.True(Run(new HotelOperation(hotels, new HotelService(new SerializationManager(), config), files, config)));
+                var stored = hotels.GetHotels();
+                Assert.Equal(new[] { "H1", "H2", "H3" }, Array.ConvertAll(stored, x => x.Code));
+                Assert.Null(stored[1].FileName);
+                Assert.False(File.Exists(Path.Combine(folder, "hotels", "en-H2.jpg")));
+                Assert.True(File.Exists(stored[2].FileName));
+                Assert.EndsWith("en-H3.jpg", stored[2].FileName);
                 Assert.False(Run(new HotelOperation(hotels, new NoHotels(), files, config)));
             }
 

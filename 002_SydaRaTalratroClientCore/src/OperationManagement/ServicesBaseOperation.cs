@@ -38,7 +38,8 @@ namespace SydaRa.Talratro.Client.Core.OperationManagement
 
         /// <summary>
         /// Downloads each listing's picture into the store subfolder and sets its FileName to the
-        /// local path. A failing item is logged and stops the loop with the result false.
+        /// local path. A failing item is logged and the loop goes on with the next listing, so only
+        /// that listing lacks its picture.
         /// </summary>
         protected async Task<bool> GetImageFiles(IEnumerable<IServicesModel> model, CancellationToken cancellationToken, string storeSubfolder)
         {
@@ -106,7 +107,6 @@ namespace SydaRa.Talratro.Client.Core.OperationManagement
                 catch (Exception ex)
                 {
                     Shell.LoggingService.Warn("can't get image for hotel: " + servicesModel.Name, ex);
-                    return false;
                 }
             }
 
