@@ -10,4 +10,4 @@ mono stubs/Backend/bin/Debug/net48/Talratro.Backend.exe 5080 stubs/Backend/data 
 backend=$!
 trap 'kill $backend 2>/dev/null' EXIT
 sleep 1
-HOME="$data" mono stubs/Device/bin/Debug/net48/Device.exe 001_SydaRaTalratroClientAndroid/bin/Debug/net48/SydaRa.Talratro.Client.Android.dll
+HOME="$data" mono stubs/Device/bin/Debug/net48/Device.exe SydaRa.Talratro.Client.Android/bin/Debug/net48/SydaRa.Talratro.Client.Android.dll

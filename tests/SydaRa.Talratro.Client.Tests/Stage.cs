@@ -90,7 +90,7 @@ namespace SydaRa.Talratro.Client.Tests
             var app = Path.Combine(Dir, "app");
             if (!Directory.Exists(app))
             {
-                CopyTree(Path.Combine(Root, "001_SydaRaTalratroClientAndroid", "bin", Build, "net48"), app);
+                CopyTree(Path.Combine(Root, "SydaRa.Talratro.Client.Android", "bin", Build, "net48"), app);
                 var config = Path.Combine(app, "Assets", "Application.config");
                 File.WriteAllText(config, File.ReadAllText(config).Replace("127.0.0.1:5080/", "127.0.0.1:" + Port + "/"));
             }
