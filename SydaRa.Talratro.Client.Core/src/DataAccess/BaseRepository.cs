@@ -83,10 +83,10 @@ namespace SydaRa.Talratro.Client.Core.DataAccess
                             {
                                 handler(this, EventArgs.Empty);
                             }
-                            catch (Exception updateEndedException)
+                            catch (Exception updateStartedException)
                             {
                                 Shell.LoggingService.Error("BaseRepository.BeginInvokeUpdateStarted invoke error occur",
-                                    updateEndedException);
+                                    updateStartedException);
                             }
                         }
                     );

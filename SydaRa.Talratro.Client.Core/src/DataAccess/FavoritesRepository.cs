@@ -91,27 +91,27 @@ namespace SydaRa.Talratro.Client.Core.DataAccess
 			// handler between the read and CompareExchange.
 			add
 			{
-				var value2 = this.flightFavEvent;
-				EventHandler value3;
+				var original = this.flightFavEvent;
+				EventHandler comparand;
 				do
 				{
-					value3 = value2;
-					var value4 = (EventHandler)Delegate.Combine(value3, value);
-					value2 = Interlocked.CompareExchange(ref this.flightFavEvent, value4, value3);
+					comparand = original;
+					var newHandler = (EventHandler)Delegate.Combine(comparand, value);
+					original = Interlocked.CompareExchange(ref this.flightFavEvent, newHandler, comparand);
 				}
-				while (value2 != value3);
+				while (original != comparand);
 			}
 			remove
 			{
-				var value2 = this.flightFavEvent;
-				EventHandler value3;
+				var original = this.flightFavEvent;
+				EventHandler comparand;
 				do
 				{
-					value3 = value2;
-					var value4 = (EventHandler)Delegate.Remove(value3, value);
-					value2 = Interlocked.CompareExchange(ref this.flightFavEvent, value4, value3);
+					comparand = original;
+					var newHandler = (EventHandler)Delegate.Remove(comparand, value);
+					original = Interlocked.CompareExchange(ref this.flightFavEvent, newHandler, comparand);
 				}
-				while (value2 != value3);
+				while (original != comparand);
 			}
 		}
 
@@ -119,27 +119,27 @@ namespace SydaRa.Talratro.Client.Core.DataAccess
 		{
 			add
 			{
-				var value2 = this.svcFavEvent;
-				EventHandler value3;
+				var original = this.svcFavEvent;
+				EventHandler comparand;
 				do
 				{
-					value3 = value2;
-					var value4 = (EventHandler)Delegate.Combine(value3, value);
-					value2 = Interlocked.CompareExchange(ref this.svcFavEvent, value4, value3);
+					comparand = original;
+					var newHandler = (EventHandler)Delegate.Combine(comparand, value);
+					original = Interlocked.CompareExchange(ref this.svcFavEvent, newHandler, comparand);
 				}
-				while (value2 != value3);
+				while (original != comparand);
 			}
 			remove
 			{
-				var value2 = this.svcFavEvent;
-				EventHandler value3;
+				var original = this.svcFavEvent;
+				EventHandler comparand;
 				do
 				{
-					value3 = value2;
-					var value4 = (EventHandler)Delegate.Remove(value3, value);
-					value2 = Interlocked.CompareExchange(ref this.svcFavEvent, value4, value3);
+					comparand = original;
+					var newHandler = (EventHandler)Delegate.Remove(comparand, value);
+					original = Interlocked.CompareExchange(ref this.svcFavEvent, newHandler, comparand);
 				}
-				while (value2 != value3);
+				while (original != comparand);
 			}
 		}
 

@@ -261,12 +261,12 @@ namespace SydaRa.Talratro.Client.Core.DataAccess
                         {
                             foreach (var path in Directory.GetDirectories(containerPath))
                             {
-                                var allowedPath1 = Path.Combine(this.GetSitePath(container), map.ContainerPath);
+                                var currentVersionPath = Path.Combine(this.GetSitePath(container), map.ContainerPath);
 
                                 // Exact string comparison: both sides are built with Path.Combine
                                 // from the same site path, so they match only when formed the same
                                 // way.
-                                if (path != allowedPath1 && path != intermediateCachePath)
+                                if (path != currentVersionPath && path != intermediateCachePath)
                                 {
                                     Directory.Delete(path, true);
                                 }

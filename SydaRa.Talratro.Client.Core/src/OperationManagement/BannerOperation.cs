@@ -72,7 +72,7 @@ namespace SydaRa.Talratro.Client.Core.OperationManagement
             Shell.LoggingService.Debug("Starting banner operation");
             try
             {
-                var directions = new List<BannerModel>();
+                var banners = new List<BannerModel>();
 
                 var cached = this.bannerRepository.GetBanners();
 
@@ -139,7 +139,7 @@ namespace SydaRa.Talratro.Client.Core.OperationManagement
                             Shell.LoggingService.Debug("No need to update banner " + banner.Name);
                         }
 
-                        directions.Add(newModel);
+                        banners.Add(newModel);
 
                         var detailsContainer = newModel.DetailsContainer;
 
@@ -310,7 +310,7 @@ namespace SydaRa.Talratro.Client.Core.OperationManagement
 
                 Shell.LoggingService.Debug("BannerOperation Ok");
                 // The full list is written only after every listed banner has been handled.
-                this.bannerRepository.Update(directions.ToArray());
+                this.bannerRepository.Update(banners.ToArray());
 
                 this.LastExecuted = DateTime.Now;
                 // A success restores the normal four-hour interval after any shortened retry

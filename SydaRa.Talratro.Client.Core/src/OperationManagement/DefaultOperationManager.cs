@@ -62,8 +62,8 @@ namespace SydaRa.Talratro.Client.Core.OperationManagement
 
             // Operations are resolved once, here, so any registered after construction never take
             // part in the chain.
-            var container = ServiceLocator.Current.GetAllInstances<Interfaces.IOperation>();
-            foreach (var item in container.OrderBy(x => x.Priority))
+            var registeredOperations = ServiceLocator.Current.GetAllInstances<Interfaces.IOperation>();
+            foreach (var item in registeredOperations.OrderBy(x => x.Priority))
             {
                operations.AddLast(item);
             }

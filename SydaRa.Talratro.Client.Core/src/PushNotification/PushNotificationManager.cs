@@ -240,9 +240,9 @@ namespace SydaRa.Talratro.Client.Core.PushNotification
         /// index is one-based for the request just completed: flightIds[index - 1] is the id it was
         /// for. Example: with 3 ids, calls run for index 1, 2 and 3, then the callback fires.
         /// </summary>
-        private void UnsubscribeHandler(bool isFailtured, int index, string[] flightIds, Action<IList<string>, Exception> callback, IList<string> unsubscribedFrom)
+        private void UnsubscribeHandler(bool isFailed, int index, string[] flightIds, Action<IList<string>, Exception> callback, IList<string> unsubscribedFrom)
         {
-            if (!isFailtured)
+            if (!isFailed)
             {
                 unsubscribedFrom.Add(flightIds[index - 1]);
             }

@@ -197,7 +197,7 @@ namespace SydaRa.Talratro.Client.Core.ServiceAccess
             Send(requestState, requestBody, callback);
         }
 
-        private static void FinnalyStreamDispose(Stream stream)
+        private static void DisposeStream(Stream stream)
         {
             try
             {
@@ -293,8 +293,8 @@ namespace SydaRa.Talratro.Client.Core.ServiceAccess
                         }
                         finally
                         {
-                            FinnalyStreamDispose(errorStream);
-                            FinnalyStreamDispose(responseStream);
+                            DisposeStream(errorStream);
+                            DisposeStream(responseStream);
                         }
 
                         // Reached for non-HTTP failures, for timeout aborts, or when the error

@@ -24,7 +24,7 @@ namespace SydaRa.Talratro.Client.Core.ServiceAccess.Extensions
                            CraftType = jsonObject.Value<string>("craftType"),
                            DepartureAirport = jsonObject.Value<string>("departureAirport"),
                            ArrivalAirport = jsonObject.Value<string>("arrivalAirport"),
-                           ConnectionAirports = connections != null ? connections.Select(GetPowerFlightValue<T>).ToArray() : null,
+                           ConnectionAirports = connections != null ? connections.Select(GetConnectionAirport<T>).ToArray() : null,
                            Terminal = jsonObject.Value<string>("terminal"),
                            Canceled = jsonObject.Value<bool?>("canceled") ?? false,
                            Category = string.IsNullOrEmpty(category)

@@ -66,7 +66,7 @@ namespace SydaRa.Talratro.Client.Core.ServiceAccess.Extensions
             return ServerTimeToDateTime(date);
         }
 
-        private static string GetPowerFlightValue<T>(JToken x) where T: FlightDetailsDto
+        private static string GetConnectionAirport<T>(JToken x) where T: FlightDetailsDto
         {
             return x.ToString();
         }
