@@ -50,9 +50,7 @@ namespace SydaRa.Talratro.Client.Core.DataAccess
         {
             // The ETag prefix makes a changed banner get a new file name instead of overwriting
             // the old one.
-            string tempAbsoluteFilePath = Path.Combine(this.CacheFolder, etag + "_" + name);
-
-            return tempAbsoluteFilePath;
+            return Path.Combine(this.CacheFolder, etag + "_" + name);
         }
 
         /// <summary>

@@ -273,35 +273,21 @@ namespace SydaRa.Talratro.Client.Core.DataAccess
 		/// </summary>
 		void BeginInvokeFlightsUpdated()
 		{
-			Action action = null;
 			// Copies the delegate first so a concurrent unsubscribe cannot turn it null between
 			// the check and the call.
 			var handler = this.flightFavEvent;
 			if (handler != null)
 			{
-				var taskFactory = Task.Factory;
-				if (action == null)
-				{
-					action = () => handler(this, EventArgs.Empty);
-				}
-
-				taskFactory.StartNew(action);
+				Task.Factory.StartNew(() => handler(this, EventArgs.Empty));
 			}
 		}
 
 		void BeginInvokeServicesUpdated()
 		{
-			Action action = null;
 			var handler = this.svcFavEvent;
 			if (handler != null)
 			{
-				var taskFactory = Task.Factory;
-				if (action == null)
-				{
-					action = () => handler(this, EventArgs.Empty);
-				}
-
-				taskFactory.StartNew(action);
+				Task.Factory.StartNew(() => handler(this, EventArgs.Empty));
 			}
 		}
 

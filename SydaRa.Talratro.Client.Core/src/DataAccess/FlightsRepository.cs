@@ -54,9 +54,7 @@ namespace SydaRa.Talratro.Client.Core.DataAccess
 		public override XmlSerializer CreateSerializer()
 		{
 			var types = new[] { typeof(FlightDetailsDto), typeof(FlightDetailsArrivalDto), typeof(FlightDetailsDepartureDto) };
-			var result = new XmlSerializer(typeof(FlightDashboardDto), types);
-
-			return result;
+			return new XmlSerializer(typeof(FlightDashboardDto), types);
 		}
 
 		public FlightDetailsDto GetFlight(string id)

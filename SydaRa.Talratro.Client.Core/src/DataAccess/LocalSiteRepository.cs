@@ -124,9 +124,7 @@ namespace SydaRa.Talratro.Client.Core.DataAccess
 
         public string GetIntermediateCachePath(string container)
         {
-            var result = Path.Combine(this.GetSitePath(container), "intermediate_сache");
-
-            return result;
+            return Path.Combine(this.GetSitePath(container), "intermediate_сache");
         }
 
         /// <summary>

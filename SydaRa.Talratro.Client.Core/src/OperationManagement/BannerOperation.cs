@@ -228,7 +228,7 @@ namespace SydaRa.Talratro.Client.Core.OperationManagement
 
                                         // Overwrite is allowed because the same element can be
                                         // listed twice in notChanged.
-                                        global::System.IO.File.Copy(sourceFileName, destFileName, true);
+                                        File.Copy(sourceFileName, destFileName, true);
 
                                         totalElements.Add(
                                             new SiteElement

@@ -99,7 +99,7 @@ namespace SydaRa.Talratro.Client.Core.OperationManagement
 				{
 					comparand = original;
 					var newHandler = (EventHandler)Delegate.Combine(comparand, value);
-					original = System.Threading.Interlocked.CompareExchange(ref stateChanged, newHandler, comparand);
+					original = Interlocked.CompareExchange(ref stateChanged, newHandler, comparand);
 				}
 				while (original != comparand);
 			}
@@ -111,7 +111,7 @@ namespace SydaRa.Talratro.Client.Core.OperationManagement
 				{
 					comparand = original;
 					var newHandler = (EventHandler)Delegate.Remove(comparand, value);
-					original = System.Threading.Interlocked.CompareExchange(ref stateChanged, newHandler, comparand);
+					original = Interlocked.CompareExchange(ref stateChanged, newHandler, comparand);
 				}
 				while (original != comparand);
 			}

@@ -83,7 +83,7 @@ namespace SydaRa.Talratro.Client.Core.ServiceAccess
                 // other failure is rethrown unchanged.
                 using (var response = webEx.Response as HttpWebResponse)
                 {
-                    if (response != null && (int)response.StatusCode == 304)
+                    if (response != null && response.StatusCode == HttpStatusCode.NotModified)
                         throw new NotModifiedAccessException("File not modified");
                 }
 
@@ -107,8 +107,7 @@ namespace SydaRa.Talratro.Client.Core.ServiceAccess
             using (var response = await webRequest.GetResponseAsync())
             using (var sr = new StreamReader(response.GetResponseStream()))
             {
-                var blobList = this.serializationManager.Deserialize<BlobList>(sr);
-                return blobList;
+                return this.serializationManager.Deserialize<BlobList>(sr);
             }
         }
 

@@ -59,8 +59,8 @@ namespace SydaRa.Talratro.Client.Core.ServiceAccess
 
             public void StartTimer(TimeSpan timeOut)
             {
-                // Period -1 makes the timer fire once.
-                timer = new Timer(TimedOut, this, (int)timeOut.TotalMilliseconds, -1);
+                // An infinite period makes the timer fire once.
+                timer = new Timer(TimedOut, this, (int)timeOut.TotalMilliseconds, Timeout.Infinite);
             }
 
             private void TimedOut(object state)
@@ -78,7 +78,7 @@ namespace SydaRa.Talratro.Client.Core.ServiceAccess
 
             private void CancelTimer()
             {
-                timer.Change(-1, -1);
+                timer.Change(Timeout.Infinite, Timeout.Infinite);
                 timer.Dispose();
             }
         }

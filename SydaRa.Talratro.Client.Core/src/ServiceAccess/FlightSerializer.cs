@@ -19,9 +19,7 @@ namespace SydaRa.Talratro.Client.Core.ServiceAccess
             var reader = new JsonTextReader(jsonStream) { DateParseHandling = DateParseHandling.None };
             var jobj = JObject.Load(reader);
 
-            var data = SerializerExtension.FlightDetailsFromJson(jobj);
-
-            return data;
+            return SerializerExtension.FlightDetailsFromJson(jobj);
         }
     }
 }

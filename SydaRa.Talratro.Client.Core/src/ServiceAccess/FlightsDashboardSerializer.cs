@@ -20,13 +20,11 @@ namespace SydaRa.Talratro.Client.Core.ServiceAccess
             var reader = new JsonTextReader(jsonStream) { DateParseHandling = DateParseHandling.None };
             var jobj = JObject.Load(reader);
 
-            var data = new FlightDashboardDto
+            return new FlightDashboardDto
             {
                 ActualDate = jobj.Value<string>("actualDate").ServerTimeToDateTime(),
                 Flights = jobj["flights"].Select(SerializerExtension.FlightDetailsFromJson).ToArray()
             };
-
-            return data;
         }
     }
 }

@@ -55,8 +55,7 @@ namespace SydaRa.Talratro.Client.Core.ServiceAccess.Extensions
             // Remove milliseconds that cause exception in  DateTime.ParseExact
             string cuttoffDate = dotPos >= 0 ? date.Remove(dotPos, tailSize) : date;
             // A null provider uses the current culture.
-            DateTime parsedDate = DateTime.ParseExact(cuttoffDate, "yyyy-MM-ddTHH:mm:ss", null);
-            return parsedDate;
+            return DateTime.ParseExact(cuttoffDate, "yyyy-MM-ddTHH:mm:ss", null);
         }
 
         public static DateTime? ServerTimeToDateTimeNull(this string date)

@@ -21,8 +21,7 @@ namespace SydaRa.Talratro.Client.Core.Business.Model.Extensions
             var airports = $"{flightDetails.DepartureAirport} - {connectionAirports} - {flightDetails.ArrivalAirport}";
             // With no connections the middle is empty, giving "X -  - Y"; this collapses it to "X
             // - Y".
-            var result = airports.Replace("-  -", "-");
-            return result;
+            return airports.Replace("-  -", "-");
         }
 
         /// <summary>
