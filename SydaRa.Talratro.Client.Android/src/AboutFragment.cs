@@ -56,7 +56,7 @@ namespace SydaRa.Talratro.Client.Android
 			ViewTreeObserver vto = imageView.ViewTreeObserver;
 			// The logo is sized only after layout, when the display metrics and the drawable can
 			// be read.
-			vto.AddOnGlobalLayoutListener(new ClobalListener(this, imageView));
+			vto.AddOnGlobalLayoutListener(new GlobalLayoutListener(this, imageView));
 
 			PackageInfo packageInfo = Activity.PackageManager.GetPackageInfo(Activity.PackageName, 0);
 			string appVersion = packageInfo.VersionName;
@@ -116,12 +116,12 @@ namespace SydaRa.Talratro.Client.Android
 		/// One-shot layout listener that stretches the logo to the screen width minus a margin,
 		/// keeping its aspect ratio.
 		/// </summary>
-		internal class ClobalListener : Java.Lang.Object, ViewTreeObserver.IOnGlobalLayoutListener
+		internal class GlobalLayoutListener : Java.Lang.Object, ViewTreeObserver.IOnGlobalLayoutListener
 		{
 			private readonly ImageView imageView;
 			private readonly AboutFragment parent;
 
-			public ClobalListener(AboutFragment parent, ImageView imageView)
+			public GlobalLayoutListener(AboutFragment parent, ImageView imageView)
 			{
 				this.parent = parent;
 				this.imageView = imageView;

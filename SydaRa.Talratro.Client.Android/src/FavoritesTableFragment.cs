@@ -383,11 +383,11 @@ namespace SydaRa.Talratro.Client.Android
             flightItems.Add(new SectionListItem(flight, type, icon));
         }
 
-        private void AddServiceItem(IServicesModel service, List<SectionListItem> serviceItemsItems)
+        private void AddServiceItem(IServicesModel service, List<SectionListItem> serviceItems)
         {
             var icon = service is HotelDto ? Resource.Drawable.bed2 : Resource.Drawable.taxi3;
             string type = service is HotelDto ? Resources.GetString(Resource.String.Hotel) : Resources.GetString(Resource.String.Taxi);
-            serviceItemsItems.Add(new SectionListItem(service, type, icon));
+            serviceItems.Add(new SectionListItem(service, type, icon));
         }
 
         private T[] ApplyServicesTextFilter<T>(T[] services) where T : IServicesModel
@@ -423,15 +423,15 @@ namespace SydaRa.Talratro.Client.Android
                     {
                         var lowerText = filterText.ToLowerInvariant();
 
-                        var xCodeNumber = x.FlightNo ?? string.Empty;
-                        var xName = x.ArrivalAirport ?? string.Empty;
-                        var xDateOfVisit = x.DepartureAirport ?? string.Empty;
-                        var xPhone = x.Airline ?? string.Empty;
+                        var xFlightNo = x.FlightNo ?? string.Empty;
+                        var xArrivalAirport = x.ArrivalAirport ?? string.Empty;
+                        var xDepartureAirport = x.DepartureAirport ?? string.Empty;
+                        var xAirline = x.Airline ?? string.Empty;
 
-                        return xCodeNumber.ToLowerInvariant().Contains(lowerText) ||
-                               xName.ToLowerInvariant().Contains(lowerText) ||
-                               xDateOfVisit.ToLowerInvariant().Contains(lowerText) ||
-                               xPhone.ToLowerInvariant().Contains(lowerText) ||
+                        return xFlightNo.ToLowerInvariant().Contains(lowerText) ||
+                               xArrivalAirport.ToLowerInvariant().Contains(lowerText) ||
+                               xDepartureAirport.ToLowerInvariant().Contains(lowerText) ||
+                               xAirline.ToLowerInvariant().Contains(lowerText) ||
                                x.ScheduledDateTitle.Contains(lowerText);
                     }).ToArray();
             }

@@ -371,7 +371,7 @@ namespace SydaRa.Talratro.Client.Android
             builder.SetMessage(number);
             builder.SetCancelable(true);
             builder.SetPositiveButton(Context.GetString(Resource.String.shared_phone_call),
-                                      (param0, param1) =>
+                                      (sender, args) =>
                                           {
                                               try
                                               {

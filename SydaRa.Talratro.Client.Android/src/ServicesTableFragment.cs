@@ -47,10 +47,10 @@ namespace SydaRa.Talratro.Client.Android
 
             public void Search()
             {
-                var e = parent.View.FindViewById<EditText>(Resource.Id.textSearchPlace).Text;
+                var currentText = parent.View.FindViewById<EditText>(Resource.Id.textSearchPlace).Text;
                 // Compares against the live field text; a stale text means a newer keystroke has
                 // its own pending search.
-                if (text.Equals(e))
+                if (text.Equals(currentText))
                 {
                     parent.RunUpdateModelTask();
                 }
@@ -273,11 +273,11 @@ namespace SydaRa.Talratro.Client.Android
             RunUpdateModelTask();
         }
 
-        private void AddServiceItem(IServicesModel service, List<SectionListItem> serviceItemsItems)
+        private void AddServiceItem(IServicesModel service, List<SectionListItem> serviceItems)
         {
             int drawableImageResource = service is HotelDto ? Resource.Drawable.service_service_icon : Resource.Drawable.service_car_icon;
             string serviceName = service is HotelDto ? Resources.GetString(Resource.String.txt_section_list_service_hotel) : Resources.GetString(Resource.String.txt_section_list_service_taxi);
-            serviceItemsItems.Add(new SectionListItem(service, serviceName, drawableImageResource));
+            serviceItems.Add(new SectionListItem(service, serviceName, drawableImageResource));
         }
 
         private IServicesModel[] ApplyTextFilter(IServicesModel[] services)
@@ -414,17 +414,17 @@ namespace SydaRa.Talratro.Client.Android
             hotels = hotels.OrderBy(x => x.Name).ToArray();
             taxy = ApplyTextFilter(taxy);
             taxy = taxy.OrderBy(x => x.Name).ToArray();
-            var serviceItemsItems = new List<SectionListItem>();
+            var serviceItems = new List<SectionListItem>();
             // The first row is an empty Actions entry standing for all services; taxis follow,
             // then hotels, each sorted by name.
-            serviceItemsItems.Add(new SectionListItem(new Actions(), Resources.GetString(Resource.String.txt_section_list_service_all), Resource.Drawable.service_all_service_icon));
+            serviceItems.Add(new SectionListItem(new Actions(), Resources.GetString(Resource.String.txt_section_list_service_all), Resource.Drawable.service_all_service_icon));
             foreach (IServicesModel t in taxy)
             {
-                AddServiceItem(t, serviceItemsItems);
+                AddServiceItem(t, serviceItems);
             }
             foreach (IServicesModel t in hotels)
             {
-                AddServiceItem(t, serviceItemsItems);
+                AddServiceItem(t, serviceItems);
             }
             {
                 // This list is built but not passed to either adapter.
@@ -434,7 +434,7 @@ namespace SydaRa.Talratro.Client.Android
                 if (servicesListadapter == null)
                 {
                     servicesListadapter = new ServicesInfoAdapter(Activity, Resource.Layout.ServicesTableInfoListRow,
-                                                                    serviceItemsItems,
+                                                                    serviceItems,
                                                                     favoritesRepository.ServicesFavorites, true);
                     servicesListadapter.FavoriteClick +=
                         (sender, args) => OnAddToFaforites(args.Service);
@@ -444,7 +444,7 @@ namespace SydaRa.Talratro.Client.Android
                 }
                 else
                 {
-                    servicesListadapter.UpdateItems(serviceItemsItems, favoritesRepository.ServicesFavorites);
+                    servicesListadapter.UpdateItems(serviceItems, favoritesRepository.ServicesFavorites);
                 }
             }
         }

@@ -252,7 +252,7 @@ namespace SydaRa.Talratro.Client.Android
 			imageView.LayoutParameters = new RelativeLayout.LayoutParams(width, RelativeLayout.LayoutParams.WrapContent);
 
 			var vto = imageView.ViewTreeObserver;
-			vto.AddOnGlobalLayoutListener(new ClobalListener(this, result));
+			vto.AddOnGlobalLayoutListener(new GlobalLayoutListener(this, result));
 
 			this.images.Add(imageView);
 			return result;
@@ -340,12 +340,12 @@ namespace SydaRa.Talratro.Client.Android
 		/// After the first layout with a drawable, it resizes the page to the screen width minus 20
 		/// dp, keeps the image's aspect ratio, and then unregisters itself.
 		/// </summary>
-		internal class ClobalListener : Java.Lang.Object, ViewTreeObserver.IOnGlobalLayoutListener
+		internal class GlobalLayoutListener : Java.Lang.Object, ViewTreeObserver.IOnGlobalLayoutListener
 		{
 			private readonly SmallGallery parent;
 			private readonly View view;
 
-			public ClobalListener(SmallGallery parent, View view)
+			public GlobalLayoutListener(SmallGallery parent, View view)
 			{
 				this.parent = parent;
 				this.view = view;

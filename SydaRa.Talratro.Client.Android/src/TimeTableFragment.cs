@@ -380,26 +380,26 @@ namespace SydaRa.Talratro.Client.Android
                 }
             }
 
-            int beforeId;
-            int afterId;
+            int previousSelection;
+            int clickedPosition;
 
             if (isDeparturesSelected)
             {
-                // beforeId is read before the section adapter handles the click, so it holds the
-                // old selection; it differs from the clicked row unless the click collapses that
-                // row. The event is tracked only when the row opens.
-                beforeId = departuresFlightsListadapter.SelectedIndex;
+                // previousSelection is read before the section adapter handles the click, so it
+                // holds the old selection; it differs from the clicked row unless the click
+                // collapses that row. The event is tracked only when the row opens.
+                previousSelection = departuresFlightsListadapter.SelectedIndex;
                 departuresSectionAdapter.OnItemClick(listView, itemClickEventArgs.View, itemClickEventArgs.Position, itemClickEventArgs.Id);
-                afterId = departuresSectionAdapter.GetLinkedPosition(itemClickEventArgs.Position);
+                clickedPosition = departuresSectionAdapter.GetLinkedPosition(itemClickEventArgs.Position);
             }
             else
             {
-                beforeId = arrivalsflightsListadapter.SelectedIndex;
+                previousSelection = arrivalsflightsListadapter.SelectedIndex;
                 arrivalsSectionAdapter.OnItemClick(listView, itemClickEventArgs.View, itemClickEventArgs.Position, itemClickEventArgs.Id);
-                afterId = arrivalsSectionAdapter.GetLinkedPosition(itemClickEventArgs.Position);
+                clickedPosition = arrivalsSectionAdapter.GetLinkedPosition(itemClickEventArgs.Position);
             }
 
-            if (beforeId != afterId)
+            if (previousSelection != clickedPosition)
             {
                 // track event
                 SectionListItem sectionListItem;

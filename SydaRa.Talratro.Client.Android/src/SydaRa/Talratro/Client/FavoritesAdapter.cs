@@ -55,30 +55,30 @@ namespace SydaRa.Talratro.Client
         {
             add
             {
-                System.EventHandler<ServicesInfoAdapter.ServiceArgs> ezButSen;
-                System.EventHandler<ServicesInfoAdapter.ServiceArgs> ezButSen2 = this.servicesFavoriteClick;
+                System.EventHandler<ServicesInfoAdapter.ServiceArgs> comparand;
+                System.EventHandler<ServicesInfoAdapter.ServiceArgs> original = this.servicesFavoriteClick;
                 // Lock-free add: retries until no other thread replaced the delegate between the
                 // read and the compare-exchange.
                 do
                 {
-                    ezButSen = ezButSen2;
-                    System.EventHandler<ServicesInfoAdapter.ServiceArgs> value2 = (System.EventHandler<ServicesInfoAdapter.ServiceArgs>)System.Delegate.Combine(ezButSen, value);
-                    ezButSen2 = System.Threading.Interlocked.CompareExchange<System.EventHandler<ServicesInfoAdapter.ServiceArgs>>(ref this.servicesFavoriteClick, value2, ezButSen);
+                    comparand = original;
+                    System.EventHandler<ServicesInfoAdapter.ServiceArgs> newHandler = (System.EventHandler<ServicesInfoAdapter.ServiceArgs>)System.Delegate.Combine(comparand, value);
+                    original = System.Threading.Interlocked.CompareExchange<System.EventHandler<ServicesInfoAdapter.ServiceArgs>>(ref this.servicesFavoriteClick, newHandler, comparand);
                 }
-                while ((object)ezButSen2 != (object)ezButSen);
+                while ((object)original != (object)comparand);
             }
             remove
             {
-                EventHandler<ServicesInfoAdapter.ServiceArgs> ezButSen;
-                EventHandler<ServicesInfoAdapter.ServiceArgs> ezButSen2 = this.servicesFavoriteClick;
+                EventHandler<ServicesInfoAdapter.ServiceArgs> comparand;
+                EventHandler<ServicesInfoAdapter.ServiceArgs> original = this.servicesFavoriteClick;
                 // Same retry loop as add, so a concurrent add is not lost during a remove.
                 do
                 {
-                    ezButSen = ezButSen2;
-                    System.EventHandler<ServicesInfoAdapter.ServiceArgs> value2 = (System.EventHandler<ServicesInfoAdapter.ServiceArgs>)System.Delegate.Remove(ezButSen, value);
-                    ezButSen2 = System.Threading.Interlocked.CompareExchange<System.EventHandler<ServicesInfoAdapter.ServiceArgs>>(ref this.servicesFavoriteClick, value2, ezButSen);
+                    comparand = original;
+                    System.EventHandler<ServicesInfoAdapter.ServiceArgs> newHandler = (System.EventHandler<ServicesInfoAdapter.ServiceArgs>)System.Delegate.Remove(comparand, value);
+                    original = System.Threading.Interlocked.CompareExchange<System.EventHandler<ServicesInfoAdapter.ServiceArgs>>(ref this.servicesFavoriteClick, newHandler, comparand);
                 }
-                while ((object)ezButSen2 != (object)ezButSen);
+                while ((object)original != (object)comparand);
             }
         }
 
