@@ -130,7 +130,7 @@ namespace SydaRa.Talratro.Client.Android
 			public void OnGlobalLayout()
 			{
 				DisplayMetrics displayMetrics = new DisplayMetrics();
-				((Activity)parent.Activity).WindowManager.DefaultDisplay.GetMetrics(displayMetrics);
+				parent.Activity.WindowManager.DefaultDisplay.GetMetrics(displayMetrics);
 
 				// 20 dp in pixels, e.g. 40 px at a density of 2.0.
 				int margin = (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, 20, displayMetrics);
@@ -145,10 +145,9 @@ namespace SydaRa.Talratro.Client.Android
 				imageView.SetScaleType(ImageView.ScaleType.CenterCrop);
 
 				// Remove globallistener
-				int version = (int)Build.VERSION.SdkInt;
 				// The removal call was renamed in JellyBean, so the older name is used below that
 				// level.
-				if (version < (int)BuildVersionCodes.JellyBean)
+				if (Build.VERSION.SdkInt < BuildVersionCodes.JellyBean)
 				{
 					imageView.ViewTreeObserver.RemoveGlobalOnLayoutListener(this);
 				}

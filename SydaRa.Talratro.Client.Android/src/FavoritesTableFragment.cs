@@ -64,8 +64,6 @@ namespace SydaRa.Talratro.Client.Android
                 return;
             }
 
-            Action job = null;
-
             for (var i = 0; i < favoritesSectionAdapter.Count; i++)
             {
                 using (var item = favoritesSectionAdapter.GetItem(i))
@@ -87,7 +85,7 @@ namespace SydaRa.Talratro.Client.Android
                             favoritesListView.SetSelection(i);
 
                             favoritesListView.PostDelayed(
-                                job = () =>
+                                () =>
                                 {
                                     try
                                     {
@@ -253,8 +251,7 @@ namespace SydaRa.Talratro.Client.Android
 
                         if (service != null)
                         {
-                            var serviceModel = service;
-                            tracker.TrackEvent("Airport service", "Airport service detail form open ", serviceModel.Name, 0);
+                            tracker.TrackEvent("Airport service", "Airport service detail form open ", service.Name, 0);
                         }
                         else
                         {
@@ -609,9 +606,6 @@ namespace SydaRa.Talratro.Client.Android
                 AddServiceItem(taxi, serviceItems);
             foreach (var hotel in hotels)
                 AddServiceItem(hotel, serviceItems);
-
-            var favorites = new List<string>(favoritesRepository.FlightFavorites);
-            favorites.AddRange(favoritesRepository.ServicesFavorites);
 
             // The adapters are built once with their click handlers; later updates swap item lists
             // so handlers are not attached twice.

@@ -96,7 +96,7 @@ namespace SydaRa.Talratro.Client.Android
 
             // API levels below 11 build the notification through the old constructor and
             // SetLatestEventInfo; newer ones use the compat builder.
-            if ((int)Build.VERSION.SdkInt < 11)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Honeycomb)
             {
                 notification = new Notification(SydaRa.Talratro.Client.Android.Resource.Drawable.Icon, title) { Flags = NotificationFlags.AutoCancel, Defaults = NotificationDefaults.Sound | NotificationDefaults.Lights |  NotificationDefaults.Vibrate };
                 notification.SetLatestEventInfo(this, title, desc, PendingIntent.GetActivity(this, id, uiIntent, PendingIntentFlags.UpdateCurrent));

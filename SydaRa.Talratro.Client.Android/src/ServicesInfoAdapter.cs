@@ -258,7 +258,6 @@ namespace SydaRa.Talratro.Client.Android
                     smallGallery.Tracker = Tracker;
                     UpdateBanners();
                 }
-                var height = actionsView.Height;
                 return actionsView;
             }
 

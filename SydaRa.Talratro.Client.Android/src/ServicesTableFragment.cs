@@ -426,26 +426,20 @@ namespace SydaRa.Talratro.Client.Android
             {
                 AddServiceItem(t, serviceItems);
             }
+            if (servicesListadapter == null)
             {
-                // This list is built but not passed to either adapter.
-                var serviceModelItemsItems = new List<IServicesModel>();
-                serviceModelItemsItems.AddRange(taxy);
-                serviceModelItemsItems.AddRange(hotels);
-                if (servicesListadapter == null)
-                {
-                    servicesListadapter = new ServicesInfoAdapter(Activity, Resource.Layout.ServicesTableInfoListRow,
-                                                                    serviceItems,
-                                                                    favoritesRepository.ServicesFavorites, true);
-                    servicesListadapter.FavoriteClick +=
-                        (sender, args) => OnAddToFaforites(args.Service);
-                    servicesListadapter.BannerRepository = bannerRepository;
-                    servicesListadapter.SiteRepository = siteRepository;
-                    servicesListadapter.Tracker = tracker;
-                }
-                else
-                {
-                    servicesListadapter.UpdateItems(serviceItems, favoritesRepository.ServicesFavorites);
-                }
+                servicesListadapter = new ServicesInfoAdapter(Activity, Resource.Layout.ServicesTableInfoListRow,
+                                                                serviceItems,
+                                                                favoritesRepository.ServicesFavorites, true);
+                servicesListadapter.FavoriteClick +=
+                    (sender, args) => OnAddToFaforites(args.Service);
+                servicesListadapter.BannerRepository = bannerRepository;
+                servicesListadapter.SiteRepository = siteRepository;
+                servicesListadapter.Tracker = tracker;
+            }
+            else
+            {
+                servicesListadapter.UpdateItems(serviceItems, favoritesRepository.ServicesFavorites);
             }
         }
 

@@ -378,10 +378,8 @@ namespace SydaRa.Talratro.Client.Android
 
 					imageView.SetScaleType(ImageView.ScaleType.CenterCrop);
 
-					int sdkIntInt = (int)Build.VERSION.SdkInt;
-
 					// API levels below 16 only have the older removal method name.
-					if (sdkIntInt < 16)
+					if (Build.VERSION.SdkInt < BuildVersionCodes.JellyBean)
 					{
 						imageView.ViewTreeObserver.RemoveGlobalOnLayoutListener(this);
 					}

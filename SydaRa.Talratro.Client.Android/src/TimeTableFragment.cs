@@ -293,7 +293,7 @@ namespace SydaRa.Talratro.Client.Android
                     var departuresListView = View.FindViewById<ListView>(Resource.Id.timetable_departure_list_view);
                     departuresListView.ClearFocus();
                     ((SlideExpandableListAdapter)departuresSectionAdapter.LinkedAdapter).collapseLastOpen();
-                    ((BaseAdapter)departuresFlightsListadapter).NotifyDataSetChanged();
+                    departuresFlightsListadapter.NotifyDataSetChanged();
                     departuresSectionAdapter.NotifyDataSetChanged();
 
                     departuresListView.Post(() => departuresListView.SetSelection(departureCurrentDatePosition));
@@ -319,7 +319,7 @@ namespace SydaRa.Talratro.Client.Android
                     arrivalsflightsListadapter.SelectedIndex = -1;
                     var arrivalSectionList = View.FindViewById<ListView>(Resource.Id.timetable_arrival_list_view);
                     ((SlideExpandableListAdapter)arrivalsSectionAdapter.LinkedAdapter).collapseLastOpen();
-                    ((BaseAdapter)arrivalsflightsListadapter).NotifyDataSetChanged();
+                    arrivalsflightsListadapter.NotifyDataSetChanged();
                     arrivalsSectionAdapter.NotifyDataSetChanged();
                     arrivalSectionList.ClearFocus();
                     arrivalSectionList.Post(() => arrivalSectionList.SetSelection(arrivalCurrentDatePosition));
@@ -490,7 +490,7 @@ namespace SydaRa.Talratro.Client.Android
                 {
                     departuresFlightsListadapter.SelectedIndex = -1;
                     ((SlideExpandableListAdapter)departuresSectionAdapter.LinkedAdapter).collapseLastOpen();
-                    ((BaseAdapter)departuresFlightsListadapter).NotifyDataSetChanged();
+                    departuresFlightsListadapter.NotifyDataSetChanged();
                     departuresSectionAdapter.NotifyDataSetChanged();
                 }
             }
@@ -498,7 +498,7 @@ namespace SydaRa.Talratro.Client.Android
             {
                 arrivalsflightsListadapter.SelectedIndex = -1;
                 ((SlideExpandableListAdapter)arrivalsSectionAdapter.LinkedAdapter).collapseLastOpen();
-                ((BaseAdapter)arrivalsflightsListadapter).NotifyDataSetChanged();
+                arrivalsflightsListadapter.NotifyDataSetChanged();
                 arrivalsSectionAdapter.NotifyDataSetChanged();
             }
         }
@@ -511,7 +511,7 @@ namespace SydaRa.Talratro.Client.Android
                 {
                     departuresFlightsListadapter.SelectedIndex = -1;
                     ((SlideExpandableListAdapter)departuresSectionAdapter.LinkedAdapter).collapseLastOpen();
-                    ((BaseAdapter)departuresFlightsListadapter).NotifyDataSetChanged();
+                    departuresFlightsListadapter.NotifyDataSetChanged();
                     departuresSectionAdapter.NotifyDataSetChanged();
                 }
 
@@ -525,7 +525,7 @@ namespace SydaRa.Talratro.Client.Android
                 {
                     arrivalsflightsListadapter.SelectedIndex = -1;
                     ((SlideExpandableListAdapter)arrivalsSectionAdapter.LinkedAdapter).collapseLastOpen();
-                    ((BaseAdapter)arrivalsflightsListadapter).NotifyDataSetChanged();
+                    arrivalsflightsListadapter.NotifyDataSetChanged();
                     arrivalsSectionAdapter.NotifyDataSetChanged();
                 }
 
@@ -786,10 +786,10 @@ namespace SydaRa.Talratro.Client.Android
                 var departuresListView = View.FindViewById<ListView>(Resource.Id.timetable_departure_list_view);
                 var arrivalListView = View.FindViewById<ListView>(Resource.Id.timetable_arrival_list_view);
                 departuresFlightsListadapter.CurrentTimeIndex = departureCurrentDatePosition;
-                ((BaseAdapter)departuresFlightsListadapter).NotifyDataSetChanged();
+                departuresFlightsListadapter.NotifyDataSetChanged();
                 departuresSectionAdapter.NotifyDataSetChanged();
                 arrivalsflightsListadapter.CurrentTimeIndex = arrivalCurrentDatePosition;
-                ((BaseAdapter)arrivalsflightsListadapter).NotifyDataSetChanged();
+                arrivalsflightsListadapter.NotifyDataSetChanged();
                 arrivalsSectionAdapter.NotifyDataSetChanged();
 
                 var filters = new[]

@@ -60,6 +60,7 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        Honeycomb = 11,
         JellyBean = 16,
         Lollipop = 21,
     }
